@@ -1,0 +1,10 @@
+namespace Zaltelio.UI.Controls
+{
+    public class Edit : ScrollingLabel
+    {
+        public Edit()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zaltelio.Core.Gps
+{
+    public delegate void OnBaudRateChangedDelegate(int aBaudRate);
+}

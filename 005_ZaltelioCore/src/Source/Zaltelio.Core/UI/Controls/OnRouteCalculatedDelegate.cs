@@ -1,0 +1,4 @@
+namespace Zaltelio.UI.Controls
+{
+    public delegate void OnRouteCalculatedDelegate(bool aSuccess, bool aRecalculation);
+}

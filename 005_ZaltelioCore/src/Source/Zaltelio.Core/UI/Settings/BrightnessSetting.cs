@@ -1,0 +1,8 @@
+namespace Zaltelio.Core.UI.Settings
+{
+    public enum BrightnessSetting
+    {
+        Backlight,
+        Led
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zaltelio.Devices.LEDs
+{
+    /// <summary>
+    /// The available LEDs .
+    /// </summary>
+    public enum LED
+    {
+        All,
+        Light1,
+        Light2
+    }
+}

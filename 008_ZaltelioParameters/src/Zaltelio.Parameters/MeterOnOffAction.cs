@@ -1,0 +1,14 @@
+using System;
+
+namespace Zaltelio.Parameters
+{
+  [Flags]
+  public enum MeterOnOffActionType : byte
+  {
+    None           = 0,
+    SendWithGps    = 1,
+    SendOff        = 2,
+    SendOn         = 4,
+    QueryTariff    = 16,
+ }
+}

@@ -1,0 +1,8 @@
+using Zaltelio.Data;
+
+namespace Zaltelio.Taxi.Data.Addresses
+{
+    class FavouriteAddressDataSource : TableDataSource
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using Comms;
+
+namespace Zaltelio.Taxi.Data.Comms
+{
+	internal delegate void OnAckDelegate(TransmitMessage aMessage, int aRetryCount);
+}

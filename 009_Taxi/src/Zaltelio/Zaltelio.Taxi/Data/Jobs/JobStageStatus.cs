@@ -1,0 +1,9 @@
+namespace Zaltelio.Taxi.Data.Jobs
+{
+	public enum JobStageStatus
+	{
+		Completed,
+		Current,
+		Pending
+	}
+}

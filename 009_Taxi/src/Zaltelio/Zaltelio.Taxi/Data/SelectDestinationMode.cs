@@ -1,0 +1,9 @@
+namespace Zaltelio.Taxi.Data
+{
+	internal enum SelectDestinationMode : byte
+	{
+		Off = 0,
+		Optional,
+		Mandatory,
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zaltelio.Taxi.Data.SpeedDistance
+{
+	public interface IGpsEstimatedDistance
+	{
+		bool IsEnabled();
+		ushort NoGpsSpeed();
+	}
+}

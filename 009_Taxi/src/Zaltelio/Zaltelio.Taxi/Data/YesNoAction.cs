@@ -1,0 +1,14 @@
+namespace Zaltelio.Taxi.Data
+{
+	public enum YesNoAction
+	{
+		CalibrateScreen,
+		CreditCardTestMode,
+		CreditCardTrainingMode,
+		ResetShiftTotals,
+		ConfirmCommand,
+		ExternalCreditCardCancel,
+		PrintMeterReceipt,
+		ReplaceExistingActivation
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zaltelio.Comms.EventLog
+{
+    public interface IEventInitialiser
+    {
+        void Initialise(Event aEvent);
+    }
+}

@@ -1,0 +1,11 @@
+using Zaltelio.UI.Controls;
+
+namespace Zaltelio.RasterMap
+{
+    public class NoRasterMapControl : MapControl
+    {
+        public NoRasterMapControl()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zaltelio
+{
+	public class MapMobileOpSystem: MapViewOpSystem
+	{
+		public override Zaltelio.MapMessageHandler CreateMessageHandler(AppPainter aPainter)
+		{
+			return new MobileMapMessageHandler(aPainter);
+		}
+	}
+}
