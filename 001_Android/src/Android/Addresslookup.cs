@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using AddressQuery;
-using ZaltelioOpSystem;
 
 
 namespace AddressLookup
@@ -553,9 +552,9 @@ namespace AddressLookup
                 double longitude = 0.0;
 
                 if (addr.AnywhereOnRoad)
-                    iDatabaseQuery.GetLatitudeLongitude(addr.RoadID, ref latitude, ref longitude);
+                    iDatabaseQuery.GetLatitudeLongitude(addr.RoadID, out latitude, out longitude);
                 else
-                    iDatabaseQuery.GetLatitudeLongitude(addr.RoadID, ref latitude, ref longitude, aSearch);
+                    iDatabaseQuery.GetLatitudeLongitude(addr.RoadID, out latitude, out longitude, aSearch);
 
                 if (DestinationSelected != null)
                 {
@@ -571,7 +570,7 @@ namespace AddressLookup
             double latitude = 0.0;
             double longitude = 0.0;
 
-            if (iDatabaseQuery.GetPostcodeLatitudeLongitude(aId, ref latitude, ref longitude))
+            if (iDatabaseQuery.GetPostcodeLatitudeLongitude(aId, out latitude, out longitude))
             {
                 if (DestinationSelected != null)
                 {

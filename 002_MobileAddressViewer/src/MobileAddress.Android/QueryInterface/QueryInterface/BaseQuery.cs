@@ -16,6 +16,9 @@ namespace AddressQuery
 
         private const int iMetricToLatLongDivider = 3600000;
         public const int Unlimited = -1;
+        public const int kNoLimit = Unlimited;
+        public const int kNoPostcode = -1;
+        public const int kInvalidStreetNameId = -1;
 
         protected BaseQuery()
         {

@@ -184,10 +184,10 @@ namespace Zaltelio.Core.IO.Compression
 
       public static int CompressToFile(string aOutputDir, List<string> aLines, Encoding aEncoding, int aBlockCompressSize)
       {
-         string lGlobalDictionaryFilename = String.Format("{0}\\Global.dat", aOutputDir);
-         string lCompressedTextFilename = String.Format("{0}\\Data.dat", aOutputDir);
-         String lCompressedTextIndexFilename = String.Format("{0}\\Index.dat", aOutputDir);
-         String lCompressedTextMetaDataFilename = String.Format("{0}\\MetaData.dat", aOutputDir);
+         string lGlobalDictionaryFilename = Path.Combine(aOutputDir, "Global.dat");
+         string lCompressedTextFilename = Path.Combine(aOutputDir, "Data.dat");
+         String lCompressedTextIndexFilename = Path.Combine(aOutputDir, "Index.dat");
+         String lCompressedTextMetaDataFilename = Path.Combine(aOutputDir, "MetaData.dat");
 
          CompresssionDictionary lGlobalDictionary = CompresssionDictionary.CreateBestDictionary(aLines, MaxItemsInGlobalDictionary);
 

@@ -1,13 +1,4 @@
 using System;
-using Android.App;
-using Android.Content;
-using Android.Content.PM;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Net;
-using Android.OS;
-using Android.Util;
-using Android.Widget;
 
 namespace AddressLookup
 {

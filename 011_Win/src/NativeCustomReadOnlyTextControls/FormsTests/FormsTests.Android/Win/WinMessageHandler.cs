@@ -1,15 +1,5 @@
 using System;
 using System.Threading;
-using Android.App;
-using Android.Content;
-using Android.Content.PM;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Net;
-using Android.OS;
-using Android.Util;
-using Android.Widget;
-using Android.Views;
 using AddressLookup;
 
 namespace AddressLookup
