@@ -27,7 +27,7 @@ namespace MobileAddressFileInterface
             }
 
             int top = 0;
-            int bottom = iReader.NumberOfStreetNames;
+            int bottom = iReader.NumberOfStreetNames + 1;
 
             while (top < bottom - 1)
             {
@@ -60,7 +60,7 @@ namespace MobileAddressFileInterface
                 }
             }
 
-            if (top < iReader.NumberOfStreetNames - 1)
+            if (top < iReader.NumberOfStreetNames)
             {
                 int nextRecord = top + 1;
 

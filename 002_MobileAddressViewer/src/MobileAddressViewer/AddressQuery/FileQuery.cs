@@ -353,7 +353,7 @@ namespace AddressQuery
             streetNameId += aOffset;
 
             while ((results.Count < aLimit) &&
-                     (streetNameId < iDataFile.NumberOfStreetNames))
+                     (streetNameId <= iDataFile.NumberOfStreetNames))
             {
                 TextRecord streetText = iDataFile.GetStreetText(streetNameId);
                 if (streetText == null)
