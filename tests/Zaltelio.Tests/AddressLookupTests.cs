@@ -191,3 +191,32 @@ public class AddressLookupTests : IDisposable
         Assert.True(header.Write(w, 0, out string diagnostic), diagnostic);
     }
 }
+
+/// <summary>
+/// The address data preparation's tables of unique names, kept as gzipped text.
+/// </summary>
+public class UniqueStringListTests
+{
+    [Fact]
+    public void PersistentUniqueStringListSaveAndLoad()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt.gz");
+        Zaltelio.Data.Address.Database.PersistentUniqueStringList names = new(path);
+        Assert.Equal(1u, names.Insert("MILL LANE"));
+        Assert.Equal(2u, names.Insert("ST. JOHN'S ROAD, NORTH"));
+        Assert.Equal(1u, names.Insert("MILL LANE"));
+        names.Save();
+
+        Zaltelio.Data.Address.Database.PersistentUniqueStringList loaded = new(path);
+        File.Delete(path);
+
+        Assert.Equal(2, loaded.Count);
+        Assert.Equal(2u, loaded.GetId("ST. JOHN'S ROAD, NORTH"));
+        Assert.Equal("MILL LANE", loaded.GetName(1));
+        Assert.Equal("?", loaded.GetName(7));
+        Assert.Equal(3u, loaded.Insert("HIGH STREET"));
+
+        loaded.ReAssignIdsInAlphabeticOrder();
+        Assert.Equal(new uint[] { 1, 2, 3 }, new[] { "HIGH STREET", "MILL LANE", "ST. JOHN'S ROAD, NORTH" }.Select(loaded.GetId));
+    }
+}
