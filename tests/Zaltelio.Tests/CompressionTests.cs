@@ -17,10 +17,11 @@ public class CompressionTests
         const int BlockSize = 256;
 
         // More distinct words (300 house numbers) than the global dictionary holds, so blocks keep local ones;
-        // one line of more than five words
+        // a line of more than five words; words outside ASCII in the file's code page
         string[] streets = { "HIGH STREET", "MILL LANE", "STATION ROAD", "CHURCH ROAD", "PARK AVENUE" };
         List<string> lines = Enumerable.Range(1, 300).Select(i => $"{i} {streets[i % 5]} TOWN").ToList();
         lines.Add("FLAT 2 THE OLD MILL 7 MILL LANE TOWN");
+        lines.Insert(150, "1 CAFÉ ROYAL PLACE GÖTEBORG");
 
         int length = CompressedFile.CompressToFile(directory, lines, encoding, BlockSize);
 
@@ -35,7 +36,7 @@ public class CompressionTests
         Assert.Equal(firstStrings.Count * BlockSize, length);
 
         CompresssionDictionary global;
-        using (ExtendedBinaryReader reader = new ExtendedBinaryReader(File.OpenRead(Path.Combine(directory, "Global.dat"))))
+        using (ExtendedBinaryReader reader = new ExtendedBinaryReader(File.OpenRead(Path.Combine(directory, "Global.dat")), encoding))
             global = new CompresssionDictionary(reader);
 
         // Ask for every string, blocks given out of order

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Drawing;
 using Zaltelio.Core.Bits;
 
@@ -11,6 +12,11 @@ namespace Zaltelio.Core.IO
 			: base(aStream)
 		{
 		}
+
+        public ExtendedBinaryReader(Stream aStream, Encoding aEncoding)
+            : base(aStream, aEncoding)
+        {
+        }
 
         public ExtendedBinaryReader(byte[] aBuffer)
             : base(new MemoryStream(aBuffer))

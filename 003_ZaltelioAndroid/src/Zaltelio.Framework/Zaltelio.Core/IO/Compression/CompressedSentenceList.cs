@@ -83,7 +83,7 @@ namespace Zaltelio.Core.IO.Compression
 
       public static List<string> Decompress(byte[] aCompressedData, CompresssionDictionary aGlobalDictionary, Encoding aEncoding)
       {
-         ExtendedBinaryReader lReader = new ExtendedBinaryReader(aCompressedData);
+         ExtendedBinaryReader lReader = new ExtendedBinaryReader(new MemoryStream(aCompressedData), aEncoding);
          return CompressedSentenceList.Decompress(lReader, aGlobalDictionary, aEncoding);
       }
 
