@@ -60,4 +60,18 @@ public class GeographicTests
         Assert.InRange(back.Latitude.MilliarcSeconds - point.Latitude.MilliarcSeconds, -40, 40);
         Assert.InRange(back.Longitude.MilliarcSeconds - point.Longitude.MilliarcSeconds, -40, 40);
     }
+
+    [Fact]
+    public void GridReferenceSystemSaveAndLoad()
+    {
+        string path = Path.GetTempFileName();
+        new GridReferenceSystem(51.5, -0.125, 530000, 180000).Save(path);
+
+        GridReferenceSystem loaded = GridReferenceSystem.FromFile(path);
+        File.Delete(path);
+
+        Assert.Equal(185400000, loaded.Origin.Latitude.MilliarcSeconds);
+        Assert.Equal(-450000, loaded.Origin.Longitude.MilliarcSeconds);
+        Assert.Equal(new GridReference(530000, 180000), loaded.FalseOrigin);
+    }
 }
