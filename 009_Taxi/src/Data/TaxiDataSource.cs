@@ -15,14 +15,9 @@ using Zaltelio.Parameters;
 using static Zaltelio.Parameters.Globals;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.Data.Comms;
-using Zaltelio.Taxi.Data.Job;
 using Zaltelio.Taxi.Data.Voice;
 using Zaltelio.Taxi.Data.Diagnostics;
-using Zaltelio.Taxi.Data.Payment;
-using Zaltelio.Taxi.Data.MdtLogon;
-using Zaltelio.Taxi.Misc;
-using Zaltelio.UI.Controls.PopUp;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 namespace Zaltelio.Taxi.Data
 {
@@ -515,9 +510,9 @@ namespace Zaltelio.Taxi.Data
             }
             else
             {
-                if (OnSearchComplete != null)
+                if (BluetoothScanComplete != null)
                 {
-                    OnSearchComplete();
+                    BluetoothScanComplete();
                 }
             }
         }

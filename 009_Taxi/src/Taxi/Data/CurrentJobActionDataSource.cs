@@ -118,7 +118,7 @@ namespace Zaltelio.Taxi.Data.CurrentJobActions
             // Main Menu
             Add(new CurrentJobActionDataRow("MainMenuScreen.CommandsButton", "Commands", JobActionScreen.Any, CurrentJobAction.Screen_Commands, ScreenCommands));
             Add(new CurrentJobActionDataRow("Commands.VoiceRequest", "VoiceRequest", JobActionScreen.Any, CurrentJobAction.Command_VoiceRequest, CommandVoiceRequest));
-            if (!Parameters.Configuration.Current.Misc.HideEmergencyShortcut)
+            if (!Zaltelio.Parameters.Configuration.Current.Misc.HideEmergencyShortcut)
             {
                 Add(new CurrentJobActionDataRow("Commands.Emergency", "Emergency", JobActionScreen.Any, CurrentJobAction.Command_Emergency, CommandEmergency));
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zaltelio.Devices;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.Globals;
+using static Zaltelio.Parameters.Globals;
 using Zaltelio.Core;
 using Zaltelio.Core.Data;
 using Zaltelio.Core.Printing;
@@ -12,7 +12,6 @@ using Zaltelio.Core.Bluetooth;
 using Zaltelio.Core.Bluetooth.Pia;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.AutoPlotting;
-using Zaltelio.Taxi.Data.AutoPlot;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Devices.Bluetooth;
 using Zaltelio.Taxi.Data.BluetoothTypes;
@@ -74,7 +73,6 @@ namespace Zaltelio.Taxi.Data
 
         private LocalesDataSource iLocales;
 
-        public LocalesDataSource Locales { get; set; }
 
         public static TaxiDataSource Current;
         #endregion

@@ -353,7 +353,7 @@ namespace Zaltelio.Taxi.Data.Comms
                                 iTransmitQueue.RemoveAt(0);
                             }
                             break;
-                        case ActivationState.NotActivated:
+                        case ActivationState.NotAuthorised:
                         default:
                             /// Not going to get an activation response so can not send the original message.
                             lFailedMessage = iTransmitQueue[0];

@@ -315,15 +315,15 @@ namespace Zaltelio.Taxi.Data.AirportInformation
 
         public string BuildFlightTitleText()
         {
-            return string.Format("{0} {1}", Locales.Locale.Current.Translations["FlightInfo.FlightNumber"], iFlightNumber.Trim());
+            return string.Format("{0} {1}", Zaltelio.Locales.Locale.Current.Translations["FlightInfo.FlightNumber"], iFlightNumber.Trim());
         }
         public string BuildFlightInfoText()
         {
             string lFlightInfo = string.Empty;
-            lFlightInfo += string.Format("{0} {1}\n", Locales.Locale.Current.Translations["FlightInfo.ArrivingFrom"], iArrivingFrom);
-            lFlightInfo += string.Format("{0} {1}\n", Locales.Locale.Current.Translations["FlightInfo.ScheduledTime"], iScheduledTime);
-            lFlightInfo += string.Format("{0} {1}\n", Locales.Locale.Current.Translations["FlightInfo.EstimatedTime"], iEstimatedTime);
-            lFlightInfo += string.Format("{0} {1}\n", Locales.Locale.Current.Translations["FlightInfo.Status"], iStatus);
+            lFlightInfo += string.Format("{0} {1}\n", Zaltelio.Locales.Locale.Current.Translations["FlightInfo.ArrivingFrom"], iArrivingFrom);
+            lFlightInfo += string.Format("{0} {1}\n", Zaltelio.Locales.Locale.Current.Translations["FlightInfo.ScheduledTime"], iScheduledTime);
+            lFlightInfo += string.Format("{0} {1}\n", Zaltelio.Locales.Locale.Current.Translations["FlightInfo.EstimatedTime"], iEstimatedTime);
+            lFlightInfo += string.Format("{0} {1}\n", Zaltelio.Locales.Locale.Current.Translations["FlightInfo.Status"], iStatus);
             return lFlightInfo;
         }
         #endregion

@@ -3,7 +3,6 @@ using System.IO;
 
 using Comms;
 
-using Zaltelio.Core.Extensions;
 using Zaltelio.Core.Text;
 using Zaltelio.Locales;
 using Zaltelio.Data;

@@ -6,7 +6,6 @@ using Zaltelio.Devices;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.CommonParameters;
 using Zaltelio.Taxi.Data.Jobs;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.Meter;

@@ -7,11 +7,8 @@ using Zaltelio.Comms.EventLog;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Core;
 using Zaltelio.Core.Data;
-using Zaltelio.Core.Diagnostics;
-using Zaltelio.Core.English;
 using Zaltelio.Core.Gps;
 using Zaltelio.Core.Printing;
-using Zaltelio.Core.Security;
 using Zaltelio.Core.Sound;
 using Zaltelio.Core.Threading;
 using Zaltelio.Data;
@@ -20,7 +17,6 @@ using Zaltelio.Locales;
 using Zaltelio.Metrology;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
-using Zaltelio.Radios;
 using Zaltelio.Taxi.Data.DistanceUnits;
 using Zaltelio.Taxi.Data.Diagnostics;
 using Zaltelio.Taxi.Data.Messages;
@@ -34,7 +30,7 @@ using Zaltelio.Taxi.Map;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.WindowManagement;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 namespace Zaltelio.Taxi.Data
 {

@@ -1,5 +1,4 @@
 using Zaltelio.Core;
-using Zaltelio.Core.Logging;
 using Zaltelio.Data;
 using Zaltelio.Data.Web;
 using Zaltelio.Locales;
@@ -46,7 +45,7 @@ namespace Zaltelio.Taxi.Data.Jobs
             TableDataRowColumnCollection data = new TableDataRowColumnCollection();
 
             string imageName = string.Empty;
-            if (iStage.Status == JobInfoItems.Status.Complete)
+            if (iStage.Status == JobStageStatus.Completed)
             {
                 imageName = "JobStageList.Icon.OK";
             }

@@ -2,7 +2,6 @@ using Zaltelio.Core.Protocol;
 using Zaltelio.Data;
 using Zaltelio.Devices;
 using Zaltelio.Storage;
-using Zaltelio.Taxi.Data.Communications;
 using Zaltelio.Taxi.Data.CreditCard;
 
 namespace Zaltelio.Taxi.Data.Database

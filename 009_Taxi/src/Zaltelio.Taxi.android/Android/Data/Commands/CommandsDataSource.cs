@@ -5,8 +5,6 @@ using System.IO;
 
 using Zaltelio.Data;
 using Zaltelio.Core;
-using Zaltelio.Core.Runtime;
-using Zaltelio.Core.Runtime.CompactFramework;
 using Zaltelio.Core.Storage;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi;

@@ -1,6 +1,5 @@
 #if ANDROID
 
-using Zaltelio.Taxi.Screens;
 using Zaltelio.Data;
 using Zaltelio.Locales;
 using Zaltelio.Core;

@@ -5,7 +5,7 @@ using Zaltelio.Core.Data;
 using Zaltelio.Data;
 using Zaltelio.Debug;
 using Zaltelio.Parameters;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 using Zaltelio.Taxi.Data.ZoneLocating;
 using Zaltelio.Taxi.Data.Bids;
@@ -17,6 +17,7 @@ namespace Zaltelio.Taxi.Data.Zones
     private List<ZoneDataRow> iZones = new List<ZoneDataRow>();
     private BidDataSource iBidsData;
     private ZoneSortMethod iSortMethod;
+    private bool iSortAscending = true;
     private ZoneProximityComparer iProximityComparer = new ZoneProximityComparer();
     private int iCurrentPage;
     private DebugLogger iLogger = new DebugLogger();

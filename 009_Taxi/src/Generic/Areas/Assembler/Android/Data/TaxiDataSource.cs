@@ -2,13 +2,9 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Ports;
 using System.Text;
 using System.Threading;
-using ZalteLio.Routes;
 using Zaltelio.Taxi.Map;
-using ZalteLio.Taxi.Tetra;
-using Zaltelio.Core.AppTimer;
 using Zaltelio.Core.Bluetooth.Pia;
 using Zaltelio.Core.Data;
 using Zaltelio.Core.Gps;
@@ -16,12 +12,10 @@ using Zaltelio.Core.Sound;
 using Zaltelio.Core.Speech;
 using Zaltelio.Core.Threading;
 using Zaltelio.Devices;
-using Zaltelio.Devices.Configuration;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Application;
-using Zaltelio.Taxi.CheckList;
 using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Data.CurrentJobActions;
 using Zaltelio.Taxi.Data.Jobs;
@@ -30,11 +24,7 @@ using Zaltelio.Taxi.Data.MapViews;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.Properties;
-using Zaltelio.UI.Controls.SpinnerControl;
 using Zaltelio.VirtualFileSystem;
-using Zaltelio.Core.Values;
-using Zaltelio.Core.Gps.NmeaParser;
 
 namespace Zaltelio.Taxi.Data
 {
@@ -241,16 +231,6 @@ namespace Zaltelio.Taxi.Data
                 return iJobsHistory;
             }
         }
-
-        public enum MdtJobStatus
-        {
-            NoJob = UnknownPenalty,
-            HasJob = NoJob + 1,
-            Accepted = MessagePenalty + 1,
-            MdtReject = RejectPenalty + 1,          /* Assume MDT rejected job */
-            MdtRejectNoPenalty = 64,
-            Offered = 96,
-        };
 
         // Access to job status is synchronised, since both radio and app need to set it
         public MdtJobStatus JobStatus

@@ -1,10 +1,7 @@
 using System;
-using Zaltelio.Taxi.Core;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.Theming;
-using Zaltelio.UI.TreeView;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 using Zaltelio.Locales;
 
 namespace Zaltelio.Taxi.Data.Themes {

@@ -1,9 +1,6 @@
-using Zaltelio.Taxi.Core;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.Theming;
-using Zaltelio.UI.TreeView;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.Themes {
     public class ThemesDataSource : TableDataSource {

@@ -2,7 +2,6 @@ using System;
 using Zaltelio.Parameters;
 using Zaltelio.Locales;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.User {
     class CommsModeDataRow : TableDataRow {

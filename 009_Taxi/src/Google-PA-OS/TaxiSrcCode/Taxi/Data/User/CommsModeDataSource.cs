@@ -1,6 +1,5 @@
 using Zaltelio.Parameters;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.User {
     public class CommsModeDataSource : TableDataSource {

@@ -1,7 +1,6 @@
 using System;
 using Zaltelio.Parameters;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 using Zaltelio.Locales;
 
 namespace Zaltelio.Taxi.Data.User {

@@ -1,7 +1,6 @@
 using Zaltelio.Parameters;
 using Zaltelio.UI;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.User {
     public class FeatureDataSource : TableDataSource {

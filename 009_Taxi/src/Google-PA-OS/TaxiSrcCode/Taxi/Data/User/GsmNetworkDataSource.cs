@@ -7,7 +7,6 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.VirtualFileSystem;
 using System.IO;
 using Zaltelio.Parameters;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.User {
     public class GsmNetworkDataSource : TableDataSource {

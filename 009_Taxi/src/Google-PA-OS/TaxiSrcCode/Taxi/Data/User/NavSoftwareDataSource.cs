@@ -1,10 +1,7 @@
 using System;
-using Zaltelio.Taxi.Core;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.Theming;
-using Zaltelio.UI.TreeView;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 
 namespace Zaltelio.Taxi.Data.User {
     class NavSoftwareDataSource : TableDataSource {

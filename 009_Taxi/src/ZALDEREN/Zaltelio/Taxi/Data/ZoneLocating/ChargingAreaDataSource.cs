@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 using Zaltelio.Core.Data;
 using Zaltelio.Core.Gps;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.Globals;
+using static Zaltelio.Parameters.Globals;
 using Zaltelio.Taxi.Data;
 
 namespace Zaltelio.Taxi.Data.ZoneLocating

@@ -113,7 +113,7 @@ namespace Zaltelio.Taxi.Data.DriverMessages
 					byte[] characters = new byte[length];
 					characters = reader.ReadBytes(length);
 					string message = String.Empty;
-					message = Parameters.Configuration.Current.Identity.LanguageEncoding.GetString(characters, 0, characters.Length);
+					message = Zaltelio.Parameters.Configuration.Current.Identity.LanguageEncoding.GetString(characters, 0, characters.Length);
 
 					// CF return as \0 instead of \n
 					message = message.Replace('\0', '\n');
@@ -157,7 +157,7 @@ namespace Zaltelio.Taxi.Data.DriverMessages
 			{
 				using (BinaryWriter writer = new BinaryWriter(stream))
 				{
-					Encoding encoding = Parameters.Configuration.Current.Identity.LanguageEncoding;
+					Encoding encoding = Zaltelio.Parameters.Configuration.Current.Identity.LanguageEncoding;
 
 					// Response
 					writer.Write(iMessageNumber);
@@ -180,8 +180,8 @@ namespace Zaltelio.Taxi.Data.DriverMessages
 					}
 
 					// Transmit the messages - send via the low priority channel
-					TaxiDataSource.Current.TransmitMessage(Parameters.Globals.MobileToBaseMessage.DriverMsgResp, 
-						true, false, stream.ToArray(), Parameters.Configuration.Current.Command.CommandRetries, aSource);						
+					TaxiDataSource.Current.TransmitMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.DriverMsgResp, 
+						true, false, stream.ToArray(), Zaltelio.Parameters.Configuration.Current.Command.CommandRetries, aSource);						
 				}
 			}
 		}

@@ -1,7 +1,6 @@
 using System;
 using Zaltelio.Data;
-using Zaltelio.Parameters.Globals;
-using Zaltelio.Communications.Adaptors;
+using static Zaltelio.Parameters.Globals;
 
 namespace Zaltelio.Taxi.Data.Diagnostics
 {

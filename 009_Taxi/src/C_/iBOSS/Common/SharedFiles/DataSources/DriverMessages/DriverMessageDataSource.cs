@@ -6,8 +6,7 @@ using Zaltelio.Core.Protocol;
 using Zaltelio.Data;
 using Zaltelio.Locales;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.Configuration;
-using Zaltelio.Utilities;
+using static Zaltelio.Parameters.Configuration;
 
 namespace Zaltelio.Taxi.Data.DriverMessages
 {
@@ -44,7 +43,7 @@ namespace Zaltelio.Taxi.Data.DriverMessages
 					writer.Write(unused);
 
 					// Transmit the messages - send via the low priority channel
-					TaxiDataSource.Current.TransmitMessage(Parameters.Globals.MobileToBaseMessage.DriverMsgResp, 
+					TaxiDataSource.Current.TransmitMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.DriverMsgResp, 
 						true, false, stream.ToArray(), Zaltelio.Parameters.Configuration.Current.Command.CommandRetries, aSource);
 				}
 			}

@@ -5,7 +5,7 @@ using System.IO;
 using Comms;
 using Zaltelio.Core.Gps;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.Configuration;
+using static Zaltelio.Parameters.Configuration;
 using Zaltelio.Taxi.Data.Voice;
 
 namespace Zaltelio.Taxi.Data.Emergencies

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using Zaltelio.Core.Threading;
-using Zaltelio.IO;
 
 namespace Zaltelio.Taxi.Data.Parameters
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Zaltelio.Core.Threading;
-using Zaltelio.IO;
-using Zaltelio.Logging;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data.Zones;
-using Zaltelio.Taxi.Data.ZoneRadii;
 using Zaltelio.Taxi.Data.DriverMessages;
 using Zaltelio.Taxi.Data.ZoneLocating;
 using Zaltelio.Taxi.Data.ZoneChannels;

@@ -1,19 +1,12 @@
 using System;
 using System.Text;
-using Zaltelio.Core.Configuration;
-using Zaltelio.Logging;
 using Zaltelio.Taxi.Data;
-using Zaltelio.Network;
 using Zaltelio.Parameters;
 using Zaltelio.Storage;
-using Zaltelio.IO;
-using Zaltelio.Taxi.Data.Global;
 using Zaltelio.Core.Threading;
 using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.Taxi.Data.DriverMessages;
-using Zaltelio.Taxi.Data.ZoneRadii;
 using Zaltelio.Taxi.Data.ZoneChannels;
-using Zaltelio.TaxiCommon.Sound;
 
 
 namespace Zaltelio.Taxi.Data.Parameters

@@ -1,7 +1,7 @@
 using Zaltelio.UI.Controls;
 using Zaltelio.Locales;
 using Zaltelio.Parameters;
-using Zaltelio.UI.Controls.Keyboard;
+using static Zaltelio.UI.Controls.Keyboard;
 
 namespace Zaltelio.Taxi.Data
 {
