@@ -595,6 +595,31 @@ namespace Zaltelio.Taxi.Data
             }
         }
 
+        /// <summary>
+        /// Data read by a Bluetooth device's thread: pass it to the handler of that device type.
+        /// </summary>
+        public override void OnBluetoothDataReceived(BluetoothPort.BluetoothDeviceType aType, byte[] aData, int aDataLength)
+        {
+            byte[] lData = new byte[aDataLength];
+            Array.Copy(aData, lData, aDataLength);
+
+            switch (aType)
+            {
+                case BluetoothPort.BluetoothDeviceType.GpsReceiver:
+                    BluetoothGpsReceiver_ReceivedData(System.Text.Encoding.ASCII.GetString(lData, 0, aDataLength));
+                    break;
+                case BluetoothPort.BluetoothDeviceType.Meter:
+                    BluetoothMeter_ReceivedData(lData, (uint)aDataLength);
+                    break;
+                case BluetoothPort.BluetoothDeviceType.CardReader:
+                    if (iExternalCardHandler != null)
+                    {
+                        iExternalCardHandler.OnBluetoothRead(lData, aDataLength);
+                    }
+                    break;
+            }
+        }
+
         private void ConnectTimer_Tick(object sender, EventArgs e)
         {
             // Selected device

@@ -909,6 +909,18 @@ namespace Zaltelio.Taxi.Data
             }
         }
 
+        /// <summary>
+        /// Fills a logged event with the current GPS position and speed.
+        /// </summary>
+        void Zaltelio.Comms.EventLog.IEventInitialiser.Initialise(Zaltelio.Comms.EventLog.Event aEvent)
+        {
+            AutoPlotPosition lPosition = CurrentGpsPosition;
+
+            aEvent.Latitude = lPosition.LatitudeMilliArcSeconds;
+            aEvent.Longitude = lPosition.LongitudeMilliArcSeconds;
+            aEvent.SpeedInKnots = (byte)lPosition.SpeedInKnots;
+        }
+
         public IFusedLocationReceiver FusedLocationReceiver
         {
             get

@@ -105,6 +105,37 @@ namespace Zaltelio.Taxi.Data
 
 
         /// <summary>
+        /// The card reader's transaction thread has ended.
+        /// </summary>
+        protected override void ExternalCardTransactionEnd(ExternalCardTransaction aTransaction)
+        {
+            OnExternalCardTransactionEnd();
+        }
+
+        /// <summary>
+        /// The card reader reports a transaction made on it without the MDT: keep it as a completed one.
+        /// </summary>
+        protected override void PassiveExternalCardTransaction(PassiveCardTransaction aTransaction)
+        {
+            CompleteExternalCardTransaction(new ExternalCardTransaction(aTransaction, iDriverCallsign));
+        }
+
+        /// <summary>
+        /// A card was swiped: keep its track 2 data and let the user interface know whether it was read.
+        /// </summary>
+        protected override void CreditCardSwiped(string aTrack2Data, string aTrack3Data)
+        {
+            Zaltelio.Taxi.Data.CreditCard.CardSwipeInfo lInfo;
+            bool lRead = Zaltelio.Taxi.Data.CreditCard.CardSwipeParser.Parse(aTrack2Data, out lInfo);
+
+            if (lRead)
+            {
+                iRawTrack2Data = aTrack2Data;
+            }
+            iUserInterface.OnCardSwiped(lRead);
+        }
+
+        /// <summary>
         /// Called on completion of a send external card transactions to base request.
         /// If called when transaction end received, then failed the network is dead so data
         /// wont be sent, so we should send complete.             
