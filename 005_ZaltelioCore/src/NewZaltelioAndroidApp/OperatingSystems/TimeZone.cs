@@ -3,6 +3,7 @@ namespace Zaltelio.OperatingSystems;
 public enum TimeZoneId
 {
     Unknown = 0,
+    None = Unknown,
     WesternEuropean = 1,
     CentralEuropean = 2,
     EasternEuropean = 3,

@@ -59,5 +59,60 @@ namespace Zaltelio.Core.Text
         /// The value represents an expiry date for a bank/credit card, where year is in the last two digits, and the month is the first two digits.
         /// </summary>
         DateMMYY = 10,
+
+        /// <summary>
+        /// The value has the default representation: the digits as entered.
+        /// </summary>
+        Default = 11,
+
+        /// <summary>
+        /// The value is a number with DecimalPlaceCount decimal places.
+        /// </summary>
+        Decimal = 12,
+
+        /// <summary>
+        /// The value is a whole number.
+        /// </summary>
+        Integer = 13,
+
+        /// <summary>
+        /// The value is a whole number shown with thousands separated by commas.
+        /// </summary>
+        IntegerWithComma = 14,
+
+        /// <summary>
+        /// The value is a count.
+        /// </summary>
+        Counter = 15,
+
+        /// <summary>
+        /// The value is an amount of money in the smallest unit (pence).
+        /// </summary>
+        Currency = 16,
+
+        /// <summary>
+        /// The value is a price in the smallest unit (pence).
+        /// </summary>
+        Price = 17,
+
+        /// <summary>
+        /// The value is an amount of money in meter units, shifted by MoneyDecimalShift.
+        /// </summary>
+        MoneyValue = 18,
+
+        /// <summary>
+        /// The value is a distance in tenths of a mile or kilometre.
+        /// </summary>
+        Mileage = 19,
+
+        /// <summary>
+        /// The value is a time in minutes and seconds (mmss).
+        /// </summary>
+        Time = 20,
+
+        /// <summary>
+        /// The value is a month and year (MMYY).
+        /// </summary>
+        MonthYear = 21,
     }
 }

@@ -1,0 +1,211 @@
+using System.Text;
+
+namespace Zaltelio.Core.Text
+{
+    /// <summary>
+    /// How a value typed on the numeric keypad is checked and shown: the value is kept as its digits
+    /// (money in pence, mileage in tenths) and shown with its decimal point or separators.
+    /// </summary>
+    public class NumericFormatting
+    {
+        private const int KMoneyDecimalPlaces = 2;
+        private const string KDecimalPoint = ".";
+        private const char KPasswordCharacter = '*';
+
+        private FormatType iType;
+
+        private NumericFormatting(FormatType aType, int aMaximumLength)
+        {
+            iType = aType;
+            MaximumLength = aMaximumLength;
+        }
+
+        /// <summary>
+        /// The most digits that can be typed; 0 or less: no limit.
+        /// </summary>
+        public int MaximumLength { get; set; }
+
+        public bool Password { get; set; }
+
+        public int DecimalPlaceCount { get; set; }
+
+        /// <summary>
+        /// The largest value that can be typed; 0: no limit.
+        /// </summary>
+        public ulong MaximumValue { get; set; }
+
+        /// <summary>
+        /// Decimal places of a MoneyValue that the meter's money unit lacks (its value is shown times 10^shift).
+        /// </summary>
+        public int MoneyDecimalShift { get; set; }
+
+        public static NumericFormatting Create(FormatType aType)
+        {
+            return Create(aType, (aType == FormatType.MonthYear || aType == FormatType.DateMMYY) ? 4 : -1);
+        }
+
+        public static NumericFormatting Create(FormatType aType, int aMaximumLength)
+        {
+            return new NumericFormatting(aType, aMaximumLength);
+        }
+
+        /// <summary>
+        /// The value as shown; a password shows only its last character, when asked to.
+        /// </summary>
+        public string Format(string aValue, bool aShowLastCharacter)
+        {
+            if (aValue == null)
+            {
+                aValue = string.Empty;
+            }
+
+            if (Password)
+            {
+                if (aValue.Length == 0)
+                {
+                    return aValue;
+                }
+
+                return aShowLastCharacter
+                    ? new string(KPasswordCharacter, aValue.Length - 1) + aValue[aValue.Length - 1]
+                    : new string(KPasswordCharacter, aValue.Length);
+            }
+
+            switch (iType)
+            {
+                case FormatType.Money:
+                case FormatType.Currency:
+                case FormatType.Price:
+                    return InsertDecimalPoint(aValue, KMoneyDecimalPlaces);
+
+                case FormatType.MoneyValue:
+                    if (MoneyDecimalShift >= KMoneyDecimalPlaces)
+                    {
+                        return (aValue.Length == 0) ? aValue : aValue + new string('0', MoneyDecimalShift - KMoneyDecimalPlaces);
+                    }
+                    return InsertDecimalPoint(aValue, KMoneyDecimalPlaces - MoneyDecimalShift);
+
+                case FormatType.Decimal:
+                case FormatType.Numeric:
+                    return InsertDecimalPoint(aValue, DecimalPlaceCount);
+
+                case FormatType.Mileage:
+                case FormatType.Distance:
+                    return InsertDecimalPoint(aValue, 1);
+
+                case FormatType.IntegerWithComma:
+                    return InsertThousandsSeparators(aValue);
+
+                case FormatType.Time:
+                    return InsertSeparator(aValue, aValue.Length - 2, ":");
+
+                case FormatType.MonthYear:
+                case FormatType.DateMMYY:
+                    return InsertSeparator(aValue, 2, "/");
+
+                default:
+                    return aValue;
+            }
+        }
+
+        /// <summary>
+        /// True when the key (a digit) may be added to the text typed so far.
+        /// </summary>
+        public bool ValidateKeyPress(string aText, string aKey)
+        {
+            if (aKey == null || aKey.Length != 1 || !char.IsDigit(aKey[0]))
+            {
+                return false;
+            }
+
+            string lText = (aText ?? string.Empty) + aKey;
+
+            if (MaximumLength > 0 && lText.Length > MaximumLength)
+            {
+                return false;
+            }
+
+            if (MaximumValue > 0 && StringParser.ToUInt64(lText) > MaximumValue)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// The digits of the value, without the leading zeros of a number.
+        /// </summary>
+        public string CleanUpValueString(string aValue)
+        {
+            StringBuilder lDigits = new StringBuilder();
+            foreach (char c in aValue ?? string.Empty)
+            {
+                if (char.IsDigit(c))
+                {
+                    lDigits.Append(c);
+                }
+            }
+
+            string lValue = lDigits.ToString();
+
+            if (IsNumber() && lValue.Length > 0)
+            {
+                lValue = lValue.TrimStart('0');
+                if (lValue.Length == 0)
+                {
+                    lValue = "0";
+                }
+            }
+
+            return lValue;
+        }
+
+        // Codes such as PINs, card numbers and dates keep their leading zeros.
+        private bool IsNumber()
+        {
+            switch (iType)
+            {
+                case FormatType.None:
+                case FormatType.Default:
+                case FormatType.Numeric:
+                case FormatType.DateMMYY:
+                case FormatType.MonthYear:
+                    return false;
+                default:
+                    return !Password;
+            }
+        }
+
+        private static string InsertDecimalPoint(string aValue, int aDecimalPlaces)
+        {
+            if (aDecimalPlaces <= 0 || aValue.Length == 0)
+            {
+                return aValue;
+            }
+
+            string lValue = aValue.PadLeft(aDecimalPlaces + 1, '0');
+            return lValue.Insert(lValue.Length - aDecimalPlaces, KDecimalPoint);
+        }
+
+        private static string InsertThousandsSeparators(string aValue)
+        {
+            StringBuilder lResult = new StringBuilder(aValue);
+            for (int i = aValue.Length - 3; i > 0; i -= 3)
+            {
+                lResult.Insert(i, ',');
+            }
+            return lResult.ToString();
+        }
+
+        private static string InsertSeparator(string aValue, int aPosition, string aSeparator)
+        {
+            if (aPosition <= 0 || aPosition >= aValue.Length)
+            {
+                return aValue;
+            }
+
+            return aValue.Insert(aPosition, aSeparator);
+        }
+    }
+}
