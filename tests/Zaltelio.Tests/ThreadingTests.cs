@@ -1,5 +1,6 @@
-using System.Threading;
+using System.IO;
 using Zaltelio.Core.Threading;
+using Zaltelio.VirtualFileSystem;
 using Xunit;
 
 namespace Zaltelio.Tests
@@ -7,10 +8,13 @@ namespace Zaltelio.Tests
     public class ThreadingTests
     {
         [Fact]
-        public void ZaltelioThreadRunsItsWorkAndSurvivesItsException()
+        public void ZaltelioThreadRunsItsWorkAndLogsItsException()
         {
+            TestAndroid.Start();
+            ZaltelioThread.StartLogging();
+
             ThreadSafeInt lRan = new ThreadSafeInt();
-            ZaltelioThread lThread = new ZaltelioThread("Test", delegate()
+            ZaltelioThread lThread = new ZaltelioThread("TestThread", delegate()
             {
                 lRan.Value = 1;
                 throw new System.InvalidOperationException("end of work");
@@ -20,6 +24,8 @@ namespace Zaltelio.Tests
             lThread.Join();
 
             Assert.Equal(1, lRan.Value);
+            string lLog = File.ReadAllText(Path.Combine(FileSystem.Current.LogsDirectory, "Threads.log"));
+            Assert.Contains("Thread TestThread: end of work", lLog);
         }
     }
 }

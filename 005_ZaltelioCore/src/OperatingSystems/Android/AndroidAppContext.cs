@@ -1,11 +1,14 @@
 using System;
 using Android.App;
 using Android.Content;
+using Android.Content.PM;
+using Android.OS;
 
 namespace Zaltelio.OperatingSystems
 {
     /// <summary>
-    /// The Android context of the app: its main activity and its system services.
+    /// The Android context of the app: its main activity, its system services, its broadcast receiver
+    /// (battery) and its connection to the app's service.
     /// </summary>
     public static class AndroidAppContext
     {
@@ -22,14 +25,67 @@ namespace Zaltelio.OperatingSystems
             set { iWrapper = value; }
         }
 
+        public static AppBroadcastReceiver BroadcastReceiver { get; } = new AppBroadcastReceiver();
+
+        public static AppServiceConnection ServiceConnection { get; } = new AppServiceConnection();
+
+        /// <summary>
+        /// The app's service, once it is bound (see IAndroidAppService).
+        /// </summary>
+        public static IAndroidAppService AndroidAppService { get; private set; }
+
         public static Java.Lang.Object GetSystemService(string aName)
         {
             return Wrapper.GetSystemService(aName);
         }
 
+        public static bool HavePermission(string aPermission)
+        {
+            return Wrapper.CheckSelfPermission(aPermission) == Permission.Granted;
+        }
+
         public static void RunOnUiThread(Action aAction)
         {
             MainActivity.RunOnUiThread(aAction);
+        }
+
+        public class AppBroadcastReceiver : Android.Content.BroadcastReceiver
+        {
+            public bool OnExternalPower { get; private set; }
+
+            public int BatteryLevel { get; private set; } = 100;
+
+            public override void OnReceive(Context aContext, Intent aIntent)
+            {
+                if (aIntent.Action == Intent.ActionBatteryChanged)
+                {
+                    int lLevel = aIntent.GetIntExtra(BatteryManager.ExtraLevel, -1);
+                    int lScale = aIntent.GetIntExtra(BatteryManager.ExtraScale, -1);
+
+                    if (lLevel >= 0 && lScale > 0)
+                    {
+                        BatteryLevel = lLevel * 100 / lScale;
+                    }
+                    OnExternalPower = aIntent.GetIntExtra(BatteryManager.ExtraPlugged, 0) != 0;
+                }
+            }
+        }
+
+        public class AppServiceConnection : Java.Lang.Object, IServiceConnection
+        {
+            public void OnServiceConnected(ComponentName aName, IBinder aService)
+            {
+                AndroidAppBinder lBinder = aService as AndroidAppBinder;
+                if (lBinder != null)
+                {
+                    AndroidAppService = lBinder.Service;
+                }
+            }
+
+            public void OnServiceDisconnected(ComponentName aName)
+            {
+                AndroidAppService = null;
+            }
         }
     }
 }

@@ -1,6 +1,10 @@
 // Stand-in for Android.Content.Context: the app's environment; its files are folders under the host's
 // data folder (environment variable ANDROID_DATA, else a folder in the temporary folder).
+using System;
+using System.Collections.Generic;
 using System.IO;
+using Android.Content.PM;
+using Android.OS;
 
 namespace Android.Content
 {
@@ -30,6 +34,76 @@ namespace Android.Content
         {
             return null;
         }
+
+        // Every permission the app asks for is granted.
+        public virtual Permission CheckSelfPermission(string permission)
+        {
+            return Permission.Granted;
+        }
+
+        public virtual void StartActivity(Intent intent)
+        {
+        }
+
+        // As on Android, the sticky battery broadcast (here: full, on mains power) is delivered at once.
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (sReceivers)
+            {
+                sReceivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
+            }
+
+            if (!filter.HasAction(Intent.ActionBatteryChanged))
+            {
+                return null;
+            }
+
+            Intent battery = new Intent(Intent.ActionBatteryChanged)
+                .PutExtra(BatteryManager.ExtraLevel, 100)
+                .PutExtra(BatteryManager.ExtraScale, 100)
+                .PutExtra(BatteryManager.ExtraPlugged, 1);
+            receiver.OnReceive(this, battery);
+            return battery;
+        }
+
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (sReceivers)
+            {
+                sReceivers.RemoveAll(r => r.Key == receiver);
+            }
+        }
+
+        public virtual void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> receivers = new List<BroadcastReceiver>();
+            lock (sReceivers)
+            {
+                foreach (KeyValuePair<BroadcastReceiver, IntentFilter> r in sReceivers)
+                {
+                    if (r.Value.HasAction(intent.Action))
+                    {
+                        receivers.Add(r.Key);
+                    }
+                }
+            }
+
+            foreach (BroadcastReceiver receiver in receivers)
+            {
+                receiver.OnReceive(this, intent);
+            }
+        }
+
+        // Creates the service the intent names and tells the connection on the UI thread.
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags)
+        {
+            Android.App.Service instance = (Android.App.Service)Activator.CreateInstance(service.ComponentType);
+            IBinder binder = instance.OnBind(service);
+            return Looper.MainLooper.Post(() => conn.OnServiceConnected(new ComponentName(), binder));
+        }
+
+        private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> sReceivers =
+            new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
 
         private static Java.IO.File Folder(string relative)
         {

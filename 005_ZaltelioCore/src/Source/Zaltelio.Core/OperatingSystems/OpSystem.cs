@@ -9,7 +9,7 @@ namespace Zaltelio.OperatingSystems
     /// <summary>
     /// The operating system's services; Current is the platform's implementation.
     /// </summary>
-    public abstract class OpSystem
+    public abstract partial class OpSystem
     {
         public static OpSystem Current { get; set; }
 
