@@ -1,6 +1,7 @@
 // Stand-in for Android.App.Activity: a screen of the app; its life cycle is run by the host.
 using System;
 using Android.Content;
+using Android.Content.PM;
 using Android.OS;
 
 namespace Android.App
@@ -8,6 +9,8 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         public bool IsFinishing { get; private set; }
+
+        public ScreenOrientation RequestedOrientation { get; set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

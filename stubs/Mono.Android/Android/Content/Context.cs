@@ -10,6 +10,24 @@ namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
+        public const string AudioService = "audio";
+        public const string ConnectivityService = "connectivity";
+        public const string TelephonyService = "phone";
+        public const string WifiService = "wifi";
+
+        private static readonly ContentResolver sContentResolver = new ContentResolver();
+        private static readonly PackageManager sPackageManager = new PackageManager();
+
+        public virtual ContentResolver ContentResolver
+        {
+            get { return sContentResolver; }
+        }
+
+        public virtual PackageManager PackageManager
+        {
+            get { return sPackageManager; }
+        }
+
         public virtual Context ApplicationContext
         {
             get { return this; }

@@ -7,6 +7,8 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionMain = "android.intent.action.MAIN";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionAirplaneModeChanged = "android.intent.action.AIRPLANE_MODE";
         public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
@@ -34,6 +36,51 @@ namespace Android.Content
         public Intent SetAction(string action)
         {
             Action = action;
+            return this;
+        }
+
+        public Intent SetFlags(ActivityFlags flags)
+        {
+            Flags = flags;
+            return this;
+        }
+
+        public ActivityFlags Flags { get; private set; }
+
+        public Intent AddCategory(string category)
+        {
+            Categories.Add(category);
+            return this;
+        }
+
+        public IList<string> Categories { get; } = new List<string>();
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
+            return this;
+        }
+
+        public string Package { get; private set; }
+
+        public Intent SetClassName(string packageName, string className)
+        {
+            Package = packageName;
+            ClassName = className;
+            return this;
+        }
+
+        internal string ClassName { get; private set; }
+
+        public Intent PutExtra(string name, string value)
+        {
+            iExtras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, long value)
+        {
+            iExtras[name] = value;
             return this;
         }
 
