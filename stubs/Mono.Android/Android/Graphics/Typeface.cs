@@ -1,0 +1,30 @@
+// Stand-in for Android.Graphics.Typeface and TypefaceStyle: a font handle (no glyphs are drawn).
+using System;
+
+namespace Android.Graphics
+{
+    public enum TypefaceStyle
+    {
+        Normal = 0,
+        Bold = 1
+    }
+
+    public class Typeface : IDisposable
+    {
+        public TypefaceStyle Style { get; }
+
+        private Typeface(TypefaceStyle style)
+        {
+            Style = style;
+        }
+
+        public static Typeface Create(string familyName, TypefaceStyle style)
+        {
+            return new Typeface(style);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
