@@ -12,6 +12,11 @@ namespace Zaltelio.UI.Drawing
             get { return iDefaultFont; }
         }
 
+        public static Font CreateFont(float aSize)
+        {
+            return CreateFont(aSize, FontStyle.Regular);
+        }
+
         public static Font CreateFont(float aSize, FontStyle aStyle)
         {
             float size = aSize * iScale;
