@@ -5,7 +5,7 @@ using Zaltelio.UI.Settings;
 
 namespace Zaltelio.Locales
 {
-  public abstract class Locale
+  public abstract partial class Locale
   {
     public const double MetresPerMile = 1609.344;
     public const double MetresPerKilometre = 1000;
@@ -27,6 +27,7 @@ namespace Zaltelio.Locales
     private bool iDriveOnLeft;
     private CountryCode iCountryCodeId;
     private TimeZoneId iDefaultTimeZone;
+    private Translations iTranslations;
 
     private string iDateFormat;
 
@@ -163,6 +164,14 @@ namespace Zaltelio.Locales
       set
       {
         iDefaultTimeZone = value;
+      }
+    }
+
+    public Translations Translations
+    {
+      get
+      {
+        return iTranslations;
       }
     }
 
@@ -346,6 +355,11 @@ namespace Zaltelio.Locales
       }
     }
 
+    public void LoadTranslations(CountryCode aLanguageCode)
+    {
+      iTranslations = new Translations(aLanguageCode);
+    }
+
     public static Encoding GetEncoding(CountryCode aCountryCode)
     {
       return OpSystem.Current.GetEncoding(GetCodePage(aCountryCode));
@@ -394,6 +408,76 @@ namespace Zaltelio.Locales
       return 1252;
     }
 
+    // the voice: language and country, e.g. "en-GB"
+    public static string GetTTSVoice(CountryCode aCountryCode)
+    {
+      switch (aCountryCode)
+      {
+        case CountryCode.USA: return "en-US";
+        case CountryCode.Canada: return "en-CA";
+        case CountryCode.Russia: return "ru-RU";
+        case CountryCode.Egypt: return "ar-EG";
+        case CountryCode.SouthAfrica: return "en-ZA";
+        case CountryCode.Netherlands: return "nl-NL";
+        case CountryCode.Belgium: return "nl-BE";
+        case CountryCode.France: return "fr-FR";
+        case CountryCode.Spain: return "es-ES";
+        case CountryCode.Hungary: return "hu-HU";
+        case CountryCode.Denmark: return "da-DK";
+        case CountryCode.Norway: return "nb-NO";
+        case CountryCode.Poland: return "pl-PL";
+        case CountryCode.Germany: return "de-DE";
+        case CountryCode.Peru: return "es-PE";
+        case CountryCode.Argentina: return "es-AR";
+        case CountryCode.Bolivia: return "es-BO";
+        case CountryCode.Brazil: return "pt-BR";
+        case CountryCode.Chile: return "es-CL";
+        case CountryCode.Colombia: return "es-CO";
+        case CountryCode.CostaRica: return "es-CR";
+        case CountryCode.Ecuador: return "es-EC";
+        case CountryCode.Honduras: return "es-HN";
+        case CountryCode.Mexico: return "es-MX";
+        case CountryCode.Panama: return "es-PA";
+        case CountryCode.Venezuela: return "es-VE";
+        case CountryCode.Uruguay: return "es-UY";
+        case CountryCode.Australia: return "en-AU";
+        case CountryCode.Singapore: return "en-SG";
+        case CountryCode.Pakistan: return "ur-PK";
+        case CountryCode.Morocco: return "ar-MA";
+        case CountryCode.Mauritius: return "en-MU";
+        case CountryCode.Liberia: return "en-LR";
+        case CountryCode.Nigeria: return "en-NG";
+        case CountryCode.Kenya: return "en-KE";
+        case CountryCode.Portugal: return "pt-PT";
+        case CountryCode.Luxembourg: return "fr-LU";
+        case CountryCode.Ireland: return "en-IE";
+        case CountryCode.Albania: return "sq-AL";
+        case CountryCode.Finland: return "fi-FI";
+        case CountryCode.CzechRepublic: return "cs-CZ";
+        case CountryCode.Bulgaria: return "bg-BG";
+        case CountryCode.Lithuania: return "lt-LT";
+        case CountryCode.Ukraine: return "uk-UA";
+        case CountryCode.Serbia: return "sr-RS";
+        case CountryCode.Yugoslavia: return "sr-RS";
+        case CountryCode.Montenegro: return "sr-ME";
+        case CountryCode.Kosovo: return "sq-XK";
+        case CountryCode.Croatia: return "hr-HR";
+        case CountryCode.Haiti: return "fr-HT";
+        case CountryCode.Lebanon: return "ar-LB";
+        case CountryCode.Iraq: return "ar-IQ";
+        case CountryCode.UAE: return "ar-AE";
+        case CountryCode.Qatar: return "ar-QA";
+        case CountryCode.Bermuda: return "en-BM";
+        default: return "en-GB";
+      }
+    }
+
+    // the language of the voice, e.g. "en"
+    public static string GetTTSLanguage(CountryCode aCountryCode)
+    {
+      return GetTTSVoice(aCountryCode).Split('-')[0];
+    }
+
     public string ToMoneyString(string value)
     {
       var decValue = InsertDecimalPoint(value, MoneyDecimalPlaceCount, false);
@@ -438,6 +522,21 @@ namespace Zaltelio.Locales
       var tenths = (int)Math.Floor(aCentimetres / centimetresPerTenth);
 
       return InsertDecimalPoint(tenths.ToString(), 1, false);
+    }
+
+    public string ToYesNo(bool aValue)
+    {
+      return iTranslations[aValue ? "Yes" : "No"];
+    }
+
+    public string ToTimeString(int aSeconds)
+    {
+      if (aSeconds >= 3600)
+      {
+        return string.Format("{0}:{1:00}:{2:00}", aSeconds / 3600, aSeconds / 60 % 60, aSeconds % 60);
+      }
+
+      return string.Format("{0}:{1:00}", aSeconds / 60, aSeconds % 60);
     }
 
     public string ToDateString(DateTime aDate)
