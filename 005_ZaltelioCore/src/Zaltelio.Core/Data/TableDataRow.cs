@@ -24,5 +24,13 @@ namespace Zaltelio.Data
     }
 
     #endregion // Public Properties
+
+    /// <summary>
+    /// The column values a list view shows for this row; null when the row has none.
+    /// </summary>
+    public virtual TableDataRowColumnCollection GetTableData()
+    {
+      return null;
+    }
   }
 }

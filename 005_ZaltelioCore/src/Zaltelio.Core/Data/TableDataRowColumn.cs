@@ -8,7 +8,15 @@ namespace Zaltelio.Data
         public enum TableDataType
         {
             Text = 0,
-            Image = 1
+            Image = 1,
+
+            // Other names callers use for the same two kinds
+            String = Text,
+            AlphaNumeric = Text,
+            CommonString = Text,
+            Message = Text,
+            TEXT = Text,
+            IMAGE = Image
         }
 
         // Members

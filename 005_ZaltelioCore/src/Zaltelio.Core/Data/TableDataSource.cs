@@ -7,6 +7,7 @@ namespace Zaltelio.Data
   {
     private List<IDataSourceDisplay> iInterfaces;
     protected List<TableDataRow> iData;
+    protected bool iSortAscending = true;
 
     public TableDataSource()
     {
@@ -71,6 +72,11 @@ namespace Zaltelio.Data
       return false;
     }
 
+    public bool Remove (TableDataRow aRow)
+    {
+      return iData.Remove (aRow);
+    }
+
     public virtual void Truncate (int aMaxCount)
     {
       for (int i = iData.Count - 1; i >= aMaxCount; i--)
@@ -129,6 +135,48 @@ namespace Zaltelio.Data
     public void Sort()
     {
       iData.Sort();
+    }
+
+    public virtual void SortDataSource()
+    {
+      Sort();
+
+      if (!iSortAscending)
+      {
+        iData.Reverse();
+      }
+
+      Update();
+    }
+
+    public TableDataRow MoveSelectedTop()
+    {
+      return MoveSelectedAndShow (SelectedItemPos, 0);
+    }
+
+    public TableDataRow MoveSelectedUp()
+    {
+      int lPos = SelectedItemPos;
+      return MoveSelectedAndShow (lPos, lPos - 1);
+    }
+
+    public TableDataRow MoveSelectedDown()
+    {
+      int lPos = SelectedItemPos;
+      return MoveSelectedAndShow (lPos, lPos + 1);
+    }
+
+    public TableDataRow MoveSelectedBottom()
+    {
+      return MoveSelectedAndShow (SelectedItemPos, Count - 1);
+    }
+
+    public void CheckScrollOffsets()
+    {
+      foreach (IDataSourceDisplay display in iInterfaces)
+      {
+        display.CheckScrollOffset();
+      }
     }
 
     public void DeselectAll()
@@ -230,6 +278,23 @@ namespace Zaltelio.Data
       }
 
       return null;
+    }
+
+    private TableDataRow MoveSelectedAndShow (int currentSelected, int newSelected)
+    {
+      TableDataRow lRow = MoveSelected (currentSelected, newSelected);
+      int lPos = SelectedItemPos;
+
+      // Scroll each display to the selected row; one that did not scroll is repainted
+      foreach (IDataSourceDisplay display in iInterfaces)
+      {
+        if (!display.ScrollToItem (lPos))
+        {
+          display.UpdateDisplay (-1, null);
+        }
+      }
+
+      return lRow;
     }
 
     #endregion // Private Methods
