@@ -258,6 +258,11 @@ namespace Zaltelio.UI.Drawing
                         OpSystem.Current.DrawStringToFit(graphics, font, textColour, text, textRect, (OpSystem.Alignment)textAlign, singleLine);
                         break;
                     }
+                case Wrapping.WordWrap:
+                    {
+                        OpSystem.Current.DrawString(graphics, font, textColour, text, textRect, (OpSystem.Alignment)textAlign, false);
+                        break;
+                    }
             }
         }
 
@@ -338,14 +343,32 @@ namespace Zaltelio.UI.Drawing
         public enum FillDirection
         {
             LeftToRight,
-            TopToBottom
+            TopToBottom,
+            Diagonal,
+            Vertical = TopToBottom
         }
 
         public enum Wrapping
         {
             NoWrap,
             AutoEllipsis,
-            Shrink
+            Shrink,
+            WordWrap,
+            None = NoWrap,
+            EndEllipsis = AutoEllipsis,
+            EllipsisWord = AutoEllipsis,
+            EllipsisPath = AutoEllipsis,
+            WrapEllipsis = AutoEllipsis,
+            Word = WordWrap,
+            ByWord = WordWrap,
+            WrapWords = WordWrap,
+            WrapName = WordWrap,
+            Normal = WordWrap,
+            Standard = WordWrap,
+            Enabled = WordWrap,
+            ExpandHeight = WordWrap,
+            AllowMidWordWrap = WordWrap,
+            DotTerminatedWordWrap = WordWrap
         }
 
         public enum Alignment
@@ -358,7 +381,14 @@ namespace Zaltelio.UI.Drawing
             Right,
             BottomLeft,
             Bottom,
-            BottomRight
+            BottomRight,
+            Center = Centre,
+            MiddleCentre = Centre,
+            MiddleCenter = Centre,
+            MiddleLeft = Left,
+            CentreLeft = Left,
+            NearCentre = Left,
+            MiddleRight = Right
         }
         #endregion
     }

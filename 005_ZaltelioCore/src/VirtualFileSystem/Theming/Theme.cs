@@ -159,7 +159,7 @@ namespace Zaltelio.UI.Theming
         private void LoadTheme(string themeName)
         {
             string themesDirectory = FileSystem.Current.ThemesDirectory;
-            string themeFile = string.Format("{0}\\{1}.txt", themesDirectory, themeName);
+            string themeFile = System.IO.Path.Combine(themesDirectory, themeName + ".txt");
 
             // Load the file for parsing
             using(System.IO.StreamReader sr = OpSystem.Current.GetStreamReader(themeFile))

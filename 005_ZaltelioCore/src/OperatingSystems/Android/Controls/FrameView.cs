@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Android.Graphics;
-using Android.Widget;
 using System.Drawing;
 using Android.Util;
 using Android.Content;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -56,6 +57,15 @@ namespace Zaltelio.OperatingSystems
         public abstract Stream GetIOStream(string aPath);
         public abstract void Unzip(Stream aStream, string aDirectory);
         public abstract string GetClipboardText();
+
+        // Bitmaps and drawing (UI)
+        public abstract Bitmap LoadBitmap(string aFileName);
+        public abstract bool GradientFill(Graphics aGraphics, Rectangle aRect, Color aStart, Color aEnd, FillDirection aDirection);
+        public abstract void DrawRoundedRectangle(Graphics aGraphics, Rectangle aRect, int aArcSize, int aFrameThickness, Color aFrameColour, bool aFill, Color aFillColour);
+        public abstract void DrawString(Graphics aGraphics, Font aFont, Color aColour, string aText, RectangleF aRect, Alignment aAlignment, bool aSingleLine);
+        public abstract void DrawEndEllipsisString(Graphics aGraphics, Font aFont, Color aColour, string aText, RectangleF aRect, Alignment aAlignment, bool aSingleLine);
+        public abstract void DrawStringToFit(Graphics aGraphics, Font aFont, Color aColour, string aText, RectangleF aRect, Alignment aAlignment, bool aSingleLine);
+        public abstract Size MeasureString(Graphics aGraphics, Font aFont, string aText, int aLineWidth, bool aSingleLine);
 
         // Ports
         public abstract string[] GetSerialPortNames();
