@@ -1,6 +1,7 @@
 using System.IO;
 using System.Threading;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Zaltelio.Debug;
 using Zaltelio.OperatingSystems;
@@ -76,6 +77,22 @@ namespace Zaltelio.Tests
             string lText = File.ReadAllText(Path.Combine(FileSystem.Current.LogsDirectory, "CoreOsTests.log"));
             Assert.Contains("Software version 2.3.12", lText);
             Assert.Contains(" - value 42", lText);
+        }
+
+        [Fact]
+        public void BatteryBroadcastGivesLevelAndPower()
+        {
+            IntentFilter lFilter = new IntentFilter();
+            lFilter.AddAction(Intent.ActionBatteryChanged);
+            AndroidAppContext.MainActivity.RegisterReceiver(AndroidAppContext.BroadcastReceiver, lFilter);
+            Assert.True(AndroidAppContext.BroadcastReceiver.OnExternalPower);
+
+            AndroidAppContext.MainActivity.SendBroadcast(new Intent(Intent.ActionBatteryChanged)
+                .PutExtra(BatteryManager.ExtraLevel, 30).PutExtra(BatteryManager.ExtraScale, 50));
+            AndroidAppContext.MainActivity.UnregisterReceiver(AndroidAppContext.BroadcastReceiver);
+
+            Assert.Equal(60, AndroidAppContext.BroadcastReceiver.BatteryLevel);
+            Assert.False(AndroidAppContext.BroadcastReceiver.OnExternalPower);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Views;
 
 namespace Zaltelio.OperatingSystems
 {
@@ -13,6 +14,7 @@ namespace Zaltelio.OperatingSystems
     public static class AndroidAppContext
     {
         private static ContextWrapper iWrapper;
+        private static View iContentView;
 
         public static Activity MainActivity { get; set; }
 
@@ -47,6 +49,34 @@ namespace Zaltelio.OperatingSystems
         public static void RunOnUiThread(Action aAction)
         {
             MainActivity.RunOnUiThread(aAction);
+        }
+
+        /// <summary>
+        /// Shows the view in the main activity (from any thread); it is kept for a recreated activity.
+        /// </summary>
+        public static void SetContentView(View aView)
+        {
+            iContentView = aView;
+            RunOnUiThread(() => MainActivity.SetContentView(aView));
+        }
+
+        /// <summary>
+        /// Shows the kept view in a recreated main activity.
+        /// </summary>
+        public static void RestoreContentView()
+        {
+            if (iContentView != null)
+            {
+                MainActivity.SetContentView(iContentView);
+            }
+        }
+
+        /// <summary>
+        /// Takes the kept view out of the main activity that is being destroyed.
+        /// </summary>
+        public static void DetachContentView()
+        {
+            MainActivity.SetContentView(null);
         }
 
         public class AppBroadcastReceiver : Android.Content.BroadcastReceiver

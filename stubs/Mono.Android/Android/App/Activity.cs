@@ -3,6 +3,7 @@ using System;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Views;
 
 namespace Android.App
 {
@@ -11,6 +12,21 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
 
         public ScreenOrientation RequestedOrientation { get; set; }
+
+        public Window Window { get; } = new Window();
+
+        // The view the activity shows, for the host to lay out and draw (null: none).
+        public View ContentView { get; private set; }
+
+        public void SetContentView(View view)
+        {
+            ContentView = view;
+        }
+
+        public virtual bool OnKeyLongPress(Keycode keyCode, KeyEvent e)
+        {
+            return false;
+        }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
