@@ -48,10 +48,29 @@ namespace Android.Content
             return Folder(type == null ? Path.Combine("external", "files") : Path.Combine("external", "files", type));
         }
 
+        // The stand-in manager marked [SystemService(name)], or null when the stand-in has none.
         public virtual Java.Lang.Object GetSystemService(string name)
         {
-            return null;
+            lock (sServices)
+            {
+                Java.Lang.Object service;
+                if (!sServices.TryGetValue(name, out service))
+                {
+                    foreach (Type type in typeof(Context).Assembly.GetTypes())
+                    {
+                        SystemServiceAttribute attribute = (SystemServiceAttribute)Attribute.GetCustomAttribute(type, typeof(SystemServiceAttribute));
+                        if (attribute != null && attribute.Name == name)
+                        {
+                            service = (Java.Lang.Object)Activator.CreateInstance(type, true);
+                        }
+                    }
+                    sServices[name] = service;
+                }
+                return service;
+            }
         }
+
+        private static readonly Dictionary<string, Java.Lang.Object> sServices = new Dictionary<string, Java.Lang.Object>();
 
         // Every permission the app asks for is granted.
         public virtual Permission CheckSelfPermission(string permission)
