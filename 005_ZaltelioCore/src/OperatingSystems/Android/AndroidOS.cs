@@ -464,6 +464,20 @@ namespace Zaltelio.OperatingSystems
         {
         }
 
+        // Android has no window messages: the handler gets none.
+        public override AddressLookup.WinMessageHandler CreateMessageHandler()
+        {
+            return new NoMessageHandler();
+        }
+
+        private class NoMessageHandler : AddressLookup.WinMessageHandler
+        {
+            public override IntPtr GetHandle()
+            {
+                return IntPtr.Zero;
+            }
+        }
+
         public override void ShowWaitCursor(bool aShow)
         {
         }

@@ -117,6 +117,7 @@ namespace Zaltelio.OperatingSystems
         public abstract int InitialiseEcr(string aPort, string aConnection);
         public abstract void RemoveEcr();
         public abstract void SendMessage(IntPtr aWindow, int aMessage, int aWParam, int aLParam);
+        public abstract AddressLookup.WinMessageHandler CreateMessageHandler();
         public abstract void ShowWaitCursor(bool aShow);
         public abstract string GetProgramFilesPath();
         public abstract void BringTomTomToFront();
