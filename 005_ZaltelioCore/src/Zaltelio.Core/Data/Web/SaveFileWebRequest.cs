@@ -11,7 +11,7 @@ namespace Zaltelio.Data.Web
         private string iPath;
         private VerifiedFileStream iPartialFileStream;
 
-        public SaveFileWebRequest(ResponseDelegate aReponseHandler, string aUrl, string aTargetPath, bool aForeground)
+        public SaveFileWebRequest(ResponseDelegate aReponseHandler, string aUrl, string aTargetPath, bool aForeground = false)
             : base(aReponseHandler, aForeground)
         {
             iUrl = aUrl;
