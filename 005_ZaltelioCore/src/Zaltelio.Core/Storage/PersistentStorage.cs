@@ -5,9 +5,9 @@ using Zaltelio.OperatingSystems;
 namespace Zaltelio.Storage
 {
     /// <summary>
-    /// The program's own data files, kept in the storage folder (in the app's own files). Files written for an update go to the
-    /// update folder instead; once the update is marked complete they are moved into the storage folder
-    /// at the next start (ApplyUpdateIfComplete).
+    /// The program's own data files, kept in the storage folder of the app's own files. The files of a
+    /// remote update go to the update folder instead (the update starts when one of them is opened);
+    /// once the update is marked complete they are moved into the storage folder at the next start.
     /// </summary>
     public static class PersistentStorage
     {
@@ -92,7 +92,7 @@ namespace Zaltelio.Storage
         }
 
         /// <summary>
-        /// Drops the records of each data set that its reader no longer reads.
+        /// Drops the records of each data set read since the last Tidy that its reader no longer reads.
         /// </summary>
         public static void Tidy()
         {
@@ -101,6 +101,7 @@ namespace Zaltelio.Storage
             {
                 limits = new KeyValuePair<string, int>[iDataSetLimits.Count];
                 ((ICollection<KeyValuePair<string, int>>)iDataSetLimits).CopyTo(limits, 0);
+                iDataSetLimits.Clear();
             }
 
             foreach (KeyValuePair<string, int> limit in limits)
