@@ -1,15 +1,25 @@
 using System.Text;
 using Zaltelio.Core.Protocol;
 using Zaltelio.Core.Text;
+using Zaltelio.Locales;
+using Zaltelio.OperatingSystems;
 using Xunit;
 
 namespace Zaltelio.Tests
 {
+    [Collection("Locale.Current")]
     public class CoreTextTests
     {
+        public CoreTextTests()
+        {
+            TestAndroid.Start();
+            Locale.Current = Locale.FromCountryCode(CountryCode.UK);
+        }
+
         [Theory]
-        [InlineData(FormatType.Money, "0756", "7.56")]
-        [InlineData(FormatType.Currency, "5", "0.05")]
+        [InlineData(FormatType.Money, "0756", "£7.56")]
+        [InlineData(FormatType.Currency, "5", "£0.05")]
+        [InlineData(FormatType.Mileage, "123", "12.3")]
         [InlineData(FormatType.IntegerWithComma, "001234567", "1,234,567")]
         [InlineData(FormatType.Integer, "0042", "42")]
         [InlineData(FormatType.MonthYear, "0427", "04/27")]
@@ -29,7 +39,9 @@ namespace Zaltelio.Tests
 
             lFormat = NumericFormatting.Create(FormatType.MoneyValue);
             lFormat.MaximumValue = 500;
+            lFormat.MoneyDecimalShift = 1;
             Assert.False(lFormat.ValidateKeyPress("50", "1"));
+            Assert.Equal("£5.0", lFormat.Format("50", false));
         }
 
         [Fact]

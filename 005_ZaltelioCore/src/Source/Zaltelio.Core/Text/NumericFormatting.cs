@@ -1,15 +1,14 @@
 using System.Text;
+using Zaltelio.Locales;
 
 namespace Zaltelio.Core.Text
 {
     /// <summary>
     /// How a value typed on the numeric keypad is checked and shown: the value is kept as its digits
-    /// (money in pence, mileage in tenths) and shown with its decimal point or separators.
+    /// (money in pence, mileage in tenths) and shown the current locale's way.
     /// </summary>
     public class NumericFormatting
     {
-        private const int KMoneyDecimalPlaces = 2;
-        private const string KDecimalPoint = ".";
         private const char KPasswordCharacter = '*';
 
         private FormatType iType;
@@ -76,22 +75,18 @@ namespace Zaltelio.Core.Text
                 case FormatType.Money:
                 case FormatType.Currency:
                 case FormatType.Price:
-                    return InsertDecimalPoint(aValue, KMoneyDecimalPlaces);
+                    return Locale.Current.ToMoneyString(aValue);
 
                 case FormatType.MoneyValue:
-                    if (MoneyDecimalShift >= KMoneyDecimalPlaces)
-                    {
-                        return (aValue.Length == 0) ? aValue : aValue + new string('0', MoneyDecimalShift - KMoneyDecimalPlaces);
-                    }
-                    return InsertDecimalPoint(aValue, KMoneyDecimalPlaces - MoneyDecimalShift);
+                    return Locale.Current.ToMoneyString(aValue, MoneyDecimalShift);
 
                 case FormatType.Decimal:
                 case FormatType.Numeric:
-                    return InsertDecimalPoint(aValue, DecimalPlaceCount);
+                    return (DecimalPlaceCount > 0) ? Locale.Current.InsertDecimalPoint(aValue, DecimalPlaceCount, false) : aValue;
 
                 case FormatType.Mileage:
                 case FormatType.Distance:
-                    return InsertDecimalPoint(aValue, 1);
+                    return Locale.Current.InsertDecimalPoint(aValue, 1, false);
 
                 case FormatType.IntegerWithComma:
                     return InsertThousandsSeparators(aValue);
@@ -175,17 +170,6 @@ namespace Zaltelio.Core.Text
                 default:
                     return !Password;
             }
-        }
-
-        private static string InsertDecimalPoint(string aValue, int aDecimalPlaces)
-        {
-            if (aDecimalPlaces <= 0 || aValue.Length == 0)
-            {
-                return aValue;
-            }
-
-            string lValue = aValue.PadLeft(aDecimalPlaces + 1, '0');
-            return lValue.Insert(lValue.Length - aDecimalPlaces, KDecimalPoint);
         }
 
         private static string InsertThousandsSeparators(string aValue)
