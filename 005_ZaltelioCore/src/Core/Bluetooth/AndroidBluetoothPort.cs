@@ -90,7 +90,7 @@ namespace Zaltelio.Core.Bluetooth
       return false;
     }
 
-    private void Close()
+    public override void Close()
     {
       lock (iLock)
       {

@@ -42,6 +42,10 @@ namespace Zaltelio.Core.Bluetooth
             iType = aDevice.iType;
             iPortType = aDevice.iPortType;
         }
+        public BluetoothDevice(BinaryReader aReader)
+            : this(aReader, true)
+        {
+        }
         public BluetoothDevice(BinaryReader aReader, bool aWithPortType)
         {
             iName = aReader.ReadString();

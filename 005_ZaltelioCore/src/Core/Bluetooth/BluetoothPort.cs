@@ -6,11 +6,32 @@ namespace Zaltelio.Core.Bluetooth
     {
         public enum BluetoothDeviceType
         {
+            None = 0,
             GpsReceiver = 1,
+            Gps = GpsReceiver,
             Meter = 2,
             Printer = 3,
-            BtPia = 4,
-            CardReader = 5
+            Pia = 4,
+            PiaSystem = Pia,
+            CardReader = 5,
+            PaymentPad = CardReader,
+            Headset = 6
+        }
+        /// <summary>
+        /// Translation key of a device type's name
+        /// </summary>
+        public static string GetTypeName(BluetoothDeviceType aDeviceType)
+        {
+            switch (aDeviceType)
+            {
+                case BluetoothDeviceType.GpsReceiver: return "BluetoothType.Gps";
+                case BluetoothDeviceType.Meter: return "BluetoothType.Meter";
+                case BluetoothDeviceType.Printer: return "BluetoothType.Printer";
+                case BluetoothDeviceType.Pia: return "BluetoothType.Pia";
+                case BluetoothDeviceType.CardReader: return "BluetoothType.PaymentPad";
+                case BluetoothDeviceType.Headset: return "BluetoothType.Headset";
+                default: return "BluetoothType.None";
+            }
         }
         public BluetoothPort(BluetoothPortType aPortType)
         {
@@ -33,6 +54,9 @@ namespace Zaltelio.Core.Bluetooth
         {
             aBytesWritten = 0;
             return false;
+        }
+        public virtual void Close()
+        {
         }
         public void Dispose()
         {

@@ -9,6 +9,7 @@ namespace Zaltelio.Core.Bluetooth
     public abstract class BluetoothThread : BluetoothDevice
     {
         private const int KMaxConnectionTime = 10000;
+        private const int KReadBufferLength = 256;
 
         public delegate void ConnectionCompleteDelegate(bool aSuccess, BluetoothPort.BluetoothDeviceType aType);
         public event ConnectionCompleteDelegate ConnectionComplete;
@@ -53,6 +54,27 @@ namespace Zaltelio.Core.Bluetooth
             int bytesRead;
             iBluetoothPort.Read(aBuffer, out bytesRead);
             return bytesRead;
+        }
+        protected int TransmitToPort(string aText)
+        {
+            return TransmitToPort(System.Text.Encoding.ASCII.GetBytes(aText));
+        }
+        protected string ReadFromPort()
+        {
+            byte[] buffer = new byte[KReadBufferLength];
+            int bytesRead = ReadFromPort(buffer);
+            return System.Text.Encoding.ASCII.GetString(buffer, 0, bytesRead);
+        }
+        protected void OnConnected()
+        {
+            if (iTestConnection)
+            {
+                iTestConnection = false;
+                if (ConnectionComplete != null)
+                {
+                    ConnectionComplete(true, Type);
+                }
+            }
         }
         protected bool IsStop()
         {
@@ -110,7 +132,7 @@ namespace Zaltelio.Core.Bluetooth
 
         #region Private items
         private ZaltelioThread iThread;
-        private BluetoothPort iBluetoothPort;
+        protected BluetoothPort iBluetoothPort;
         private int iConnectionTimeout;
         private int iConnectAttempts;
         private bool iStop;

@@ -9,5 +9,9 @@ namespace Zaltelio.Core.Sound
 		TextToSpeach,
 		Radio,
 		GsmVoice,
+		Gsm = GsmVoice,
+		GprsSpeaker = GsmVoice,
+		RadioSpeaker = Radio,
+		Map = Navigation,
     }
 }

@@ -16,6 +16,11 @@ namespace Zaltelio.Core.Sound
 			return Device.Current.AudioPlayer.Play(aSound, volume, aLoop);
 		}
 
+		public static bool Play(Sounds aSound, int aVolume)
+		{
+			return Play(aSound, aVolume, false);
+		}
+
 		//  Returns:    True if sound stopped, false otherwise.
 		public static bool Stop(Sounds aSound)
 		{

@@ -25,8 +25,9 @@ namespace Zaltelio.Devices
         private string iImei;
         private byte[] iDeviceGuid;
 
-		public AndroidCoreDevice()
+		public AndroidCoreDevice(bool aIsCloudApp)
 		{
+            iIsCloudApp = aIsCloudApp;
             iBluetoothHandler = new AndroidBluetoothHandler();
             iModemHandler = new AndroidModemHandler();
             iInputMonitor = new Core.Bluetooth.Pia.BtPiaInputMonitor();
@@ -106,6 +107,57 @@ namespace Zaltelio.Devices
 				AndroidAppContext.Wrapper.StartActivity(i);
 			}
 		}
+
+        public override bool GprsCapable
+        {
+            get { return true; }
+        }
+
+        public override GprsType GprsCreationType
+        {
+            get { return GprsType.Android; }
+        }
+
+        public override bool SupportsSoftwareUpdate
+        {
+            get { return true; }
+        }
+
+        public override ProgramMethod ProgrammerType
+        {
+            get { return ProgramMethod.TCP; }
+        }
+
+        /// <summary>
+        /// Gets the modem's IMEI, waiting up to KImeiTimeout for the modem to report it
+        /// </summary>
+        public string GetModemImei()
+        {
+            int start = System.Environment.TickCount;
+
+            while (true)
+            {
+                lock (iImeiLock)
+                {
+                    if (!String.IsNullOrEmpty(iImei))
+                        return iImei;
+                }
+
+                SubscriberIdentity identity;
+                iModemHandler.GetSubscriberIdentity(out identity);
+
+                if (!String.IsNullOrEmpty(identity.Imei) || System.Environment.TickCount - start > KImeiTimeout)
+                {
+                    lock (iImeiLock)
+                    {
+                        iImei = identity.Imei;
+                        return iImei;
+                    }
+                }
+
+                System.Threading.Thread.Sleep(500);
+            }
+        }
 
         public override string GetHardwareId()
         {

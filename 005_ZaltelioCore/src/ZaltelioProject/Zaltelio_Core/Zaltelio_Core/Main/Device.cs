@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using Zaltelio.Core.Data;
-using Zaltelio.Core.Networking;
+using Zaltelio.Core.Ports;
 using Zaltelio.Core.Protocol;
+using Zaltelio.Debug;
+using Zaltelio.Devices.Audio;
+using Zaltelio.Devices.Backlight;
 using Zaltelio.Devices.Bluetooth;
+using Zaltelio.Devices.LEDs;
 using Zaltelio.Devices.Modem;
 using Zaltelio.Devices.Power;
 using Zaltelio.Devices.Pulse;
-using Zaltelio.Core.Messages;
+using Zaltelio.Devices.Swipe;
+using Zaltelio.OperatingSystems;
 
 namespace Zaltelio.Devices
 {
@@ -36,6 +42,27 @@ namespace Zaltelio.Devices
 			Both		= 2
         }
 
+        /// <summary>
+        /// How the GPRS data link is made
+        /// </summary>
+        public enum GprsType
+        {
+            Dummy,
+            Android
+        }
+
+        /// <summary>
+        /// How the terminal is programmed from a PC
+        /// </summary>
+        public enum ProgramMethod
+        {
+            Serial,
+            TCP,
+            USB,
+            File,
+            WindowsMobileTCP
+        }
+
         public static Device Current;
 
         protected const ulong UndefinedUniqueId = 0;
@@ -47,6 +74,21 @@ namespace Zaltelio.Devices
         protected HardwareInputMonitor iInputMonitor = new HardwareInputMonitor();
 		protected PowerHandler iPowerHandler = new PowerHandler();
         protected PulseHandler iPulseHandler = new PulseHandler();
+        protected LEDHandler iLEDHandler = new NoLEDHandler();
+        protected BacklightHandler iBacklightHandler = new NoBacklightHandler();
+        protected AudioPlayer iAudioPlayer = new AudioPlayer();
+        protected AudioRouting iAudioRouting = new AudioRouting();
+        protected SwipeHandler iSwipeHandler = new NoSwipeHandler();
+        protected OneWire iOneWire;
+        protected ScreenLogistics iScreenLogistics;
+        protected bool iIsCloudApp;
+
+        private const int KMonitorInterval = 1000;
+
+        private MySerialPort iRadioSerialPort;
+        private ZaltelioTimer iMonitorTimer;
+        private int iStartTime = Environment.TickCount;
+        private bool iGpsFixReceived;
 
 		protected string iGpsComPort = String.Empty;
 		protected int iGpsBaudRate;
@@ -431,6 +473,265 @@ namespace Zaltelio.Devices
             string aFingerprint2,
             byte[] aGuid)
         {
+        }
+
+        /// <summary>
+        /// Gets the layout sizes of the screen
+        /// </summary>
+        public ScreenLogistics ScreenLogistics
+        {
+            get { return iScreenLogistics; }
+        }
+
+        public LEDHandler LED
+        {
+            get { return iLEDHandler; }
+        }
+
+        public BacklightHandler Backlight
+        {
+            get { return iBacklightHandler; }
+        }
+
+        public AudioPlayer AudioPlayer
+        {
+            get { return iAudioPlayer; }
+        }
+
+        public AudioRouting AudioRouting
+        {
+            get { return iAudioRouting; }
+        }
+
+        public SwipeHandler Swipe
+        {
+            get { return iSwipeHandler; }
+        }
+
+        /// <summary>
+        /// Gets the cradle's one-wire interface, null if there is none
+        /// </summary>
+        public OneWire OneWireInterface
+        {
+            get { return iOneWire; }
+        }
+
+        /// <summary>
+        /// Gets or sets the serial port the radio modem is open on
+        /// </summary>
+        public MySerialPort RadioSerialPort
+        {
+            get { return iRadioSerialPort; }
+            set { iRadioSerialPort = value; }
+        }
+
+        /// <summary>
+        /// Whether this is the cloud driver app (activated from the cloud)
+        /// </summary>
+        public bool IsCloudApp
+        {
+            get { return iIsCloudApp; }
+        }
+
+        public virtual bool IsDriverCompanion
+        {
+            get { return false; }
+        }
+
+        public virtual bool ExternalModemAvailable
+        {
+            get { return false; }
+        }
+
+        public virtual bool GprsCapable
+        {
+            get { return false; }
+        }
+
+        public virtual GprsType GprsCreationType
+        {
+            get { return GprsType.Dummy; }
+        }
+
+        public virtual bool SupportsSoftwareUpdate
+        {
+            get { return false; }
+        }
+
+        public virtual ProgramMethod ProgrammerType
+        {
+            get { return ProgramMethod.Serial; }
+        }
+
+        public virtual string ProgrammingPort
+        {
+            get { return "COM1"; }
+        }
+
+        public virtual int ProgrammingBaudRate
+        {
+            get { return 115200; }
+        }
+
+        public virtual string CradleRadioModemComPort
+        {
+            get { return string.Empty; }
+        }
+
+        public int FontSizeAdjustment
+        {
+            get { return iScreenLogistics.GetFontAdjustment(); }
+        }
+
+        public int MinimumFontSize
+        {
+            get { return iScreenLogistics.GetMinimumFontSize(); }
+        }
+
+        public int MaximumFontSize
+        {
+            get { return iScreenLogistics.GetMaximumFontSize(); }
+        }
+
+        public Size GeneralGraphicButtonSize
+        {
+            get { return iScreenLogistics.GetGeneralGraphicButtonSize(); }
+        }
+
+        public ImageSize DisplayImageSize
+        {
+            get { return iScreenLogistics.GetDisplayImageSize(); }
+        }
+
+        /// <summary>
+        /// Lowest volume (percent) a sound plays at
+        /// </summary>
+        public virtual int MinimumVolume
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// Audio channels set to maximum volume
+        /// </summary>
+        public virtual uint VolumeMask
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// Seconds without GPS before the driver is warned, 0 = never
+        /// </summary>
+        public virtual int NoGpsWarningTime
+        {
+            get { return 0; }
+        }
+
+        public ModemHandler GetModem(int aSimIndex)
+        {
+            return iModemHandler;
+        }
+
+        public ModemHandler GetModem(ModemHandler.ModemType aType)
+        {
+            return iModemHandler;
+        }
+
+        /// <summary>
+        /// Sets the logger of the internal and/or external modem
+        /// </summary>
+        public void SetModemLogger(bool aInternal, bool aExternal, DebugLogger aLogger)
+        {
+            if (aInternal)
+            {
+                iModemHandler.Logger = aLogger;
+            }
+        }
+
+        public virtual void InitModem()
+        {
+        }
+
+        /// <summary>
+        /// Sets the radio modem's download mode
+        /// </summary>
+        public virtual void SetDownloadMode(int aMode)
+        {
+        }
+
+        /// <summary>
+        /// Returns true while no GPS fix has been reported and less than aTimeout seconds have passed since start
+        /// </summary>
+        public bool WaitingForGpsFix(int aTimeout)
+        {
+            return !iGpsFixReceived && Environment.TickCount - iStartTime < aTimeout * 1000;
+        }
+
+        public void OnGpsFix()
+        {
+            iGpsFixReceived = true;
+        }
+
+        /// <summary>
+        /// Starts monitoring the light sensor and the audio player every second
+        /// </summary>
+        public void StartMonitoring()
+        {
+            if (iMonitorTimer == null)
+            {
+                iMonitorTimer = OpSystem.Current.CreateUiTimer(MonitorTimer_Tick, KMonitorInterval);
+            }
+
+            iMonitorTimer.Enabled = true;
+        }
+
+        public void StopMonitoring()
+        {
+            if (iMonitorTimer != null)
+            {
+                iMonitorTimer.Enabled = false;
+            }
+        }
+
+        /// <summary>
+        /// Sets up the screen's layout for portrait or landscape
+        /// </summary>
+        public virtual void FixScreenOrientation(bool aPortrait)
+        {
+        }
+
+        public virtual bool UsingBattery()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Gets a version string of the given category (see VersionScreen), empty if unknown
+        /// </summary>
+        public virtual string GetVersionString(string aCategory)
+        {
+            switch (aCategory)
+            {
+                case "SoftwareVersion":
+                    return iSoftwareVersion;
+                case "UniqueId":
+                    return GetSecurityUniqueIdString();
+                default:
+                    return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Installs a downloaded software package
+        /// </summary>
+        public virtual void InstallSoftwarePackage(string aPackagePath)
+        {
+        }
+
+        private void MonitorTimer_Tick(object sender, EventArgs e)
+        {
+            iBacklightHandler.MonitorLightSensor();
+            iAudioPlayer.Monitor();
         }
 
         /// <summary>

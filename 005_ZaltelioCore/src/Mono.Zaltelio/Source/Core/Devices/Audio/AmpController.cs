@@ -66,6 +66,10 @@ namespace Zaltelio.Devices.Audio
 
         private bool BeginTurnOn()
         {
+#if ANDROID
+            // The amplifier is the platform's own here: SoundPlayer.dll is WinCE's
+            return false;
+#else
             lock ( iLock )
             {
                 if ( KAmpCookieNone == iCookie && !iTurningOn )
@@ -75,6 +79,7 @@ namespace Zaltelio.Devices.Audio
                 }
             }
             return false;
+#endif
         }
 
         private void EndTurnOn(object aUnused)

@@ -74,6 +74,44 @@ namespace Zaltelio.Devices.Bluetooth
 			return null;
         }
 
+		public override bool Available()
+		{
+			return iAdapter != null;
+		}
+
+		public override bool SupportsHeadsets()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Reports the devices paired with this one
+		/// </summary>
+		protected override bool ScanProcedure()
+		{
+			while(!iInitialised)
+			{
+				Thread.Sleep(100);
+			}
+
+			if(iAdapter == null || !iAdapter.IsEnabled)
+			{
+				return false;
+			}
+
+			foreach(var aDevice in iAdapter.BondedDevices)
+			{
+				if(IsStopped())
+				{
+					break;
+				}
+
+				AddBluetoothDevice(aDevice.Name, aDevice.Address);
+			}
+
+			return true;
+		}
+
 		protected override bool SetBluetoothEnabled(bool aEnable)
 		{
 			if(iAdapter != null)

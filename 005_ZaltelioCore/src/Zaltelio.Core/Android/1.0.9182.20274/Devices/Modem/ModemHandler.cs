@@ -10,7 +10,31 @@ namespace Zaltelio.Devices.Modem
             Dialing,
             Active,
             Ended,
-            Failed
+            Failed,
+            CALL_STATE_CALL_INITIALISING = NoCall,
+            CALL_STATE_CALL_STARTED = Dialing,
+            CALL_STATE_CALL_ACTIVE = Active,
+            CALL_STATE_CALL_ENDED = Ended,
+            CALL_STATE_CALL_FAILED = Failed
+        }
+
+        public enum ModemType
+        {
+            Gsm
+        }
+
+        /// <summary>
+        /// Name of the network adapter the modem's data link uses
+        /// </summary>
+        public virtual string AdapterName
+        {
+            get { return string.Empty; }
+        }
+
+        protected VoiceCallState VoiceCallStatus
+        {
+            get { return iVoiceCallStatus; }
+            set { iVoiceCallStatus = value; }
         }
 
         public bool CommandsPossibleWhenConnected
@@ -68,6 +92,68 @@ namespace Zaltelio.Devices.Modem
             PowerOn();
         }
 
+        /// <summary>
+        /// Sets up the data link's access point
+        /// </summary>
+        public virtual void Setup(string aApn, string aUsername, string aPassword)
+        {}
+
+        public virtual bool Autobaud()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Selects the network operator (the platform's choice here)
+        /// </summary>
+        public virtual bool SelectOperator(string aOperator)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Sets the packet data context (the platform's own here)
+        /// </summary>
+        public virtual bool SetPdpContext(string aApn)
+        {
+            return true;
+        }
+
+        public virtual bool SetGsmFrequencyBand(int aBand)
+        {
+            return false;
+        }
+
+        public virtual bool MakeVoiceCall(string aNumber)
+        {
+            VoiceCallStatus = VoiceCallState.Failed;
+            return false;
+        }
+
+        public virtual void UpdateVoiceCallStatus()
+        {}
+
+        public virtual bool HangUpVoiceCall()
+        {
+            VoiceCallStatus = VoiceCallState.NoCall;
+            return false;
+        }
+
+        public virtual VoiceCallState GetVoiceCallStatus()
+        {
+            return VoiceCallStatus;
+        }
+
+        public virtual uint GetVoiceCallVolume()
+        {
+            return Device.Current.AudioRouting.GetVoiceCallVolume();
+        }
+
+        public virtual void SetVoiceCallVolume(uint aPercentage)
+        {
+            Device.Current.AudioRouting.SetVoiceCallVolume(aPercentage);
+        }
+
         public virtual bool CheckGsmSignalStrength(SignalInfo aInfo)
         {
             return false;
@@ -82,6 +168,7 @@ namespace Zaltelio.Devices.Modem
         protected DebugLogger iLogger;
         protected int iCurrentSimIndex;
         private bool iCommandsPossibleWhenConnected;
+        private VoiceCallState iVoiceCallStatus;
     }
 
     public class SignalInfo

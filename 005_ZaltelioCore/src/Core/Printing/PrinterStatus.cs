@@ -1,0 +1,14 @@
+namespace Zaltelio.Core.Printing
+{
+  public enum PrinterStatus
+  {
+    Unknown,
+    Ready,
+    Ok,
+    Error,
+    LowBattery,
+    NotReceiving,
+    NotResponding,
+    NotRecognised
+  }
+}
