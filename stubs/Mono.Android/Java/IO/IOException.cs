@@ -1,9 +1,9 @@
-// Stand-in for Java.IO.IOException (Mono.Android): what Java I/O (Bluetooth sockets) throws on failure.
+// Stand-in for Java.IO.IOException: an input/output failure, such as a socket that cannot connect.
 namespace Java.IO
 {
-    public class IOException : Java.Lang.Throwable
+    public class IOException : Java.Lang.Exception
     {
-        public IOException(string aMessage) : base(aMessage)
+        public IOException(string message) : base(message)
         {
         }
     }

@@ -1,18 +1,18 @@
-// Stand-in for Java.Util.UUID (Mono.Android): a service record's UUID.
+// Stand-in for Java.Util.UUID: a universally unique identifier.
 namespace Java.Util
 {
     public sealed class UUID : Java.Lang.Object
     {
-        private readonly System.Guid iValue;
+        private readonly global::System.Guid iValue;
 
-        private UUID(System.Guid aValue)
+        private UUID(global::System.Guid value)
         {
-            iValue = aValue;
+            iValue = value;
         }
 
-        public static UUID FromString(string aName)
+        public static UUID FromString(string name)
         {
-            return new UUID(System.Guid.Parse(aName));
+            return new UUID(global::System.Guid.Parse(name));
         }
 
         public override string ToString()
