@@ -1,7 +1,10 @@
 using System;
+using System.Drawing;
 using System.IO;
 
 using Zaltelio.OperatingSystems;
+
+using GpcBitmap = System.Drawing.Bitmap;
 
 
 namespace Zaltelio.Core.Printing
@@ -229,6 +232,19 @@ namespace Zaltelio.Core.Printing
       aWriter.Write ((Byte)0x1B);
       aWriter.Write ((Byte)'!');
       aWriter.Write ((Byte)0x00);
+    }
+  }
+
+  internal static class GpcBitmapPixels
+  {
+    /// <summary>
+    /// Whether a pixel prints black: opaque and darker than mid grey.
+    /// </summary>
+    public static Boolean IsPixelBlack (this GpcBitmap aBitmap, Int32 aX, Int32 aY)
+    {
+      Color lColour = aBitmap.GetPixel (aX, aY);
+
+      return lColour.A >= 128 && (lColour.R * 299 + lColour.G * 587 + lColour.B * 114) / 1000 < 128;
     }
   }
 }

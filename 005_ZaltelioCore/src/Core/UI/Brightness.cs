@@ -1,5 +1,4 @@
 using System.IO;
-using Zaltelio.Devices.Display;
 using Zaltelio.Devices;
 
 namespace Zaltelio.Core.UI.Settings

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Zaltelio.Data;
-using Zaltelio.Data.Comparer;
 
 namespace Zaltelio.Core.Sound
 {

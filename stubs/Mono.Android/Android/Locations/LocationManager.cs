@@ -3,8 +3,13 @@ using System.Collections.Generic;
 
 namespace Android.Locations
 {
+    [Android.Content.SystemService("location")]
     public class LocationManager : Java.Lang.Object
     {
+        private LocationManager()
+        {
+        }
+
         private readonly object iLock = new object();
         private readonly Dictionary<ILocationListener, List<string>> iListeners = new Dictionary<ILocationListener, List<string>>();
         private readonly List<GpsStatus.INmeaListener> iNmeaListeners = new List<GpsStatus.INmeaListener>();

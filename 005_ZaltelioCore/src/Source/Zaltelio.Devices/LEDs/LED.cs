@@ -7,6 +7,8 @@ namespace Zaltelio.Devices.LEDs
     {
         All,
         Light1,
-        Light2
+        Light2,
+        GprsLed = Light1,
+        GpsLed = Light2
     }
 }

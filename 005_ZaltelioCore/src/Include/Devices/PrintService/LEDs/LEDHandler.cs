@@ -1,6 +1,5 @@
 using System.Drawing;
 using Zaltelio.Core;
-using Zaltelio.Core.XML;
 using Zaltelio.Debug;
 
 namespace Zaltelio.Devices.LEDs

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Zaltelio.Core.Bluetooth;
 using Zaltelio.Core.Data;
-using Zaltelio.Core.Messages;
 using Zaltelio.Core.Printing;
 using Zaltelio.Core.Threading;
 
@@ -20,7 +19,11 @@ namespace Zaltelio.Devices
 			Initialising,
 			Ready,
 			RestartRequired,
-			CheckConnection
+			CheckConnection,
+			Unknown,
+			Offline,
+			ActiveTransaction = RestartRequired,
+			CommsError = CheckConnection
 		}
 
         public enum CardStatus
@@ -31,7 +34,18 @@ namespace Zaltelio.Devices
 			NotAuthorised,
 			OfflineNotAuthorised,
 			Incomplete,
+			NoTransaction,
+			Accepted = Authorised,
+			CardAccepted = Authorised,
+			Declined = NotAuthorised,
+			CardAborted = Incomplete,
+			NoConnection = ErrorNoGprs,
+			OffLineNotAuthorised = OfflineNotAuthorised,
 		}
+
+        public delegate void OnThreadEndDelegate();
+        public delegate void TransactionsSynchronisedDelegate(bool aSuccess);
+        public delegate void ReceiptAvailableDelegate(PrintJob aPrintJob);
 
         public delegate void HandlerStatusChangedDelegate(ExternalCardHandler.HandlerStatus aStatus);
         public event HandlerStatusChangedDelegate HandlerStatusChanged;
@@ -57,6 +71,7 @@ namespace Zaltelio.Devices
         protected bool iRequiresSeparatePrinter = true;
 		protected bool iSystemTimeChanged = true;
 		protected bool iShutDown;
+		protected byte[] iReceiptLogo;
 
         private ZaltelioThread iThread;
         private bool iRunning;
@@ -149,6 +164,14 @@ namespace Zaltelio.Devices
 		public virtual bool CanStart()
 		{
 			return true;
+		}
+
+		/// <summary>
+		/// Sets the printer graphics of the logo to print at the top of receipts
+		/// </summary>
+		public void SetReceiptLogo(byte[] aReceiptLogo)
+		{
+			iReceiptLogo = aReceiptLogo;
 		}
 
 		/// <summary>

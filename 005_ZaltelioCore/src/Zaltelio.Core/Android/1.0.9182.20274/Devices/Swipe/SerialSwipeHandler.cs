@@ -231,6 +231,14 @@ namespace Zaltelio.Devices.Swipe
 
 	public class SwipeHandler
 	{
+		public virtual void Start()
+		{
+		}
+
+		public virtual void Stop()
+		{
+		}
+
 		protected void Callback(string aTrack2Data, string aTrack3Data)
 		{
 			TaxiLogic aTaxiLogic = TaxiLogic.Instance;
