@@ -370,6 +370,34 @@ namespace Zaltelio.Metrology.Logic
 			}
 		}
 
+		/// <summary>
+		/// Charge the fare stage's increment cost for each increment distance used up, passing fare stages on the way.
+		/// </summary>
+		protected void ChargeDistance(ulong aDistance)
+		{
+			Distance += aDistance;
+			while (Tariff.CurrentFareStage.IncrementDist > 0 && Distance >= Tariff.CurrentFareStage.IncrementDist)
+			{
+				Distance -= Tariff.CurrentFareStage.IncrementDist;
+				MoveToNextFareStage();
+				Fare += Tariff.CurrentFareStage.IncrementCost;
+			}
+		}
+
+		/// <summary>
+		/// Count one second and charge aCost for each aIncrementTime (in tariff time units) used up.
+		/// </summary>
+		protected void ChargeTime(uint aIncrementTime, uint aCost)
+		{
+			WaitingTimeTenths += 10;
+			ulong incrementTenths = Tariff.TariffTimeToTenths(aIncrementTime);
+			if (incrementTenths > 0 && WaitingTimeTenths >= incrementTenths)
+			{
+				WaitingTimeTenths -= incrementTenths;
+				Fare += aCost;
+			}
+		}
+
 		private void Initialise()
 		{
 			// Erase the figures so we are ready
