@@ -182,7 +182,7 @@ namespace Comms
                 return;
             }
 
-            Packet packet = PacketCoder.Decode(aMsg, iRxSecurity);
+            byte[] packet = PacketCoder.Decode(aMsg, iRxSecurity);
             iRxPacketHandler.Handle(packet);
         }
 

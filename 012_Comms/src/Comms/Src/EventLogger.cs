@@ -466,52 +466,55 @@ namespace Zaltelio.Comms.EventLog
         {
             switch (aMessage.MessageId)
             {
-                case Globals.MobileToBaseMessage.JobRejectMessage:
-                case Globals.MobileToBaseMessage.CarMessage:
-                case Globals.MobileToBaseMessage.JobCancelMessage:
+                case Globals.MobileToBaseMessage.RrpResponse:
+                case Globals.MobileToBaseMessage.RrpUpdateResponse:
                     return SystemMessageCategory.RRP;
-                case Globals.MobileToBaseMessage.GeneralMessage:
+                case Globals.MobileToBaseMessage.DriverMessage:
                     return SystemMessageCategory.Message;
-                case Globals.MobileToBaseMessage.FormMessage:
-                case Globals.MobileToBaseMessage.FormUpdateMessage:
-                case Globals.MobileToBaseMessage.FormResponseMessage:
+                case Globals.MobileToBaseMessage.FormResponse_0x67:
+                case Globals.MobileToBaseMessage.FormResponse_0x68:
                     return SystemMessageCategory.Form;
-                case Globals.MobileToBaseMessage.VoiceRequestMessage:
+                case Globals.MobileToBaseMessage.AutoPlot:
                     return SystemMessageCategory.Autoplot;
-                case Globals.MobileToBaseMessage.VoiceRequestInvalidMessage:
+                case Globals.MobileToBaseMessage.AutoPlotInvalid:
                     return SystemMessageCategory.AutoplotInvalid;
-                case Globals.MobileToBaseMessage.MeterMessage:
-                case Globals.MobileToBaseMessage.LowCreditMeterMessage:
-                case Globals.MobileToBaseMessage.MeterInfoMessage:
+                case Globals.MobileToBaseMessage.Fare:
+                case Globals.MobileToBaseMessage.Meter:
+                case Globals.MobileToBaseMessage.ExternalMeter:
+                case Globals.MobileToBaseMessage.ExternalMeterDataOn:
+                case Globals.MobileToBaseMessage.MeterQueryTariff:
+                case Globals.MobileToBaseMessage.ChangeTariffAck:
+                case Globals.MobileToBaseMessage.MeterRequest:
                     return SystemMessageCategory.Meter;
-                case Globals.MobileToBaseMessage.JobOfferAcceptMessage:
-                case Globals.MobileToBaseMessage.JobActionMessage:
-                case Globals.MobileToBaseMessage.JobFeeMessage:
+                case Globals.MobileToBaseMessage.RejectJob:
+                case Globals.MobileToBaseMessage.SelectDestination:
                     return SystemMessageCategory.Job;
-                case Globals.MobileToBaseMessage.ClearToLocateMessage:
+                case Globals.MobileToBaseMessage.Gps:
                     return SystemMessageCategory.Locate;
-                case Globals.MobileToBaseMessage.EmergencyMessage:
-                    if (aMessage.Source == MessageSource.Button)
-                    {
-                        return SystemMessageCategory.Emergency;
-                    }
-                    return SystemMessageCategory.CommandOrPlot;
-                case Globals.MobileToBaseMessage.TicketMessage:
+                case Globals.MobileToBaseMessage.ActivationRequest:
                     return SystemMessageCategory.Activation;
-                case Globals.MobileToBaseMessage.OutOfServiceReasonMessage:
-                    return SystemMessageCategory.TimetableOrTariff;
-                case Globals.MobileToBaseMessage.SwipedCardMessage:
-                case Globals.MobileToBaseMessage.SwipedLoggedInCardMessage:
-                case Globals.MobileToBaseMessage.VoucherMessage:
-                case Globals.MobileToBaseMessage.SwipedRFIDMessage:
-                case Globals.MobileToBaseMessage.SwipedVoudcherDataMessage:
-                case Globals.MobileToBaseMessage.SwipedVoudcherDataAndVersionMessage:
-                case Globals.MobileToBaseMessage.SwipedVoudcherDataAndVersionMessage2:
+                case Globals.MobileToBaseMessage.ChipAndPinTransaction:
+                case Globals.MobileToBaseMessage.ChipAndPinRequest:
+                case Globals.MobileToBaseMessage.LoyaltyCard:
+                case Globals.MobileToBaseMessage.CreditCard:
                     return SystemMessageCategory.Swipe;
-                case  Globals.MobileToBaseMessage.JobBidMessage:
+                case Globals.MobileToBaseMessage.Bid:
+                case Globals.MobileToBaseMessage.BidJobListResponse:
                     return SystemMessageCategory.Bid;
-                case Globals.MobileToBaseMessage.ChannelChangeRequestMessage:
+                case Globals.MobileToBaseMessage.ChannelChange:
                     return SystemMessageCategory.ChannelChange;
+            }
+
+            // Commands (compressed or with a plot)
+            if (aMessage.MessageId == Globals.MobileToBaseMessage.CommandPlot ||
+                (aMessage.MessageId >= Globals.MobileToBaseMessage.CompressedCommandFirst &&
+                 aMessage.MessageId <= Globals.MobileToBaseMessage.CompressedCommandLast))
+            {
+                if (aMessage.Source == MessageSource.Panic)
+                {
+                    return SystemMessageCategory.Emergency;
+                }
+                return SystemMessageCategory.CommandOrPlot;
             }
             return SystemMessageCategory.Other;
         }
@@ -520,58 +523,73 @@ namespace Zaltelio.Comms.EventLog
         {
             switch ((Globals.BaseToMobileMessage)aPacket.data[0])
             {
-                case Globals.BaseToMobileMessage.JobMessage:
-                case Globals.BaseToMobileMessage.ComplexJobMessage:
-                case Globals.BaseToMobileMessage.JobOfferMessage:
+                case Globals.BaseToMobileMessage.Job:
                     return SystemMessageCategory.Job;
-                case Globals.BaseToMobileMessage.GeneralMessageMessage:
+                case Globals.BaseToMobileMessage.UrgentMessage:
+                case Globals.BaseToMobileMessage.UserMessage:
+                case Globals.BaseToMobileMessage.DriverMessageUpdate:
+                case Globals.BaseToMobileMessage.DriverMessageDelete:
                     return SystemMessageCategory.Message;
-                case Globals.BaseToMobileMessage.ClearToLocateMessage:
+                case Globals.BaseToMobileMessage.GpsRequest:
                     return SystemMessageCategory.Locate;
-                case Globals.BaseToMobileMessage.ZoneBroadcastMessage:
-                case Globals.BaseToMobileMessage.ZoneEventAcceptedMessage:
-                case Globals.BaseToMobileMessage.ZoneEventCancelledMessage:
-                case Globals.BaseToMobileMessage.ZoneEventCostMessage:
-                case Globals.BaseToMobileMessage.DriverOfferRejectMessage:
+                case Globals.BaseToMobileMessage.ZoneInfoLevel1Col1:
+                case Globals.BaseToMobileMessage.ZoneInfoLevel1Col2:
+                case Globals.BaseToMobileMessage.ZoneInfoLevel2Col1:
+                case Globals.BaseToMobileMessage.ZoneInfoLevel2Col2:
+                case Globals.BaseToMobileMessage.ZonePageUpdate:
+                case Globals.BaseToMobileMessage.ZoneUpdateLongFormat:
+                case Globals.BaseToMobileMessage.ZoneUpdateShortFormat:
+                case Globals.BaseToMobileMessage.ZoneUpdateJobTypeFormat:
+                case Globals.BaseToMobileMessage.QueuePositionUpdate:
                     return SystemMessageCategory.ZoneBroadcast;
-                case Globals.BaseToMobileMessage.PlayVoiceMessage:
+                case Globals.BaseToMobileMessage.VoiceRequest:
                     return SystemMessageCategory.Voice;
-                case Globals.BaseToMobileMessage.CarMessageMessage:
-                case Globals.BaseToMobileMessage.JobCancelMessage:
-                case Globals.BaseToMobileMessage.JobCancelJobNoMessage:
+                case Globals.BaseToMobileMessage.RrpRequest:
+                case Globals.BaseToMobileMessage.RrpRequestNoResponse:
+                case Globals.BaseToMobileMessage.RrpUpdateRequest:
                     return SystemMessageCategory.RRP;
-                case Globals.BaseToMobileMessage.FormRequestMessage:
-                case Globals.BaseToMobileMessage.FormCancelMessage:
+                case Globals.BaseToMobileMessage.FormRequest_0x67:
+                case Globals.BaseToMobileMessage.FormRequest_0x68:
                     return SystemMessageCategory.Form;
-                case Globals.BaseToMobileMessage.LocationRequestMessage:
-                case Globals.BaseToMobileMessage.CurrentLocationRequestMessage:
-                case Globals.BaseToMobileMessage.StatusRequestMessage:
-                case Globals.BaseToMobileMessage.InactiveMessage:
-                case Globals.BaseToMobileMessage.ActiveMessage:
-                case Globals.BaseToMobileMessage.SocMessage:
-                case Globals.BaseToMobileMessage.EocMessage:
-                case Globals.BaseToMobileMessage.PaymentCardResponse:
-                case Globals.BaseToMobileMessage.JobOfferComnpleteMessage:
+                case Globals.BaseToMobileMessage.LoggedOff:
+                case Globals.BaseToMobileMessage.NewStatusBusy:
+                case Globals.BaseToMobileMessage.NewStatusClear:
+                case Globals.BaseToMobileMessage.CancelUserEnquiry:
+                case Globals.BaseToMobileMessage.UserEnquiry:
+                case Globals.BaseToMobileMessage.StatusBusy:
+                case Globals.BaseToMobileMessage.StatusClear:
+                case Globals.BaseToMobileMessage.StatusBusyNoPlot:
+                case Globals.BaseToMobileMessage.StatusClearNoPlot:
+                case Globals.BaseToMobileMessage.StatusHidden:
+                case Globals.BaseToMobileMessage.ExtStatusBusy:
+                case Globals.BaseToMobileMessage.ExtStatusClear:
+                case Globals.BaseToMobileMessage.ExtStatusBusyNoPlot:
+                case Globals.BaseToMobileMessage.ExtStatusClearNoPlot:
+                case Globals.BaseToMobileMessage.Notification:
+                case Globals.BaseToMobileMessage.ShortStatus:
+                case Globals.BaseToMobileMessage.ShortStatusHighZone:
                     return SystemMessageCategory.Status;
-                case Globals.BaseToMobileMessage.EmergencyCallMessage:
+                case Globals.BaseToMobileMessage.Emergency:
                     return SystemMessageCategory.Emergency;
-                case Globals.BaseToMobileMessage.ActivationMessage:
+                case Globals.BaseToMobileMessage.ActivationResponse:
                     return SystemMessageCategory.Activation;
-                case Globals.BaseToMobileMessage.MeterMessage:
-                case Globals.BaseToMobileMessage.SecureMeterMessage:
-                case Globals.BaseToMobileMessage.MeterRequestMessage:
-                case Globals.BaseToMobileMessage.TimedOutMessage:
+                case Globals.BaseToMobileMessage.BidJobList:
+                    return SystemMessageCategory.Bid;
+                case Globals.BaseToMobileMessage.FareUpdate:
+                case Globals.BaseToMobileMessage.ChangeTariff:
+                case Globals.BaseToMobileMessage.MeterClass:
+                case Globals.BaseToMobileMessage.EnableMeter:
                     return SystemMessageCategory.Meter;
-                case Globals.BaseToMobileMessage.TimetableOrTariffMessage:
-                case Globals.BaseToMobileMessage.TimetableMessage:
-                case Globals.BaseToMobileMessage.TariffMessage:
+                case Globals.BaseToMobileMessage.MeterTimetable:
+                case Globals.BaseToMobileMessage.MeterTariff:
                     return SystemMessageCategory.TimetableOrTariff;
-                case Globals.BaseToMobileMessage.RequirePlotUpdateMessage:
-                case Globals.BaseToMobileMessage.VoucherResponse:
+                case Globals.BaseToMobileMessage.ChipAndPinResponse:
+                case Globals.BaseToMobileMessage.CC_CreditCardMessage:
+                case Globals.BaseToMobileMessage.CD_CreditCardMessage:
                     return SystemMessageCategory.Swipe;
-                case Globals.BaseToMobileMessage.StartupMessage:
+                case Globals.BaseToMobileMessage.StartUpInfo:
                     return SystemMessageCategory.Startup;
-                case Globals.BaseToMobileMessage.ChunkMessage:
+                case Globals.BaseToMobileMessage.MultiPacketMessage:
                     return SystemMessageCategory.MultiPacket;
             }
             return SystemMessageCategory.Other;

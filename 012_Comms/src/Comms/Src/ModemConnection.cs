@@ -1,6 +1,3 @@
-using Android.Content;
-using Android.Content.Res;
-using Android.Graphics;
 using Zaltelio.Core.Threading;
 using Zaltelio.Debug;
 using Zaltelio.Devices;

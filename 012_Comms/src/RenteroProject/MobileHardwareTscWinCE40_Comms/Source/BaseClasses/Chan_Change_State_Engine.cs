@@ -5,6 +5,7 @@ namespace Comms
         WaitForPttOff						= 0,
         DelayBeforeChannelSelect			= 1,
         DelayAfterChannelSelect				= 2,
-        ChannelReady						= 3
+        ChannelReady						= 3,
+        DelayBeforeRxData					= 4
     };
 }
