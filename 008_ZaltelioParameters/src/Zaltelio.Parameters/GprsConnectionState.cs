@@ -14,5 +14,15 @@ namespace Zaltelio.Parameters
     RequestingAddress,            // IP address request has been sent, waiting for a response.
     NoSimDetected,                // There's a problem gaining access to the modem's SIM.
     Disconnecting,                // Disconnecting from GPRS process
+    Connected,                    // The modem connection is up.
+    NACK_0 = Connected,           // Connected, no ping ack yet: data may be sent.
+    ACK_1,                        // Connected and the base answers pings.
+    SwitchingToSim,               // Selecting (or rebooting on) a SIM card.
+    WaitingModem,                 // Waiting for the modem to respond.
+    WaitingNetwork,               // Waiting for network registration.
+    Running,                      // Connection initiated, waiting for it to come up.
+    NoResponse,                   // No response from the modem on any SIM.
+    NetworkDenied,                // Connection failed with no carrier.
+    Disconnected,                 // Connection closed for a voice call or stop.
   }
 }

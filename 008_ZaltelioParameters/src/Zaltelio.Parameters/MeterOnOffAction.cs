@@ -6,6 +6,7 @@ namespace Zaltelio.Parameters
   public enum MeterOnOffActionType : byte
   {
     None           = 0,
+    NoType         = None,
     SendWithGps    = 1,
     SendOff        = 2,
     SendOn         = 4,

@@ -67,7 +67,16 @@ namespace Zaltelio.Parameters
 			Emergency = 2,
 			Voice = 4,
 			EmergencyVoice = (Emergency | Voice),
-			VoiceSpeakerOn = (Voice | SpeakerOn)
+			VoiceSpeakerOn = (Voice | SpeakerOn),
+			SetVoiceTransmit = Voice,
+			ModeVoice = Voice,
+			Volume1 = Voice,
+			NoDelay = 0x10,
+			NoNetworkUpdate = 0x20,
+			VoiceStopData = 0x40,
+			DataStopVoice = 0x80,
+			DataStartVoice = 0x100,
+			DataStartPriority = 0x200
 		}
 
 		public enum CommsChannelType : int
@@ -89,7 +98,9 @@ namespace Zaltelio.Parameters
 		{
 			ConstantPing,
 			ResetPingAfterAck,
-			ResetPingAfterMsg
+			ResetPingAfterMsg,
+			TransmitPingAsFirstPacket = ResetPingAfterAck,
+			TransmitPingAsLastPacket = ResetPingAfterMsg
 		}
 
 		public enum RadioProtocolType : int
@@ -99,7 +110,10 @@ namespace Zaltelio.Parameters
 			Serial = 2,
 			DirectCableConnection = 98,
 			NoDataRadio = 99,
-			Disabled = 100
+			Disabled = 100,
+			Cradle = CradleModem,
+			DirectCable = DirectCableConnection,
+			NotAvailable = NoDataRadio
 		}
 
 		public enum RadioStatus : int
