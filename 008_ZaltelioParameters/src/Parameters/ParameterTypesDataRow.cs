@@ -103,8 +103,8 @@ namespace Zaltelio.Parameters
 
         public AckRetryParameters() : base("ParametersType.AckRetry")
         {
-            iRadioAckResponseTimeout    = new UInt16Parameter(ParameterIds.RadioAckResponseTimeout,        "Parameter.AckRetry.RadioAckTimeout", 3000);
-            iGprsAckResponseTimeout     = new UInt16Parameter(ParameterIds.GprsAckResponseTimeout,         "Parameter.AckRetry.GprsAckTimeout", 6000);
+            iRadioAckResponseTimeout    = new UInt16Parameter(ParameterIds.AckRetry_RadioAckResponseTimeout,        "Parameter.AckRetry.RadioAckTimeout", 3000);
+            iGprsAckResponseTimeout     = new UInt16Parameter(ParameterIds.AckRetry_GprsAckResponseTimeout,         "Parameter.AckRetry.GprsAckTimeout", 6000);
             iMinRetryDelay              = new UInt16Parameter(ParameterIds.AckRetry_MinRetryDelay,         "Parameter.AckRetry.MinRetryDelay", 500);
             iMessageRetries             = new ByteParameter(ParameterIds.AckRetry_MessageRetries,          "Parameter.AckRetry.MessageRetries", 3);
             iNumRetrySlots              = new ByteParameter(ParameterIds.AckRetry_NumRetrySlots,           "Parameter.AckRetry.NumRetrySlots", 8);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Zaltelio.Locales;
 using Zaltelio.Core.Printing;
-using Zaltelio.Core.Meter;
 using Zaltelio.Core.Gps;
 
 

@@ -212,15 +212,15 @@ namespace Zaltelio.Parameters
 			get { return (MeterRoofLightOutput)iMeterRoofLightOutput.Value; } 
 		}
 		
-		public byte MeterRoofLightPolarity
+		public MeterRoofLightPolarity MeterRoofLightPolarity
 		{
 			get
 			{
 				if (DeviceSecurity.Current.SystemSettings.OverrideVehicleParameters)
 				{
-					return (byte)(DeviceSecurity.Current.SystemSettings.RoofLightPolarityReversed ? 1 : 0);
+					return (MeterRoofLightPolarity)(DeviceSecurity.Current.SystemSettings.RoofLightPolarityReversed ? 1 : 0);
 				}
-				return iMeterRoofLightPolarity.Value;
+				return (MeterRoofLightPolarity)iMeterRoofLightPolarity.Value;
 			}
 		}
 

@@ -41,14 +41,28 @@ namespace Zaltelio.Parameters
 			OldFormatHideDetails = 0x13,
 			ModifyJob = 0xec,
 			MultiPickupJob = 0xed,
-			FormattedJob = 0xee
+			FormattedJob = 0xee,
+			Job = OldFormatShowDetails,
+			JobWithAccepted = OldFormatHideDetails,
+			ModifiedJobFromRank = ModifyJob,
+			MultiStopJob = FormattedJob,
+			MultiStopJobWithAccepted = 0xef,
+			NormalJob = OldFormatShowDetails,
+			SpecialJob = OldFormatHideDetails,
+			ExtensionJob12 = MultiPickupJob,
+			ExtensionJob8 = FormattedJob,
+			CancelJob = 0x21
 		}
 	
 		public enum UrgentMessageTypes : byte
 		{
 			UrgentMessage = 0x18,
 			NoTimeoutMessage = 0x20,
-			CancelJob = 0x21
+			CancelJob = 0x21,
+			SpecialJobMessageTransfer = UrgentMessage,
+			FreeTextWithTimer = NoTimeoutMessage,
+			DelayedCancelJob = CancelJob,
+			EmergencyPositionRequest = 0x22
 		}
 
 		public enum ChannelChangeMode : int
@@ -57,7 +71,11 @@ namespace Zaltelio.Parameters
 			ZoneChanging,
 			UseBackups,
 			UseList,
-			UseNewList
+			UseNewList,
+			ConnectionLost,
+			Normal = NoChange,
+			None = NoChange,
+			List = UseList
 		}
 		
 		public enum ChannelChangeFlags : int
@@ -76,7 +94,12 @@ namespace Zaltelio.Parameters
 			VoiceStopData = 0x40,
 			DataStopVoice = 0x80,
 			DataStartVoice = 0x100,
-			DataStartPriority = 0x200
+			DataStartPriority = 0x200,
+			GsmVoiceCall = Voice,
+			ShowVoiceSpeakerIcon = SpeakerOn,
+			GsmHideDialogAndPhone = 0x08,
+			DisableAutomaticAreaSwitching = 0x400,
+			SwitchingToVoiceMode = 0x800
 		}
 
 		public enum CommsChannelType : int
@@ -91,7 +114,10 @@ namespace Zaltelio.Parameters
 			Radio,
 			Gprs,
 			RadioGprs,
-			RadioGprsListen
+			RadioGprsListen,
+			None,
+			Dcp = Radio,
+			Raydio = RadioGprs
 		}
 
 		public enum PingMode : int
@@ -127,6 +153,74 @@ namespace Zaltelio.Parameters
 			public const int Default = 80;
 			public const int Mute = 0;
 			public const int Max = 100;
+		}
+
+		[Flags]
+		public enum ModemMode : byte
+		{
+			RebootBeforeVoice = 0x01,
+			WaitForRegistrationBeforeDial = 0x02,
+			RebootAfterConnectTimeout = 0x04,
+			ExternalModem = 0x08,
+			ExternalModemGhostDp = 0x10,
+			DualActive = 0x20
+		}
+
+		[Flags]
+		public enum SwitchMode : byte
+		{
+			EnableAndroid = 0x01,
+			EnableFast = 0x02
+		}
+
+		public enum RadioChannel : byte
+		{
+			Voice = 1,
+			DataA = 2,
+			None = InvalidChannel
+		}
+
+		public enum ChannelBackupDepth : byte
+		{
+			None = 0
+		}
+
+		public enum ChannelBackupAction : byte
+		{
+			Normal = 0
+		}
+
+		public enum RadioVoiceMode : byte
+		{
+			SubVocalDigital,
+			CallDesk,
+			BankHoliday,
+			NoShowButton
+		}
+
+		[Flags]
+		public enum FareScreenMode : byte
+		{
+			TipWithFare = 0x01
+		}
+
+		[Flags]
+		public enum ExtendedCommands : byte
+		{
+			UseCompressedCommands = 0x01
+		}
+
+		// Stored job records are read back by their first byte: the message id they came in.
+		public enum MobilePacketType : byte
+		{
+			TextMessage = (byte)BaseToMobileMessage.Job,
+			VoiceFormattedText = (byte)BaseToMobileMessage.UrgentMessage,
+			XMLFormattedText = (byte)CommsMsgTypes.UtcJobRejectedReason
+		}
+
+		public enum CommsMsgTypes : byte
+		{
+			UtcJobRejectedReason = 0x03
 		}
 		
 		// Messages from mobile to base
@@ -164,12 +258,50 @@ namespace Zaltelio.Parameters
 			ChipAndPinRequest = 0xc8,
 			LoyaltyCard = 0xca,
 			CreditCard = 0xcc,
+			ChipAndPinTransactionReceived = ChipAndPinTransaction,
+			LoyaltyCardReceived = LoyaltyCard,
+			Payment = 0xcb,
+			CreditCardMoney = CreditCard,
 			CompressedCommandFirst = 0xe0,
 			CompressedCommandLast = 0xef,
 			Bid = 0xf1,
 			CommandPlot = 0xf2,
 			VehicleQuery = 0xf3,
-			ChannelChange = 0xff
+			ChannelChange = 0xff,
+			Activate = ActivationRequest,
+			RadioPingPacket = TrackingPing,
+			AutoPlotTrackPosition = AutoPlot,
+			AutoPlotInvalidTrackPosition = AutoPlotInvalid,
+			GpsResponse = Gps,
+			RejectJobAck = RejectJob,
+			LoginWithPin = LoginPin,
+			EnquiryResponse = UserEnquiryResponse,
+			DriverMsgResp = DriverMessage,
+			DocumentNumberRequest = DocumentNumber,
+			EtaRequest = EtaCallback,
+			FareInformation = Fare,
+			FormResponse = FormResponse_0x67,
+			EmergencyPanic = CommandPlot,			// The emergency is sent as a command (999).
+			ChargingArea = 0x69,
+			MeterRequestNextTariff = MeterRequest,
+			MeterShoutClean = Meter,
+			MeterShoutFile = Fare,
+			MeterFare = Fare,
+			MeterWithTariff = 0x98,
+			EXTERNAL_REQUEST = MeterRequest,
+			QUERY_TARIFF = MeterQueryTariff,
+			CHANGE_TARIFF = ChangeTariffAck,
+			QueryMeter = MeterRequest,
+			ChangeTariffApproved = ChangeTariffAck,
+			MeterCapabilities4 = 0xb8,
+			MeterCapabilitySelection = 0xb9,
+			EXT_METER_ON = Meter,
+			EXT_METER_ON_WITH_DATA = ExternalMeterDataOn,
+			EXT_METER_ON_WITH_TARIFF = MeterWithTariff,
+			EXT_METER_OFF = Meter,
+			EXT_METER_OFF_WITH_DATA = Fare,
+			TX_MDT_UPDATE = RrpUpdateResponse,
+			TX_MDT_PROGRAM = RrpResponse
 		}            
 
 		// Messages from base to mobile
@@ -233,7 +365,50 @@ namespace Zaltelio.Parameters
 			ArrivedAtPickup = 0xda,
 			PaymentRequired = 0xdb,
 			StartUpInfo = 0xea,
-			MultiPacketMessage = 0xed
+			MultiPacketMessage = 0xed,
+			JobMessage = Job,
+			RequestGps = GpsRequest,
+			ZoneInfoColumn = ZoneInfoLevel1Col1,
+			DriverZonesShortCarCount = ZoneInfoLevel1Col1,
+			DriverZonesShortJobCount = ZoneInfoLevel1Col2,
+			DriverZonesShortJobsIn15Mins = ZoneInfoLevel2Col1,
+			DriverZonesShortJobsIn30Mins = ZoneInfoLevel2Col2,
+			RequestVoice = VoiceRequest,
+			NewStatus = NewStatusBusy,
+			DefinedNewStatus = NewStatusClear,
+			CancelUserEnquiryCommand = CancelUserEnquiry,
+			UserEnquiryCommand = UserEnquiry,
+			RrpPasswordResponse = RrpRequest,
+			GpsPasswordResponse = RrpRequestNoResponse,
+			LoginResponse = LoginPin,
+			FormRequest = FormRequest_0x67,
+			UserMessageNoHashCode = UserMessage,
+			UserMessageWithHashCode = 0x8b,
+			NewStatusPositionMaybe = StatusBusy,
+			NewStatusPositionYes = StatusClear,
+			DefinedNewStatusPositionMaybe = StatusBusyNoPlot,
+			DefinedNewStatusPositionYes = StatusClearNoPlot,
+			NewStatusExtended = ExtStatusBusy,
+			NewStatusPositionExtended = ExtStatusClear,
+			DefinedNewStatusExtended = ExtStatusBusyNoPlot,
+			DefinedNewStatusPositionExtended = ExtStatusClearNoPlot,
+			InfoRequest = PassengerInfo,
+			EmergencyIndicator = Emergency,
+			BidJobData = BidJobList,
+			ShortStatusMessage = ShortStatus,
+			DefinedShortStatusMessage = ShortStatusHighZone,
+			ZoneUpdate = ZoneUpdateLongFormat,
+			ActivationHello = ActivationResponse,
+			ActivationChallenge = 0xac,
+			ActivationSuccessCode = 0xad,
+			ChipAndPinMessage = ChipAndPinResponse,
+			CreditCardAvailable = CC_CreditCardMessage,
+			CreditCardUnavailable = CD_CreditCardMessage,
+			CreditCardResult = CC_CreditCardMessage,
+			LoyaltyCardResult = CD_CreditCardMessage,
+			MeterCapabilities = 0xc2,
+			GhostTariff = 0xc3,
+			GhostTariffEx = 0xc4
 		}
 
 		public enum CreditCardMessageTypes : byte
@@ -244,7 +419,13 @@ namespace Zaltelio.Parameters
 			SystemBusy = 0x83,
 			NoTransaction = 0x85,
 			TransactionFailed = 0x86,
-			MoneyTimeout = 0x87				
+			MoneyTimeout = 0x87,
+			TransactionComplete = TransactionCompleted,
+			TransactionYetToApprove = WaitingMoney,
+			TransactionInProgress = WaitingClearing,
+			CreditCardUnitBusy = SystemBusy,
+			TransactionOk = NoTransaction,
+			TransactionExpired = MoneyTimeout
 		}
 		#endregion
 	}

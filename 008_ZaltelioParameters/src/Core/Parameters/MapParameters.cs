@@ -1,5 +1,4 @@
 using System;
-using Zaltelio.Utility;
 using Zaltelio.UI.Settings;
 
 namespace Zaltelio.Parameters

@@ -1,5 +1,5 @@
 using Zaltelio.Data;
-using Zaltelio.Globals;
+using static Zaltelio.Parameters.Globals;
 
 namespace Zaltelio.Parameters
 {

@@ -1,6 +1,6 @@
 using Zaltelio.Data;
 using Zaltelio.Devices;
-using Zaltelio.Globals;
+using static Zaltelio.Parameters.Globals;
 
 namespace Zaltelio.Parameters
 {

@@ -65,9 +65,9 @@ namespace Zaltelio.Parameters
 		{ 
 			get { return iChangeNoCommTime.Value; }
 		}
-        public byte RadioVoiceMode
+        public Globals.RadioVoiceMode RadioVoiceMode
         {
-            get { return iRadioVoiceMode.Value; }
+            get { return (Globals.RadioVoiceMode)iRadioVoiceMode.Value; }
         }
 		public byte BackupPlan
 		{ 

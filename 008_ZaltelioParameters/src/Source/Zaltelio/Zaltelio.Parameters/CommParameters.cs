@@ -323,7 +323,7 @@ namespace Zaltelio.Parameters
 			bool changed = false;
 
 			// Only update if we are OK to do so.
-			if (aEndPoints.Status == ChannelEndPoints.StatusCode.Ok)
+			if (aEndPoints.Status == ChannelEndPointsStatus.Success)
 			{
 				if (aEndPoints.Primary.IsValid() || aEndPoints.Backup.IsValid())
 				{
@@ -337,7 +337,7 @@ namespace Zaltelio.Parameters
 
 		private void UpdateEndPoint(StringParameter aHost, Int32Parameter aPort, ChannelEndPoint aEndPoint, ref bool aChanged)
 		{
-			if (aEndPoint.Status == ChannelEndPoint.StatusCode.Ok)
+			if (aEndPoint.Status == ChannelEndPointStatus.Success)
 			{
 				string host = aEndPoint.Host != null ? aEndPoint.Host : string.Empty;
 				int port = aEndPoint.Port.HasValue ? aEndPoint.Port.Value : 0;

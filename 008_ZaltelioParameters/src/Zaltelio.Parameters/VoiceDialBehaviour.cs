@@ -1,0 +1,9 @@
+namespace Zaltelio.Parameters
+{
+  [System.Flags]
+  public enum VoiceDialBehaviour : byte
+  {
+    EnableVoiceDial       = 1,
+    DisableCustomerDirect = 2
+  }
+}
