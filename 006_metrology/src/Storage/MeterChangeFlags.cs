@@ -13,5 +13,7 @@ namespace Zaltelio.Metrology
         Distance = 2,
         WaitingState = 4,
         Time = 8,
+        Tariff = 16,
+        Waiting = WaitingState,
     }
 }

@@ -14,7 +14,8 @@ namespace Zaltelio.Parameters
       Int32 = 2, // Don't change this!
       Int64 = 3, // Don't change this!
       UInt16 = 4, // Don't change this!
-      String = 6 // Don't change this!
+      String = 6, // Don't change this!
+      TextString = String
     }
 
     protected ParameterIds iId = ParameterIds.ParametersProgrammedCount;

@@ -35,7 +35,8 @@ namespace Zaltelio.Metrology.Tariffs
 		{
 			None = 0,
 			Miles = 1,
-			Kilometres = 2
+			Kilometres = 2,
+			Tenths = 3
 		}
 
 		private enum MeterFlagBits : ushort

@@ -10,7 +10,9 @@ namespace Zaltelio.Metrology.Storage
             SoftwareUpdate,
             Calibration,
             Timetable,
-            Tariff
+            Tariff,
+            DllVersion = SoftwareUpdate,
+            Class = Timetable
         }
 
         public DownloadLogEntry(Tag aTag, DateTime aDate, string aInfo, UInt32 aCrc, Byte aId)

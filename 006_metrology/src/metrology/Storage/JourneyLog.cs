@@ -227,6 +227,9 @@ namespace Zaltelio.Metrology.Storage
             ForcedTariff = 7,
             ResetTime = 8,
             Timestamp = 9,
+            Timetable = Class,
+            Fixed = ForcedTariff,
+            LocalTime = Timestamp,
         }
 
         private Tag iType;

@@ -10,7 +10,13 @@ namespace Zaltelio.Parameters
 			QuickestFixed = 0,
 			ShortestFixed = 1,
 			QuickestUserSelect = 2,
-			ShortestUserSelect = 3
+			ShortestUserSelect = 3,
+			ShortestTime = 4,
+			ShortestAndMostFuelSaving = 5,
+			FastestFixed = QuickestFixed,
+			ShortestWhenNotBusy = ShortestFixed,
+			Fastest = QuickestUserSelect,
+			Shortest = ShortestUserSelect
 		}
 
 		private StringParameter iMapWorkingDirectory;

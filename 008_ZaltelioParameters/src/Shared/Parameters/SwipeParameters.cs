@@ -11,7 +11,8 @@ namespace Zaltelio.Parameters
             YesPay,
             IngenicoEcr,
             Uniteller,
-            PayPalHere
+            PayPalHere,
+            Bluetooth_PIA
         }
 
         private enum SwipeMode : byte
