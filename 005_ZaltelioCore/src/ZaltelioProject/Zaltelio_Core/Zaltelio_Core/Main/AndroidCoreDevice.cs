@@ -108,6 +108,22 @@ namespace Zaltelio.Devices
 			}
 		}
 
+        /// <summary>
+        /// Lays the screen out for the display's size in the given orientation
+        /// </summary>
+        public override void FixScreenOrientation(bool aPortrait)
+        {
+            using (Android.Util.DisplayMetrics metrics = new Android.Util.DisplayMetrics())
+            {
+                ((Android.Views.IWindowManager)AndroidAppContext.GetSystemService("window")).DefaultDisplay.GetMetrics(metrics);
+
+                int longSide = Math.Max(metrics.WidthPixels, metrics.HeightPixels);
+                int shortSide = Math.Min(metrics.WidthPixels, metrics.HeightPixels);
+
+                iScreenLogistics = aPortrait ? ScreenLogistics.Create(shortSide, longSide) : ScreenLogistics.Create(longSide, shortSide);
+            }
+        }
+
         public override bool GprsCapable
         {
             get { return true; }

@@ -1,0 +1,13 @@
+// Stand-in for Android.Content.ContentResolver.Query (Mono.Android): the stand-in has no content providers,
+// so every query finds nothing (null), as Android does for an unknown provider.
+namespace Android.Content
+{
+    public static class ContentResolverQuery
+    {
+        public static Android.Database.ICursor Query(this ContentResolver aResolver, Android.Net.Uri aUri, string[] aProjection,
+                                                     string aSelection, string[] aSelectionArgs, string aSortOrder)
+        {
+            return null;
+        }
+    }
+}
