@@ -98,7 +98,7 @@ namespace Zaltelio.Parameters
                     vProductSpecificInfo      = aReader.ReadString();
                 }
 
-                Device.Current.SetDeviceFingerprint(vManufacturerSpecificInfo, vProductSpecificInfo);
+                Device.Current.SetDeviceFingerprint(vManufacturerSpecificInfo, vProductSpecificInfo, null);
 
                 if (vFileFormat > 6)
                 {
@@ -289,7 +289,8 @@ namespace Zaltelio.Parameters
 
             byte[] vSystemSettings = iSystemSettings.ToBytes();
 
-            Device.Current.GetDeviceFingerprint(ref vManufacturerSpecificInfo, ref vProductSpecificInfo);
+            byte[] vGuid;
+            Device.Current.GetDeviceFingerprint(out vManufacturerSpecificInfo, out vProductSpecificInfo, out vGuid);
 
             aWriter.Write(FileFormat);
             aWriter.Write(iDeviceLockLevel);

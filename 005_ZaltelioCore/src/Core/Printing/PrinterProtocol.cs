@@ -1,12 +1,12 @@
 namespace Zaltelio.Core.Printing
 {
-    /// <summary>
-    /// The command set a printer speaks (from the parameters or the system settings).
-    /// </summary>
-    public enum PrinterProtocol : byte
-    {
-        EscPos = 0,
-        Woosim = 1,
-        Able = 2
-    }
+  /// <summary>
+  /// The printer's command set (printer mode bits 5-7)
+  /// </summary>
+  public enum PrinterProtocol
+  {
+    EscPos,
+    Woosim,
+    Able
+  }
 }

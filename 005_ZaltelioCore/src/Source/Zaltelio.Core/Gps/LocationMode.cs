@@ -1,11 +1,11 @@
 namespace Zaltelio.Core.Gps
 {
-	/// <summary>
-	/// Where the device takes its location from (from the parameters or the system settings).
-	/// </summary>
-	public enum LocationMode : byte
-	{
-		GpsOnly = 0,
-		AlternateProviders = 1
-	}
+    /// <summary>
+    /// Where locations come from (low nibble of the location setting)
+    /// </summary>
+    public enum LocationMode : byte
+    {
+        GpsOnly = 0,
+        GpsAndNetwork = 1
+    }
 }
