@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 
-using Zaltelio.Core;
 using Zaltelio.Core.Threading;
 using Zaltelio.Parameters;
 using Zaltelio.OperatingSystems;

@@ -5,8 +5,6 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Devices;
 using Zaltelio.Debug;
-using Zaltelio.Core.Threading.Serial;
-using Zaltelio.Core;
 
 namespace Comms
 {

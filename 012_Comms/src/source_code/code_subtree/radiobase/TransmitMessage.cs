@@ -1,5 +1,4 @@
 using System;
-using Zaltelio.Core;
 using Zaltelio.Parameters;
 
 namespace Comms
