@@ -527,6 +527,7 @@ namespace Zaltelio.Comms.EventLog
                     return SystemMessageCategory.Job;
                 case Globals.BaseToMobileMessage.UrgentMessage:
                 case Globals.BaseToMobileMessage.UserMessage:
+                case Globals.BaseToMobileMessage.UserMessageWithHashCode:
                 case Globals.BaseToMobileMessage.DriverMessageUpdate:
                 case Globals.BaseToMobileMessage.DriverMessageDelete:
                     return SystemMessageCategory.Message;
@@ -572,6 +573,8 @@ namespace Zaltelio.Comms.EventLog
                 case Globals.BaseToMobileMessage.Emergency:
                     return SystemMessageCategory.Emergency;
                 case Globals.BaseToMobileMessage.ActivationResponse:
+                case Globals.BaseToMobileMessage.ActivationChallenge:
+                case Globals.BaseToMobileMessage.ActivationSuccessCode:
                     return SystemMessageCategory.Activation;
                 case Globals.BaseToMobileMessage.BidJobList:
                     return SystemMessageCategory.Bid;
