@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zaltelio.Core.Gps;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data;
