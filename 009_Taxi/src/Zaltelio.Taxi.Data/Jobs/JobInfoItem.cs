@@ -93,6 +93,14 @@ namespace Zaltelio.Taxi.Data.Jobs
 		}
 
 		/// <summary>
+		/// Constructor for a plain data item with a tag and a value, shown before accepting the job.
+		/// </summary>
+		public JobInfoItem(string tag, string text)
+			: this(tag, text, true, JobInfoField.None)
+		{
+		}
+
+		/// <summary>
 		/// Returns true if the item should be added to the passenger's details.
 		/// </summary>
 		public static bool IsPassengerDetail(TaggedInfoItem aItem)

@@ -92,6 +92,14 @@ namespace Zaltelio.Taxi.Data.Jobs
 			set { iPassenger = value; }
 		}
 
+		/// <summary>
+		/// The items of a page are job info items.
+		/// </summary>
+		public new JobInfoItem this[int pos]
+		{
+			get { return (JobInfoItem)base[pos]; }
+		}
+
 		public JobInfoItems(JobActionScreen aScreen, string aTabLabel, MapPoint aMapPoint, byte aPassenger)
 		{
 			iScreen = aScreen;

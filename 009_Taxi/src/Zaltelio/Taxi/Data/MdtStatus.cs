@@ -314,7 +314,7 @@ namespace Zaltelio.Taxi.Data
 
 					iBookedJob = !nsm.RankJob;
 
-					if (iSelectDestinationMode != SelectDestinationMode.None)
+					if (iSelectDestinationMode != SelectDestinationMode.Off)
 					{
 						iNeedDestination = iPickedUp && ((bool)nsm.PlotDestination);
 					}

@@ -49,7 +49,8 @@ namespace Zaltelio.Taxi.Data.Jobs
 		FareRecalculation,
 		Coordinate,
 		PassengerIndex,
-		MiscFlags
+		MiscFlags,
+		Heading
 
 	}
 
