@@ -248,6 +248,269 @@ namespace Zaltelio.Taxi.Data
         #endregion
 
 
+        #region Commands
+
+        public CommandsDataSource Commands
+        {
+            get { return iCommands; }
+        }
+
+        public ShortcutDataSource Shortcuts
+        {
+            get { return iShortcuts; }
+        }
+
+        public MapConfigDataSource MapConfig
+        {
+            get { return iMapConfig; }
+        }
+
+        /// <summary>
+        /// Seconds left before another command may be sent (Command.RepeatTimeout after the last acked command).
+        /// </summary>
+        public int SecondsTillAllowCommand
+        {
+            get
+            {
+                if (iLastCommandAckTime == 0)
+                {
+                    return 0;
+                }
+
+                int lMillisecondsLeft = Configuration.Current.Command.RepeatTimeout * 1000 - (Environment.TickCount - iLastCommandAckTime);
+                return lMillisecondsLeft > 0 ? (lMillisecondsLeft + 999) / 1000 : 0;
+            }
+        }
+
+        /// <summary>
+        /// Asks the driver to confirm the command; the yes answer sends it (SendCurrentCommand).
+        /// </summary>
+        public void ConfirmCommand(CommandNumber aCommand, bool aJobAction)
+        {
+            SetCurrentCommand(aCommand, aJobAction);
+
+            MainForm.Instance.PopUpYesNoScreen(iCommands.GetTranslatedCommandName(aCommand), false, String.Empty, YesNoAction.ConfirmCommand, false);
+        }
+
+        /// <summary>
+        /// Sends the command without asking. The emergency command is the panic button.
+        /// </summary>
+        public void SendCommand(CommandNumber aCommand, bool aJobAction)
+        {
+            if (aCommand == CommandNumber.Emergency)
+            {
+                PanicButtonPressed();
+                return;
+            }
+
+            SetCurrentCommand(aCommand, aJobAction);
+            SendCurrentCommand();
+        }
+
+        /// <summary>
+        /// Sends the command for a job stage (0xff: none). Returns true if it is being sent.
+        /// </summary>
+        public bool SendCommand(CommandNumber aCommand, byte aJobStage)
+        {
+            iCurrentCommand = (int)aCommand;
+            iCurrentCommandJobStage = aJobStage;
+            iCurrentCommandMessage = MobileToBaseMessage.CommandPlot;
+
+            return DoSendCurrentCommand();
+        }
+
+        /// <summary>
+        /// Bids in or plots in a zone (an enquiry is the zone number + 500). Returns true if it is being sent.
+        /// </summary>
+        public bool SendCommand(bool aBid, int aZoneNumber)
+        {
+            iCurrentCommand = aZoneNumber;
+            iCurrentCommandJobStage = 0xff;
+            iCurrentCommandMessage = aBid ? MobileToBaseMessage.Bid : MobileToBaseMessage.CommandPlot;
+
+            return DoSendCurrentCommand();
+        }
+
+        /// <summary>
+        /// Sends the command set last; called again by the delay screen once the repeat timeout has passed.
+        /// </summary>
+        public void SendCurrentCommand()
+        {
+            if (iCurrentCommand == (int)CommandNumber.PickedUp && iMeterEnabled && !MeterActive && !iFareCalculationStarting)
+            {
+                // Picked up starts the fare: the command is sent once the meter is on.
+                BeginFareCalculation();
+                return;
+            }
+
+            DoSendCurrentCommand();
+        }
+
+        /// <summary>
+        /// Carries out the command selected on the commands screen.
+        /// </summary>
+        public void ExecuteCommand()
+        {
+            CommandsDataRow lCommand = iCommands.SelectedItem;
+            if (lCommand == null)
+            {
+                return;
+            }
+
+            switch (lCommand.Action)
+            {
+                case CommandAction.SendMessage:
+                    ConfirmCommand(lCommand.CommandNumber, false);
+                    break;
+                case CommandAction.Fare:
+                    ShowFareScreen();
+                    break;
+                case CommandAction.CreditCard:
+                    ShowCreditCardScreen(true, CreditCardDataSource.SwipeType.ManualCredit);
+                    break;
+                case CommandAction.Bid:
+                    MainForm.Instance.PopUpNumericEntryScreen("BidInZoneScreen.Title", String.Empty, 3, ValueEntryAction.BidInZone, true);
+                    break;
+                case CommandAction.Plot:
+                    PopUpPlotInZoneScreen();
+                    break;
+                case CommandAction.EtaCallback:
+                    MainForm.Instance.PopUpNumericEntryScreen("EtaCallbackScreen.Title", String.Empty, 3, ValueEntryAction.EtaCallback, true);
+                    break;
+                case CommandAction.DocNumber:
+                    PopUpDocumentNumberScreen();
+                    break;
+                case CommandAction.LoyaltyCard:
+                    DoManualLoyaltyCard();
+                    break;
+                case CommandAction.VoiceChannel1:
+                case CommandAction.VoiceChannel2:
+                    MainForm.Instance.PopupPhoneNumberEntryScreen();
+                    break;
+                case CommandAction.ZoneEnquiry:
+                    PopUpEnquireInZoneScreen();
+                    break;
+                case CommandAction.VehicleQuery:
+                    PopUpVehicleQueryInZoneScreen();
+                    break;
+            }
+        }
+
+        public void RestoreCommandsOrder()
+        {
+            iCommands.RestoreOrder();
+        }
+
+        public void SaveCommandsOrder()
+        {
+            iCommands.StoreCurrentOrder();
+            iStorageDatabase.Commands.Save(iCommands);
+        }
+
+        public void ResetCommandsOrder()
+        {
+            iCommands.ResetOrder();
+            iStorageDatabase.Commands.Save(iCommands);
+        }
+
+        public void SaveShortcuts()
+        {
+            iShortcuts.Save();
+            iStorageDatabase.Shortcuts.Save(iShortcuts);
+        }
+
+        public void ResetShortcuts()
+        {
+            iShortcuts.Reset();
+            iStorageDatabase.Shortcuts.Save(iShortcuts);
+        }
+
+        public void SaveMapConfig()
+        {
+            iStorageDatabase.MapConfig.Save(iMapConfig);
+        }
+
+        private void SetCurrentCommand(CommandNumber aCommand, bool aJobAction)
+        {
+            JobDataRow lJob = iJobsHistory.CurrentJob;
+
+            iCurrentCommand = (int)aCommand;
+            iCurrentCommandJobStage = (aJobAction && lJob != null && lJob.IsMultiPickup) ? (byte)lJob.CurrentStage : (byte)0xff;
+            iCurrentCommandMessage = MobileToBaseMessage.CommandPlot;
+        }
+
+        /// <summary>
+        /// Sends the current command once the repeat timeout allows it (else the user interface delays it),
+        /// showing the await response screen until the base acks it.
+        /// </summary>
+        private bool DoSendCurrentCommand()
+        {
+            bool lImmediate = iCurrentCommandMessage == MobileToBaseMessage.CommandPlot &&
+                iCommands.CanSendImmediately((CommandNumber)iCurrentCommand);
+
+            if (!lImmediate && !iUserInterface.CanSendCommand(iLastCommandAckTime))
+            {
+                return false;
+            }
+
+            iDoingRingback = iCurrentCommand == (int)CommandNumber.Ringback && iCurrentCommandMessage == MobileToBaseMessage.CommandPlot;
+
+            return iAwaitResponseManager.ShowAwaitResponseScreen(DoTransmitCurrentCommand, MessageSource.Command);
+        }
+
+        private bool DoTransmitCurrentCommand(MessageSource aSource)
+        {
+            TransmitCommand(iCurrentCommandMessage, iCurrentCommand, iCurrentCommandJobStage, aSource);
+            return true;
+        }
+
+        /// <summary>
+        /// Sends a command, bid or plot: the command number (2 bytes) and the job stage, or with compressed
+        /// command headings (when the base's start-up settings and the parameters allow it) the top bits of the
+        /// number in the message id and one byte of it; with the GPS position when there is a fix.
+        /// </summary>
+        private void TransmitCommand(MobileToBaseMessage aMessage, int aCommand, byte aJobStage, MessageSource aSource)
+        {
+            byte[] lData;
+
+            if (aMessage == MobileToBaseMessage.CommandPlot && iCompressedCommandHeading && Configuration.Current.Command.UseCompressedCommands)
+            {
+                aMessage = (MobileToBaseMessage)((byte)MobileToBaseMessage.CompressedCommandFirst | ((aCommand >> 8) & 0x0f));
+                lData = new byte[] { (byte)aCommand, aJobStage };
+            }
+            else
+            {
+                lData = new byte[] { (byte)(aCommand >> 8), (byte)aCommand, aJobStage };
+            }
+
+            bool lAttachedGps = CurrentGpsAvailable;
+            if (lAttachedGps)
+            {
+                lData = AttachGps(lData);
+            }
+
+            TransmitMessage(aMessage, true, lAttachedGps, lData, Configuration.Current.Command.CommandRetries, aSource);
+        }
+
+        /// <summary>
+        /// The base's answer to a command or plot: an ack starts the repeat timeout.
+        /// </summary>
+        private void OnCommandPlotAckorNak(MessageSource aSource, bool aAck)
+        {
+            if (aAck)
+            {
+                iLastCommandAckTime = Environment.TickCount;
+
+                if (iDoingRingback)
+                {
+                    MdtStatus.Instance.SetRingbackDone();
+                }
+            }
+            iDoingRingback = false;
+        }
+
+        #endregion
+
         #region Bluetooth
 
         public event SimpleAction BluetoothScanComplete;

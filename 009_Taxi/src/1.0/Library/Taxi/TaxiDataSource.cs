@@ -136,6 +136,24 @@ namespace Zaltelio.Taxi.Data
         }
 
         /// <summary>
+        /// The GPRS connection state changed: keep whether we are connected and show it.
+        /// </summary>
+        private void OnGprsConnectionStateChanged()
+        {
+            if (Window.Synchroniser.InvokeRequired)
+            {
+                Window.Synchroniser.BeginInvoke(new SimpleAction(OnGprsConnectionStateChanged));
+                return;
+            }
+
+            GprsConnectionState lState = iGprsDiagnostics.ConnectionState;
+
+            iConnectedOnGprs = lState == GprsConnectionState.Connected ||
+                (iExternalGprsDiagnostics != null && iExternalGprsDiagnostics.ConnectionState == GprsConnectionState.Connected);
+            iUserInterface.UpdateGprsStatus(lState);
+        }
+
+        /// <summary>
         /// Called on completion of a send external card transactions to base request.
         /// If called when transaction end received, then failed the network is dead so data
         /// wont be sent, so we should send complete.             

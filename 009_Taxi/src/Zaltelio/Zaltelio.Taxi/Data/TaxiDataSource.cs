@@ -678,6 +678,11 @@ namespace Zaltelio.Taxi.Data
             iStorageDatabase.Volumes.Load(Volumes.Current);
         }
 
+        private void RadioVoiceVolumeChanged(int aLevel)
+        {
+            iCommHandler.RadioVoiceVolumeChanged(aLevel);
+        }
+
         private void GsmVoiceVolumeChanged(int aLevel)
         {
             Device.Current.GetModem(0).SetVoiceCallVolume((uint)aLevel);
