@@ -4,6 +4,9 @@ namespace Zaltelio.Core.Bluetooth
 {
     public class BluetoothGpsReceiver : BluetoothThread
     {
+        public delegate void OnReceivedDataDelegate(string aData);
+        public event OnReceivedDataDelegate ReceivedData;
+
         public BluetoothGpsReceiver(BluetoothDevice aDevice)
             : base(aDevice)
         {}
@@ -20,6 +23,10 @@ namespace Zaltelio.Core.Bluetooth
                         int bytesRead = ReadFromPort(readBuffer);
                         if (bytesRead > 0)
                         {
+                            if (ReceivedData != null)
+                            {
+                                ReceivedData(System.Text.Encoding.ASCII.GetString(readBuffer, 0, bytesRead));
+                            }
                             TaxiLogic.Instance.OnBluetoothDataReceived(Type, readBuffer, bytesRead);
                         }
                         System.Threading.Thread.Sleep(100);

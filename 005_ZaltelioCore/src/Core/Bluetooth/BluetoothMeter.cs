@@ -7,6 +7,9 @@ namespace Zaltelio.Core.Bluetooth
 {
     public class BluetoothMeter : BluetoothThread
     {
+        public delegate void OnReceivedDataDelegate(byte[] aData, uint aDataLength);
+        public event OnReceivedDataDelegate ReceivedData;
+
         public BluetoothMeter(BluetoothDevice aDevice)
             : base(aDevice)
         {
@@ -28,6 +31,10 @@ namespace Zaltelio.Core.Bluetooth
                         int readBytes = ReadFromPort(iReadBuffer);
                         if (readBytes > 0)
                         {
+                            if (ReceivedData != null)
+                            {
+                                ReceivedData(iReadBuffer, (uint)readBytes);
+                            }
                             TaxiLogic.Instance.OnBluetoothDataReceived(Type, iReadBuffer, readBytes);
                         }
 

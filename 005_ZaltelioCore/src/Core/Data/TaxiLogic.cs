@@ -25,9 +25,9 @@ namespace Zaltelio.Core.Data
     #region Credit card reader callbacks
     public void OnSwipeDataRead(string aTrack2Data, string aTrack3Data)
     {
-      if (UI.Controls.Window.Synchroniser.InvokeRequired)
+      if (Zaltelio.UI.Controls.Window.Synchroniser.InvokeRequired)
       {
-        UI.Controls.Window.Synchroniser.Invoke(
+        Zaltelio.UI.Controls.Window.Synchroniser.Invoke(
           (Action<string, string>)OnSwipeDataRead, new object[] { aTrack2Data, aTrack3Data });
         return;
       }
@@ -37,9 +37,9 @@ namespace Zaltelio.Core.Data
 
     public void OnExternalCardTransactionEnd(Zaltelio.Devices.ExternalCardTransaction aTransaction)
     {
-      if (UI.Controls.Window.Synchroniser.InvokeRequired)
+      if (Zaltelio.UI.Controls.Window.Synchroniser.InvokeRequired)
       {
-        UI.Controls.Window.Synchroniser.BeginInvoke(
+        Zaltelio.UI.Controls.Window.Synchroniser.BeginInvoke(
           (Action<Zaltelio.Devices.ExternalCardTransaction>)OnExternalCardTransactionEnd, new object[] { aTransaction });
         return;
       }
@@ -53,9 +53,9 @@ namespace Zaltelio.Core.Data
     /// <param name="aTransaction">the completed transaction</param>
     public void OnPassiveExternalCardTransaction(Zaltelio.Devices.PassiveCardTransaction aTransaction)
     {
-      if (UI.Controls.Window.Synchroniser.InvokeRequired)
+      if (Zaltelio.UI.Controls.Window.Synchroniser.InvokeRequired)
       {
-        UI.Controls.Window.Synchroniser.Invoke(
+        Zaltelio.UI.Controls.Window.Synchroniser.Invoke(
           (Action<Zaltelio.Devices.PassiveCardTransaction>)OnPassiveExternalCardTransaction, new object[] { aTransaction });
         return;
       }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Zaltelio.Core.Bluetooth.Pia;
+using Zaltelio.OperatingSystems;
 
 namespace Zaltelio.Core.Ports
 {
@@ -74,9 +75,9 @@ namespace Zaltelio.Core.Ports
 
     public static SharedSerialPort Get(string aPortName)
     {
-      if (UI.Controls.Window.Synchroniser.IsInvokeRequired())
+      if (Zaltelio.UI.Controls.Window.Synchroniser.IsInvokeRequired())
       {
-        return (SharedSerialPort)(UI.Controls.Window.Synchroniser.DoInvoke(
+        return (SharedSerialPort)(Zaltelio.UI.Controls.Window.Synchroniser.DoInvoke(
           new GetPortDelegate(Get),
           new object [] { (object)aPortName }));
       }
@@ -109,9 +110,9 @@ namespace Zaltelio.Core.Ports
     public static MySerialPort Reserve(string aPortName, int aBaudRate,
       int aReadTimeout, int aReadNextByteTimeout, int aWriteTimeout, uint aFlags)
     {
-      if (UI.Controls.Window.Synchroniser.IsInvokeRequired())
+      if (Zaltelio.UI.Controls.Window.Synchroniser.IsInvokeRequired())
       {
-        return (MySerialPort)(UI.Controls.Window.Synchroniser.DoInvoke(
+        return (MySerialPort)(Zaltelio.UI.Controls.Window.Synchroniser.DoInvoke(
           new ReservePortDelegate(Reserve),
           new object[] { (object)aPortName, (object)aBaudRate,
             (object)aReadTimeout, (object)aReadNextByteTimeout, (object)aWriteTimeout,
@@ -148,6 +149,46 @@ namespace Zaltelio.Core.Ports
     public bool Open(int aBaudRate, int aReadTimeout, int aReadNextByteTimeout)
     {
       return Open(aBaudRate, aReadTimeout, aReadNextByteTimeout, 2000, 0);
+    }
+
+    public bool Open(int aBaudRate, int aReadTimeout, int aReadNextByteTimeout, int aWriteTimeout)
+    {
+      return Open(aBaudRate, aReadTimeout, aReadNextByteTimeout, aWriteTimeout, 0);
+    }
+
+    /// <summary>
+    /// Reads into the buffer: Success with the byte count, E_ERROR_SERIAL_NO_DATA on timeout, ErrorPortClosed on error.
+    /// </summary>
+    public OpSystem.HResult Read(byte[] aBuffer, out uint aBytesRead)
+    {
+      int count = Read(aBuffer);
+      aBytesRead = count > 0 ? (uint)count : 0;
+
+      if (count < 0)
+      {
+        return OpSystem.HResult.ErrorPortClosed;
+      }
+
+      return count == 0 ? OpSystem.HResult.E_ERROR_SERIAL_NO_DATA : OpSystem.HResult.Success;
+    }
+
+    /// <summary>
+    /// Writes the whole buffer: Success if it was all written, else ErrorPortClosed.
+    /// </summary>
+    public OpSystem.HResult Write(byte[] aData)
+    {
+      return Write(aData, 0, aData.Length) == aData.Length ? OpSystem.HResult.Success : OpSystem.HResult.ErrorPortClosed;
+    }
+
+    /// <summary>
+    /// Starts counting pulses on the port's ring indicator line (see GetPulseCount)
+    /// </summary>
+    public virtual void StartPulseCount()
+    {
+    }
+
+    public virtual void StopPulseCount()
+    {
     }
 
     public void Release()

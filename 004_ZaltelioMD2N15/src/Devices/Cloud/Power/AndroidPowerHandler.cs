@@ -1,8 +1,6 @@
 using Android.Content;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Taxi.Data;
-using Zaltelio.Devices.AvlProviders;
-using Zaltelio.Devices.Speech;
 using Zaltelio.UI.Settings;
 
 namespace Zaltelio.Devices.Power

@@ -92,6 +92,14 @@ namespace Zaltelio.Devices
             }
         }
 
+        /// <summary>
+        /// Whether the radio has received a signal within the last aTimeout seconds
+        /// </summary>
+        public virtual bool RadioSignalDetected(int aTimeout)
+        {
+            return true;
+        }
+
         public virtual bool SetRoofLight(bool aOn)
         {
             return false;

@@ -48,7 +48,7 @@ namespace Zaltelio.Devices.Bluetooth
 			{
 				var aDevice = iAdapter.GetRemoteDevice(aDeviceAddress);
 			
-				if(aPortType == T.BluetoothPortType.Auto)
+				if(aPortType == T.BluetoothPortType.Auto || aPortType == T.BluetoothPortType.None)
 				{
 					const int KBleAttempt = 1;
 
