@@ -987,7 +987,7 @@ namespace Zaltelio.Taxi.Data
                         MapControl.Instance.UpdateGpsPosition(position.LatitudeMilliArcSeconds,
                                                                position.LongitudeMilliArcSeconds,
                                                                position.HeadingDegrees,
-                                                               position.SpeedInMetresPerSecond);
+                                                               (int)position.SpeedInMetresPerSecond);
                         MapControl.Instance.SetReceivingValidGps(true);
                     }
                     else

@@ -144,7 +144,7 @@ namespace Zaltelio.Taxi.Data
                 // shorten the tariff index off the front of the message, confirm to server 
                 byte[] lRadioMessage = new byte[lMessage.Length - 1];
                 Buffer.BlockCopy(lMessage, 1, lRadioMessage, 0, lRadioMessage.Length);
-                TransmitMessage(Globals.MobileToBaseMessage.CHANGE_TARIFF, true, false, lRadioMessage, Configuration.Current.AckRetry.MessageRetries);
+                TransmitMessage(Globals.MobileToBaseMessage.CHANGE_TARIFF, true, false, lRadioMessage, Configuration.Current.AckRetry.MessageRetries, MessageSource.None);
             }
 
             // dissmiss change tariff await screen

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Net;
 using System.Net.Sockets;
+using Zaltelio.Core.Protocol;
 using Zaltelio.Taxi.Application;
 
 namespace Zaltelio.Taxi.Data.Parameters

@@ -15,6 +15,7 @@ using Zaltelio.Devices;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
+using static Zaltelio.Parameters.Globals;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Data.CurrentJobActions;
