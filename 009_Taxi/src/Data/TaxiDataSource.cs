@@ -337,7 +337,7 @@ namespace Zaltelio.Taxi.Data
 
             switch (aSource)
             {
-                case MessageSource.Plotting:
+                case MessageSource.AutoPlot:
                     iAutoPlotHandler.AckOrNakReceived();
                     break;
 
@@ -353,11 +353,11 @@ namespace Zaltelio.Taxi.Data
                     OnCreditCardAckorNak(aAck);
                     break;
 
-                case MessageSource.MeterStateNoJob:
+                case MessageSource.MeterState:
                     OnMeterStateAckorNak(aAck);
                     break;
                 
-                case MessageSource.FixedLocation:
+                case MessageSource.RejectJob:
                     OnRejectJobAckorNak(aAck);
                     break;
 

@@ -494,7 +494,7 @@ namespace Zaltelio.Taxi.Data
         {
             TransmitCommand(Zaltelio.Parameters.Globals.MobileToBaseMessage.EmergencyPanic,
                              999, 255,
-                             Zaltelio.Parameters.MessageSource.EmergencyPanic);
+                             Zaltelio.Parameters.MessageSource.Panic);
             UpdateAutoplottingState(true);
 
             iEmergencyState = EmergencyState.WaitForAck;

@@ -166,13 +166,13 @@ namespace Zaltelio.Taxi.Data
         public void SendAutoPlot(AutoPlotPosition aPosition)
         {
             byte[] message = aPosition.CreateMessage();
-            Current.TransmitMessage(MobileToBaseMessage.AutoPlotTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.Device);
+            Current.TransmitMessage(MobileToBaseMessage.AutoPlotTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.AutoPlot);
         }
 
         public void SendAutoPlotInvalid(AutoPlotPosition aPosition)
         {
             byte[] message = aPosition.CreateInvalidMessage();
-            Current.TransmitMessage(MobileToBaseMessage.AutoPlotInvalidTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.Device);
+            Current.TransmitMessage(MobileToBaseMessage.AutoPlotInvalidTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.AutoPlot);
         }
 
         /// <summary>

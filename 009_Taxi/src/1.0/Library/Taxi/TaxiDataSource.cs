@@ -619,19 +619,19 @@ namespace Zaltelio.Taxi.Data
 
 			switch(Configuration.Current.Misc.PrinterType)
 			{
-				case PrinterType.ExternalCardReader:
+				case PrinterType.ExternalCardPrinter:
 					if(iExternalCardHandler!=null)
 					{
 						iPrinter = iExternalCardHandler.Printer;
 					}
 					break;
-				case PrinterType.ExternalPrinter_SerialPortA:
+				case PrinterType.SerialPrinter:
 					iPrinter = new SerialPrinter(true);
 					break;
-				case PrinterType.SerialPortB:
+				case PrinterType.SerialPrinterNoHandshaking:
 					iPrinter = new SerialPrinter(false);
 					break;
-				case PrinterType.ExternalMeter:
+				case PrinterType.ExternalMeterPrinter:
 					if(iExternalMeterHandler!=null)
 					{
 						iPrinter = iExternalMeterHandler.Printer;

@@ -565,7 +565,7 @@ namespace Zaltelio.Taxi.Data
 
         public void WakeUp()
         {
-            if (Configuration.Current.Misc.PowerDownMode == PowerDown.SemiDumb)
+            if (Configuration.Current.Misc.PowerDownMode == PowerDown.StandbyAndWakeOnEvent)
             {
                 Device.Current.Power.TurnOn();
             }
@@ -590,16 +590,16 @@ namespace Zaltelio.Taxi.Data
             {
                 switch (Configuration.Current.Misc.PowerDownMode)
                 {
-                    case PowerDown.Smart:
+                    case PowerDown.Normal:
                         if (!Device.Current.Power.OpSysActionsPowerKeyPress())
                         {
                             iWindowManager.PopUp("ShutDownScreen");
                         }
                         break;
-                    case PowerDown.Dumb:
+                    case PowerDown.NoPowerDown:
                         Device.Current.Power.TurnOn();
                         break;
-                    case PowerDown.SemiDumb:
+                    case PowerDown.StandbyAndWakeOnEvent:
                         if (!Device.Current.Power.OpSysActionsPowerKeyPress())
                         {
                             iWindowManager.PopUp("ShutDownScreen");

@@ -196,12 +196,11 @@ namespace Zaltelio.Taxi.Data.Diagnostics
 
                 #region GprsStatus.ConnectionFailed
                 case GprsConnectionState.ConnectionFailed:
-                case GprsConnectionState.ConnectionLost:
                     return "GprsStatus.ConnectionFailed";
                 #endregion // GprsStatus.ConnectionFailed
 
                 #region GprsStatus.NoCarrier
-                case GprsConnectionState.NoCarrier:
+                case GprsConnectionState.ConnectionFailedNoCarrier:
                     return "GprsStatus.NoCarrier";
                 #endregion // GprsStatus.NoCarrier
 
@@ -221,7 +220,7 @@ namespace Zaltelio.Taxi.Data.Diagnostics
                 #endregion // GprsStatus.RequestingAddress
 
                 #region GprsStatus.NoSim
-                case GprsConnectionState.NoSim:
+                case GprsConnectionState.NoSimDetected:
                     return "GprsStatus.NoSimDetected";
                 #endregion // GprsStatus.NoSim
 

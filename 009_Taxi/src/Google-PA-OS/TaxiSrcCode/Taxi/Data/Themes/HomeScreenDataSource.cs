@@ -7,8 +7,8 @@ using Zaltelio.Locales;
 namespace Zaltelio.Taxi.Data.Themes {
     class HomeScreenDataSource : TableDataSource {
         public HomeScreenDataSource() {
-            Add(new HomeScreenDataRow(HomeScreenTheme.HomeScreenMenuOnly, "HomeScreenTheme.MenuOnly"));
-            Add(new HomeScreenDataRow(HomeScreenTheme.HomeScreenMenuAndMobileStatus, "HomeScreenTheme.MenuAndStatus"));
+            Add(new HomeScreenDataRow(HomeScreenTheme.MenuOnly, "HomeScreenTheme.MenuOnly"));
+            Add(new HomeScreenDataRow(HomeScreenTheme.MenuAndStatus, "HomeScreenTheme.MenuAndStatus"));
             SelectCurrent();
         }
 

@@ -7,10 +7,10 @@ namespace Zaltelio.Taxi.Data.User {
     class NavSoftwareDataSource : TableDataSource {
         public NavSoftwareDataSource() {
             Add(new NavSoftwareDataRow(NavSoftware.NoMap, "NavigationSoftware.NoMap"));
-            Add(new NavSoftwareDataRow(NavSoftware.ZaltelioMap, "NavigationSoftware.Zaltelio"));
+            Add(new NavSoftwareDataRow(NavSoftware.Zaltelio, "NavigationSoftware.Zaltelio"));
             Add(new NavSoftwareDataRow(NavSoftware.GoogleNavigation, "NavigationSoftware.GoogleNavigation"));
             Add(new NavSoftwareDataRow(NavSoftware.GoogleMaps, "NavigationSoftware.GoogleMaps"));
-            Add(new NavSoftwareDataRow(NavSoftware.Ndrive, "NavigationSoftware.NDrive"));
+            Add(new NavSoftwareDataRow(NavSoftware.NDrive, "NavigationSoftware.NDrive"));
             Add(new NavSoftwareDataRow(NavSoftware.Osmand, "NavigationSoftware.Osmand"));
         }
 

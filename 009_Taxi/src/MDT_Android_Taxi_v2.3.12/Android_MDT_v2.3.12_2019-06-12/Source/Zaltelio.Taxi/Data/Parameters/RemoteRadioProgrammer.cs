@@ -78,7 +78,7 @@ namespace Zaltelio.Taxi.Data.Parameters
             {
                 Zaltelio.Parameters.Globals.MobileToBaseMessage msg = this.iUpdate ? Zaltelio.Parameters.Globals.MobileToBaseMessage.TX_MDT_UPDATE : Zaltelio.Parameters.Globals.MobileToBaseMessage.TX_MDT_PROGRAM;
 
-                TaxiDataSource.Current.TransmitMessage(msg, true, false, aData, Zaltelio.Parameters.Configuration.Current.AckRetry.MessageRetries, MessageSource.Unknown);
+                TaxiDataSource.Current.TransmitMessage(msg, true, false, aData, Zaltelio.Parameters.Configuration.Current.AckRetry.MessageRetries, MessageSource.None);
             }
         }
 
