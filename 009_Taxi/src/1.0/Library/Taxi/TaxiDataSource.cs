@@ -131,9 +131,78 @@ namespace Zaltelio.Taxi.Data
             if (lRead)
             {
                 iRawTrack2Data = aTrack2Data;
+                iCreditCardInformation.CardNumber = lInfo.CardNumber;
+                iCreditCardInformation.ExpiryDateYYMM = lInfo.ExpiryDate;
             }
             iUserInterface.OnCardSwiped(lRead);
         }
+
+        #region Credit and loyalty cards
+
+        public Zaltelio.Taxi.Data.CreditCard.CreditCardDataSource CreditCardInformation
+        {
+            get { return iCreditCardInformation; }
+        }
+
+        /// <summary>
+        /// Shows the credit card screen for a swiped card, or for a card number typed in (manual).
+        /// </summary>
+        public void ShowCreditCardScreen(bool aManual, Zaltelio.Taxi.Data.CreditCard.CreditCardDataSource.SwipeType aSwipeType)
+        {
+            if (aManual)
+            {
+                iRawTrack2Data = String.Empty;
+            }
+            iCreditCardInformation.SwipeDataType = aSwipeType;
+            iWindowManager.PopUp("CreditCardScreen");
+        }
+
+        /// <summary>
+        /// Sends the card's details; when base acks them the amount follows (OnCreditCardAckorNak).
+        /// </summary>
+        public void SendCreditCardInfo()
+        {
+            byte[] lData = iCreditCardInformation.BuildCardInformationMessage(iRawTrack2Data ?? String.Empty);
+
+            iAwaitingCardInfoResponse = true;
+            TransmitMessage(Globals.MobileToBaseMessage.CreditCard, true, false, lData, Configuration.Current.Command.CommandRetries, MessageSource.CreditCard);
+        }
+
+        private void SendCreditCardMoney()
+        {
+            iAwaitResponseManager.ShowAwaitResponseScreen(DoSendCreditCardMoney, MessageSource.CreditCard);
+        }
+
+        /// <summary>
+        /// A loyalty card was swiped: ask for its password, which sends it (SendLoyaltyCardMessage).
+        /// </summary>
+        public void DoLoyaltyCard()
+        {
+            MainForm.Instance.PopUpNumericEntryScreen("LoyaltyPasswordScreen.Title", String.Empty, MaxLoyaltyPasswordLength, ValueEntryAction.LoyaltyPassword, true);
+        }
+
+        /// <summary>
+        /// Asks for a loyalty card's number (LoyaltyCardNumberEntered), then for its password.
+        /// </summary>
+        public void DoManualLoyaltyCard()
+        {
+            MainForm.Instance.PopUpNumericEntryScreen("LoyaltyCardNumberScreen.Title", String.Empty, Zaltelio.Core.Text.FormatType.Integer, ValueEntryAction.LoyaltyCardNumber, true);
+        }
+
+        public void LoyaltyCardNumberEntered(string aCardNumber)
+        {
+            iRawTrack2Data = String.Empty;
+            iCreditCardInformation.CardNumber = aCardNumber;
+            DoLoyaltyCard();
+        }
+
+        public void SendLoyaltyCardMessage(string aPassword)
+        {
+            iLoyaltyPassword = aPassword;
+            iAwaitResponseManager.ShowAwaitResponseScreen(DoSendLoyaltyCardMessage, MessageSource.CreditCard);
+        }
+
+        #endregion
 
         /// <summary>
         /// The GPRS connection state changed: keep whether we are connected and show it.
