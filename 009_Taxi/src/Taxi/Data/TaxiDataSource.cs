@@ -332,6 +332,18 @@ namespace Zaltelio.Taxi.Data
         }
 
         /// <summary>
+        /// Asks base about the vehicles in a zone. Returns true if it is being sent.
+        /// </summary>
+        public bool SendVehicleQuery(int aZoneNumber)
+        {
+            iCurrentCommand = aZoneNumber;
+            iCurrentCommandJobStage = 0xff;
+            iCurrentCommandMessage = MobileToBaseMessage.VehicleQuery;
+
+            return DoSendCurrentCommand();
+        }
+
+        /// <summary>
         /// Sends the command set last; called again by the delay screen once the repeat timeout has passed.
         /// </summary>
         public void SendCurrentCommand()
