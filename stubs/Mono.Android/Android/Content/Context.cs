@@ -78,8 +78,10 @@ namespace Android.Content
             return Permission.Granted;
         }
 
+        // No other app runs here: the intent is written to the log, as Android's activity manager does.
         public virtual void StartActivity(Intent intent)
         {
+            Android.Util.Log.Info("ActivityManager", "START " + intent);
         }
 
         // As on Android, the sticky battery broadcast (here: full, on mains power) is delivered at once.

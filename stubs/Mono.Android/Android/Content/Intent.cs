@@ -23,6 +23,12 @@ namespace Android.Content
             Action = action;
         }
 
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
         public Intent(Context packageContext, Type type)
         {
             ComponentType = type;
@@ -36,6 +42,24 @@ namespace Android.Content
         public Intent SetAction(string action)
         {
             Action = action;
+            return this;
+        }
+
+        public Android.Net.Uri Data { get; private set; }
+
+        public string Type { get; private set; }
+
+        public Intent SetData(Android.Net.Uri data)
+        {
+            Data = data;
+            Type = null;
+            return this;
+        }
+
+        public Intent SetDataAndType(Android.Net.Uri data, string type)
+        {
+            Data = data;
+            Type = type;
             return this;
         }
 
@@ -88,6 +112,20 @@ namespace Android.Content
         {
             iExtras[name] = value;
             return this;
+        }
+
+        // As Android writes an intent in its log.
+        public override string ToString()
+        {
+            string text = "Intent {";
+            if (Action != null) text += " act=" + Action;
+            if (Categories.Count > 0) text += " cat=[" + string.Join(",", Categories) + "]";
+            if (Data != null) text += " dat=" + Data;
+            if (Type != null) text += " typ=" + Type;
+            if (Flags != 0) text += " flg=0x" + ((int)Flags).ToString("x");
+            if (Package != null) text += " pkg=" + Package;
+            if (ClassName != null) text += " cmp=" + Package + "/" + ClassName;
+            return text + " }";
         }
 
         public int GetIntExtra(string name, int defaultValue)

@@ -6,7 +6,7 @@ namespace Android.Content.PM
 {
     public class PackageManager : Java.Lang.Object
     {
-        public Intent GetLaunchIntentForPackage(string packageName)
+        public virtual Intent GetLaunchIntentForPackage(string packageName)
         {
             return null;
         }
@@ -16,7 +16,7 @@ namespace Android.Content.PM
             return false;
         }
 
-        public IList<PackageInfo> GetInstalledPackages(PackageInfoFlags flags)
+        public virtual IList<PackageInfo> GetInstalledPackages(PackageInfoFlags flags)
         {
             return new List<PackageInfo>();
         }
