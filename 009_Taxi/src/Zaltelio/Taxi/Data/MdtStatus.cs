@@ -6,7 +6,6 @@ using Zaltelio.Devices;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.CommonParameters;
 using Zaltelio.Taxi.Data.Jobs;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.Meter;
@@ -315,7 +314,7 @@ namespace Zaltelio.Taxi.Data
 
 					iBookedJob = !nsm.RankJob;
 
-					if (iSelectDestinationMode != SelectDestinationMode.None)
+					if (iSelectDestinationMode != SelectDestinationMode.Off)
 					{
 						iNeedDestination = iPickedUp && ((bool)nsm.PlotDestination);
 					}
