@@ -1,14 +1,184 @@
 using System.Drawing;
+using MotionEvent = Android.Views.MotionEvent;
+using MotionEventActions = Android.Views.MotionEventActions;
+using Zaltelio.Data;
+using Zaltelio.Devices;
+using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
+using Zaltelio.UI.WindowManagement;
 using Xunit;
 
 namespace Zaltelio.Tests
 {
     public class UiTests
     {
+        private class CountingControl : Control
+        {
+            public int Paints;
+
+            protected override void OnPaint(Graphics g, int x, int y)
+            {
+                Paints++;
+            }
+        }
+
+        private class TextRow : TableDataRow
+        {
+            private readonly string iText;
+
+            public TextRow(string aText)
+            {
+                iText = aText;
+            }
+
+            public override TableDataRowColumnCollection GetTableData()
+            {
+                TableDataRowColumnCollection lColumns = new TableDataRowColumnCollection();
+                lColumns.Add(new TableDataRowColumn(iText, TableDataRowColumn.TableDataType.Text));
+                return lColumns;
+            }
+        }
+
+        private class TextSource : TableDataSource
+        {
+        }
+
+        private readonly Android.Graphics.Bitmap iScreen = Android.Graphics.Bitmap.CreateBitmap(800, 480, Android.Graphics.Bitmap.Config.Argb8888);
+
         public UiTests()
         {
             TestAndroid.Start();
+            UiTestDevice.Start();
+        }
+
+        // The host's part: lay the frame out on the screen and draw it.
+        private Android.Graphics.Bitmap Draw(Window aWindow)
+        {
+            aWindow.Frame.Measure(0, 0);
+            aWindow.Frame.Layout(0, 0, aWindow.Frame.MeasuredWidth, aWindow.Frame.MeasuredHeight);
+            aWindow.Frame.Draw(new Android.Graphics.Canvas(iScreen));
+            return iScreen;
+        }
+
+        private static void Touch(Window aWindow, MotionEventActions aAction, int aX, int aY)
+        {
+            aWindow.Frame.OnTouchEvent(MotionEvent.Obtain(0, 0, aAction, aX, aY, 0));
+        }
+
+        private string[] ScreenTexts()
+        {
+            return iScreen.Texts.Select(t => t.Text).ToArray();
+        }
+
+        [Fact]
+        public void WindowPaintsNestedControlsAndSendsThemTouches()
+        {
+            Window lWindow = new Window();
+            Panel lPanel = new Panel { Bounds = new Rectangle(100, 50, 300, 200) };
+            Label lLabel = new Label { Bounds = new Rectangle(10, 10, 200, 30), Text = "Hello", TranslateText = false };
+            GraphicButton lButton = new GraphicButton { Bounds = new Rectangle(10, 100, 80, 60) };
+            CountingControl lOther = new CountingControl { Bounds = new Rectangle(500, 300, 50, 50) };
+            int lClicks = 0;
+            lButton.ButtonClicked += () => lClicks++;
+            lPanel.Controls.Add(lLabel);
+            lPanel.Controls.Add(lButton);
+            lWindow.Controls.Add(lPanel);
+            lWindow.Controls.Add(lOther);
+
+            Draw(lWindow);
+            Assert.Equal(new[] { "Hello" }, ScreenTexts());
+            Assert.InRange(iScreen.Texts[0].X, 110, 130);
+            Assert.InRange(iScreen.Texts[0].Y, 60, 90);
+            Assert.Equal(1, lOther.Paints);
+
+            // Only the label's area is painted again.
+            lLabel.Text = "Bye";
+            lLabel.Invalidate();
+            Draw(lWindow);
+            Assert.Equal(new[] { "Bye" }, ScreenTexts());
+            Assert.Equal(1, lOther.Paints);
+
+            Touch(lWindow, MotionEventActions.Down, 130, 180);
+            Touch(lWindow, MotionEventActions.Up, 131, 181);
+            Assert.Equal(1, lClicks);
+
+            // A touch that leaves the button before it ends is no click.
+            Touch(lWindow, MotionEventActions.Down, 130, 180);
+            Touch(lWindow, MotionEventActions.Move, 300, 400);
+            Touch(lWindow, MotionEventActions.Up, 300, 400);
+            Assert.Equal(1, lClicks);
+
+            lButton.Visible = false;
+            Touch(lWindow, MotionEventActions.Down, 130, 180);
+            Touch(lWindow, MotionEventActions.Up, 130, 180);
+            Assert.Equal(1, lClicks);
+        }
+
+        [Fact]
+        public void WindowManagerBringsScreensToFrontAndAClosedPopUpRestoresTheScreen()
+        {
+            Window lWindow = new Window();
+            WindowManager lManager = new WindowManager(lWindow);
+            ManagedScreen lHome = new ManagedScreen("Home", "HomeTitle");
+            ManagedScreen lJobs = new ManagedScreen("Jobs", "JobsTitle");
+            PopUp lPopUp = new PopUp("Message", "MessageTitle");
+            foreach (ManagedScreen lScreen in new[] { lHome, lJobs, lPopUp })
+            {
+                lWindow.Controls.Add(lScreen);
+            }
+            lManager.Add(lHome);
+            lManager.Add(lJobs);
+            lManager.Add(lPopUp);
+
+            Assert.False(lManager.BringToFront("Jobs"));    // not while the splash screen shows
+            lManager.SplashScreenActive = false;
+
+            Assert.True(lManager.BringToFront("Jobs"));
+            Assert.True(lJobs.Visible);
+            Assert.False(lHome.Visible);
+            Assert.Equal("JobsTitle", lWindow.Text);
+
+            Assert.True(lManager.PopUp("Message"));
+            Assert.True(lPopUp.Visible);
+            Assert.False(lJobs.Visible);
+            Assert.Equal("MessageTitle", lWindow.Text);
+
+            lPopUp.Visible = false;
+            Assert.True(lJobs.Visible);
+            Assert.Equal("Jobs", lManager.FrontScreenName);
+            Assert.Equal("JobsTitle", lWindow.Text);
+        }
+
+        [Fact]
+        public void ListViewShowsTheRowsOfItsDataSourceAndScrolls()
+        {
+            Window lWindow = new Window();
+            ListView lList = new ListView { Bounds = new Rectangle(0, 0, 300, 100), ShowHeader = false };
+            lList.Header.Columns.Add("Name", 100, Painting.Alignment.Left, false);
+            TextSource lSource = new TextSource();
+            for (int i = 0; i < 10; i++)
+            {
+                lSource.Add(new TextRow("Row " + i));
+            }
+            lList.DataSource = lSource;
+            lWindow.Controls.Add(lList);
+
+            Draw(lWindow);
+            string[] lShown = ScreenTexts();
+            Assert.Equal("Row 0", lShown[0]);
+            Assert.DoesNotContain("Row 9", lShown);
+
+            lList.ScrollEnd();
+            Draw(lWindow);
+            lShown = ScreenTexts();
+            Assert.Contains("Row 9", lShown);
+            Assert.DoesNotContain("Row 0", lShown);
+
+            // A row added to the source shows once scrolled to.
+            lSource.Add(new TextRow("Row 10"));
+            lList.ScrollEnd();
+            Draw(lWindow);
+            Assert.Contains("Row 10", ScreenTexts());
         }
 
         // The stand-in's text sizes: a character is half the font size wide, a line is the font size high.
@@ -28,6 +198,21 @@ namespace Zaltelio.Tests
 
                 Assert.Equal(aExpected, lBitmap.Image.Texts.Select(t => t.Text));
                 Assert.All(lBitmap.Image.Texts, t => Assert.True(t.X >= 10 && t.Y > 10 && t.Y < 35));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Android device with the stand-in display, laid out in landscape, for the UI tests.
+    /// </summary>
+    internal static class UiTestDevice
+    {
+        public static void Start()
+        {
+            if (Device.Current == null)
+            {
+                Device.Current = new AndroidCoreDevice(false);
+                Device.Current.FixScreenOrientation(false);
             }
         }
     }

@@ -32,7 +32,7 @@ namespace Zaltelio.UI.Controls
             set { iClickSound = value; }
         }
 
-        public enum ImageTextOrientation { ImageTop_TextBottom, ImageBottom_TextTop, ImageLeft_TextRight, ImageRight_TextLeft, ImageCentered_NoText };
+        public enum ImageTextOrientation { ImageTop_TextBottom, ImageBottom_TextTop, ImageLeft_TextRight, ImageRight_TextLeft, ImageCentered_NoText, Top = ImageTop_TextBottom, Below = ImageTop_TextBottom, BelowMiddle = ImageTop_TextBottom };
 
         public GraphicButton()
         {

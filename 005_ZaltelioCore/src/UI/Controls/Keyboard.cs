@@ -2,7 +2,7 @@ using System;
 
 using System.Collections.Generic;
 using System.Drawing ;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Drawing;
 
 namespace Zaltelio.UI.Controls
@@ -58,7 +58,8 @@ namespace Zaltelio.UI.Controls
             /// <summary>
             /// Alpha numeric layout. Only for single line data entry.
             /// </summary>
-            AlphaNumeric
+            AlphaNumeric,
+            CapTextAndNumeric = AlphaNumeric
         }
 
         private OnCharacterPressedDelegate iCharacterPressed ;

@@ -12,6 +12,12 @@ namespace Zaltelio.UI.Controls
         /// </summary>
         public const int PortraitVerticalMargin = 5;
 
+        /// <summary>
+        /// The index for SetPosition of the sidebar on the left (or bottom, in portrait), and of the one on the right.
+        /// </summary>
+        public const int REGION_CONTROL = 1;
+        public const int REGION_RIGHT = 2;
+
         bool iVertical = true;
 
         public SideBar()

@@ -10,7 +10,10 @@ namespace Zaltelio.UI.Controls
             Destination,
             Emergency,
             Marker,
-            Passenger
+            Passenger,
+            GpsTarget,
+            Recalculating,
+            TargetMarker
         }
 
         // Called when moving off-route whilst navigating.
