@@ -5,7 +5,10 @@ using Zaltelio.Data;
 using Zaltelio.Devices;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
+using Zaltelio.UI.Imaging;
+using Zaltelio.UI.Theming;
 using Zaltelio.UI.WindowManagement;
+using Zaltelio.VirtualFileSystem;
 using Xunit;
 
 namespace Zaltelio.Tests
@@ -179,6 +182,96 @@ namespace Zaltelio.Tests
             lList.ScrollEnd();
             Draw(lWindow);
             Assert.Contains("Row 10", ScreenTexts());
+        }
+
+        [Fact]
+        public void InputIsIgnoredWhileTheUiIsDisabledExceptInAPopUpThatOverridesIt()
+        {
+            Window lWindow = new Window();
+            PopUp lPopUp = new PopUp("Urgent", "Urgent") { Visible = true };
+            GraphicButton lScreenButton = new GraphicButton { Bounds = new Rectangle(10, 10, 80, 60) };
+            GraphicButton lPopUpButton = new GraphicButton { Bounds = new Rectangle(10, 10, 80, 60) };
+            int lScreenClicks = 0, lPopUpClicks = 0;
+            lScreenButton.ButtonClicked += () => lScreenClicks++;
+            lPopUpButton.ButtonClicked += () => lPopUpClicks++;
+            lPopUp.Controls.Add(lPopUpButton);
+            lWindow.Controls.Add(lScreenButton);
+            lWindow.Controls.Add(lPopUp);
+            int lPopUpButtonY = lPopUp.Top + 20;
+
+            lWindow.GlobalUiDisable = true;
+            Touch(lWindow, MotionEventActions.Down, 20, 20);
+            Touch(lWindow, MotionEventActions.Up, 20, 20);
+            Touch(lWindow, MotionEventActions.Down, 20, lPopUpButtonY);
+            Touch(lWindow, MotionEventActions.Up, 20, lPopUpButtonY);
+            Assert.Equal(0, lScreenClicks + lPopUpClicks);
+
+            lPopUp.OverrideGlobalUiDisable = true;
+            Touch(lWindow, MotionEventActions.Down, 20, lPopUpButtonY);
+            Touch(lWindow, MotionEventActions.Up, 20, lPopUpButtonY);
+            Assert.Equal(1, lPopUpClicks);
+
+            lWindow.GlobalUiDisable = false;
+            Touch(lWindow, MotionEventActions.Down, 20, 20);
+            Touch(lWindow, MotionEventActions.Up, 20, 20);
+            Assert.Equal(1, lScreenClicks);
+        }
+
+        [Fact]
+        public void ThemeGivesColoursAndImagesByInheritedNames()
+        {
+            Directory.CreateDirectory(FileSystem.Current.ThemesDirectory);
+            File.WriteAllLines(Path.Combine(FileSystem.Current.ThemesDirectory, "Default_Night.txt"), new[]
+            {
+                "Panel.Text=RGB(1,2,3)",
+                "Panel.Image=\"night.bmp\"",
+                "NightButton.Inherits(Panel)",
+            });
+            // No Large image: the Medium one is taken.
+            string lMedium = Path.Combine(FileSystem.Current.ImagesDirectory, "Medium");
+            Directory.CreateDirectory(lMedium);
+            File.WriteAllBytes(Path.Combine(lMedium, "night.bmp"), Bmp24(4, 2, 0x102030));
+
+            Theme lTheme = Theme.FromThemeId(Theme.ThemeIdentifier.DefaultNight);
+            Assert.Equal(Color.FromArgb(1, 2, 3), lTheme.GetColour("NightButton.Text"));
+            Assert.Equal(Color.White, lTheme.GetColour("NightButton.Border"));
+
+            Theme lOld = Theme.Current;
+            Theme.Current = lTheme;
+            try
+            {
+                Bitmap lImage = ImageLoader.Images.GetImage("NightButton.Image");
+                Assert.Equal(new Size(4, 2), lImage.Size);
+                Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30), lImage.GetPixel(3, 1));
+                Assert.Null(ImageLoader.Images.GetImage("NightButton.Image", 3, 3));    // too big for the space
+            }
+            finally
+            {
+                Theme.Current = lOld;
+            }
+        }
+
+        private static byte[] Bmp24(int aWidth, int aHeight, int aRgb)
+        {
+            int lRowSize = (aWidth * 3 + 3) / 4 * 4;
+            using (MemoryStream lStream = new MemoryStream())
+            using (BinaryWriter lWriter = new BinaryWriter(lStream))
+            {
+                lWriter.Write((byte)'B'); lWriter.Write((byte)'M');
+                lWriter.Write(54 + lRowSize * aHeight); lWriter.Write(0); lWriter.Write(54);
+                lWriter.Write(40); lWriter.Write(aWidth); lWriter.Write(aHeight);
+                lWriter.Write((short)1); lWriter.Write((short)24);
+                lWriter.Write(0); lWriter.Write(lRowSize * aHeight); lWriter.Write(2835); lWriter.Write(2835); lWriter.Write(0); lWriter.Write(0);
+                for (int y = 0; y < aHeight; y++)
+                {
+                    for (int x = 0; x < aWidth; x++)
+                    {
+                        lWriter.Write((byte)aRgb); lWriter.Write((byte)(aRgb >> 8)); lWriter.Write((byte)(aRgb >> 16));
+                    }
+                    lWriter.Write(new byte[lRowSize - aWidth * 3]);
+                }
+                return lStream.ToArray();
+            }
         }
 
         // The stand-in's text sizes: a character is half the font size wide, a line is the font size high.
