@@ -17,7 +17,6 @@ namespace Zaltelio.Taxi.Data.Zones
     private List<ZoneDataRow> iZones = new List<ZoneDataRow>();
     private BidDataSource iBidsData;
     private ZoneSortMethod iSortMethod;
-    private bool iSortAscending = true;
     private ZoneProximityComparer iProximityComparer = new ZoneProximityComparer();
     private int iCurrentPage;
     private DebugLogger iLogger = new DebugLogger();
