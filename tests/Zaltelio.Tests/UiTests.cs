@@ -46,6 +46,37 @@ namespace Zaltelio.Tests
         {
         }
 
+        private class ChoicePopUp : BaseListPopup
+        {
+            public readonly TextSource Source = new TextSource();
+            public SideBar Buttons;
+            public TableDataRow Chosen;
+
+            public ChoicePopUp()
+                : base("Choice", "ChoiceTitle")
+            {
+                BaseInitialise();
+            }
+
+            protected override ListView CreateList()
+            {
+                ListView lList = new ListView { ShowHeader = false, DataSource = Source };
+                lList.Header.Columns.Add("Name", 100, Painting.Alignment.Left, false);
+                return lList;
+            }
+
+            protected override void AddSidebarButtons(bool aUseScrollTopAndBottom, SideBar aSideBar1, SideBar aSideBar2)
+            {
+                Buttons = aSideBar1;
+            }
+
+            protected override void OkClicked()
+            {
+                Chosen = Source.SelectedItem;
+                base.OkClicked();
+            }
+        }
+
         private readonly Android.Graphics.Bitmap iScreen = Android.Graphics.Bitmap.CreateBitmap(800, 480, Android.Graphics.Bitmap.Config.Argb8888);
 
         public UiTests()
@@ -182,6 +213,66 @@ namespace Zaltelio.Tests
             lList.ScrollEnd();
             Draw(lWindow);
             Assert.Contains("Row 10", ScreenTexts());
+        }
+
+        [Fact]
+        public void AListPopUpGivesTheChosenRowOnOkAndClosesBackToTheScreen()
+        {
+            Window lWindow = new Window();
+            WindowManager lManager = new WindowManager(lWindow) { SplashScreenActive = false };
+            ManagedScreen lHome = new ManagedScreen("Home", "HomeTitle");
+            ChoicePopUp lPopUp = new ChoicePopUp();
+            lPopUp.Source.Add(new TextRow("First"));
+            lPopUp.Source.Add(new TextRow("Second"));
+            lWindow.Controls.Add(lHome);
+            lWindow.Controls.Add(lPopUp);
+            lManager.Add(lHome);
+            lManager.Add(lPopUp);
+            lManager.BringToFront("Home");
+            lManager.PopUp(lPopUp);
+
+            Draw(lWindow);
+            TextRecordAt("Second", out int lX, out int lY);
+            Touch(lWindow, MotionEventActions.Down, lX + 2, lY - 2);
+            Touch(lWindow, MotionEventActions.Up, lX + 2, lY - 2);
+
+            Control lOk = lPopUp.Buttons.Controls[0];
+            int lOkX = lPopUp.Left + lPopUp.Buttons.Left + lOk.Left + lOk.Width / 2;
+            int lOkY = lPopUp.Top + lPopUp.Buttons.Top + lOk.Top + lOk.Height / 2;
+            Touch(lWindow, MotionEventActions.Down, lOkX, lOkY);
+            Touch(lWindow, MotionEventActions.Up, lOkX, lOkY);
+
+            Assert.Equal("Second", ((TextRow)lPopUp.Chosen).GetTableData()[0].Value);
+            Assert.False(lPopUp.Visible);
+            Assert.True(lHome.Visible);
+        }
+
+        private void TextRecordAt(string aText, out int aX, out int aY)
+        {
+            Android.Graphics.Bitmap.TextRecord lRecord = iScreen.Texts.Single(t => t.Text == aText);
+            aX = lRecord.X;
+            aY = lRecord.Y;
+        }
+
+        [Fact]
+        public void AButtonBarPagesThroughMoreButtonsThanFit()
+        {
+            Window lWindow = new Window();
+            ButtonBar lBar = new ButtonBar { Bounds = new Rectangle(0, 100, 300, 0), ButtonSize = new Size(60, 40), ButtonsPerPage = 3 };
+            string lClicked = string.Empty;
+            foreach (string lName in new[] { "A", "B", "C", "D", "E" })
+            {
+                lBar.AddGraphicButton(lName, () => lClicked += lName);
+            }
+            lWindow.Controls.Add(lBar);
+
+            // Three slots, 60 wide with 30 around them: the first page is A, B, Next; the next Previous, C, Next.
+            foreach (int lSlot in new[] { 0, 2, 1, 0, 1 })
+            {
+                Touch(lWindow, MotionEventActions.Down, 60 + lSlot * 90, 120);
+                Touch(lWindow, MotionEventActions.Up, 60 + lSlot * 90, 120);
+            }
+            Assert.Equal("ACB", lClicked);
         }
 
         [Fact]
