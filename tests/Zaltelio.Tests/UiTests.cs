@@ -276,6 +276,23 @@ namespace Zaltelio.Tests
         }
 
         [Fact]
+        public void TheKeyboardTypesTheKeyTapped()
+        {
+            Window lWindow = new Window();
+            Keyboard lKeyboard = new Keyboard { Bounds = new Rectangle(0, 200, 800, 240), Layout = Keyboard.KeyLayout.Qwerty };
+            string lTyped = string.Empty;
+            lKeyboard.CharacterPressed += c => lTyped += c;
+            lWindow.Controls.Add(lKeyboard);
+
+            Draw(lWindow);
+            Android.Graphics.Bitmap.TextRecord lKey = iScreen.Texts.First(t => t.Text.Equals("w", StringComparison.OrdinalIgnoreCase));
+            Touch(lWindow, MotionEventActions.Down, lKey.X, lKey.Y - 2);
+            Touch(lWindow, MotionEventActions.Up, lKey.X, lKey.Y - 2);
+
+            Assert.Equal(lKey.Text, lTyped);
+        }
+
+        [Fact]
         public void InputIsIgnoredWhileTheUiIsDisabledExceptInAPopUpThatOverridesIt()
         {
             Window lWindow = new Window();
