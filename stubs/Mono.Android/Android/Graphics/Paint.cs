@@ -22,7 +22,6 @@ namespace Android.Graphics
         public Color Color { get; set; } = new Color(unchecked((int)0xFF000000));
         public float StrokeWidth { get; set; }
         public float TextSize { get; set; } = 12;
-        public Typeface Typeface { get; private set; }
 
         public void SetStyle(Style style)
         {
@@ -43,7 +42,6 @@ namespace Android.Graphics
 
         public Typeface SetTypeface(Typeface typeface)
         {
-            Typeface = typeface;
             return typeface;
         }
 

@@ -11,16 +11,9 @@ namespace Android.Graphics
 
     public class Typeface : IDisposable
     {
-        public TypefaceStyle Style { get; }
-
-        private Typeface(TypefaceStyle style)
-        {
-            Style = style;
-        }
-
         public static Typeface Create(string familyName, TypefaceStyle style)
         {
-            return new Typeface(style);
+            return new Typeface();
         }
 
         public void Dispose()
