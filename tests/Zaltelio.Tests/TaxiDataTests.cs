@@ -1,11 +1,32 @@
 using System.Collections.Concurrent;
+using Zaltelio.Core.Gps;
+using Zaltelio.Locales;
+using Zaltelio.OperatingSystems;
+using Zaltelio.Parameters;
+using Zaltelio.Taxi.AutoPlotting;
 using Zaltelio.Taxi.Data.ZoneLocating;
 using Xunit;
 
 namespace Zaltelio.Tests
 {
+    // The parameters need Locale.Current (their groups are sorted by translated name).
+    [Collection("Locale.Current")]
     public class TaxiDataTests
     {
+        public TaxiDataTests()
+        {
+            TestAndroid.Start();
+            if (Locale.Current == null)
+            {
+                Locale.Current = Locale.FromCountryCode(CountryCode.UK);
+                Locale.Current.LoadTranslations(CountryCode.UK);
+            }
+            if (Configuration.Current == null)
+            {
+                Configuration.Current = new Configuration();
+            }
+        }
+
         // Two square zones side by side, as the base's zone point updates build them (milliarcseconds).
         private static ZonePolygons TwoZones()
         {
@@ -58,6 +79,25 @@ namespace Zaltelio.Tests
             lLocator.Stop = true;
 
             Assert.Equal(aZone, lLocator.GetZoneContainingPoint(aLatitude, aLongitude));
+        }
+
+        private static AutoPlotPosition At(double aLatitude)
+        {
+            return new AutoPlotPosition(AutoPlotPosition.FixType.Fix3D, DateTime.UtcNow, true,
+                (int)(aLatitude * 3600000), 0, 0, 0, 1, 0);
+        }
+
+        [Fact]
+        public void DistanceTriggerFiresOnceThePositionMovesTheRefreshDistance()
+        {
+            // The default refresh distance is 10 km; 0.05 degrees of latitude is about 5.6 km
+            AutoPlotDistanceTrigger lTrigger = new AutoPlotDistanceTrigger();
+
+            Assert.True(lTrigger.Check(At(51.0), true));     // the first valid position
+            Assert.False(lTrigger.Check(At(51.05), true));
+            Assert.False(lTrigger.Check(At(51.2), false));   // no valid GPS
+            Assert.True(lTrigger.Check(At(51.1), true));     // 11 km from the last plot
+            Assert.False(lTrigger.Check(At(51.15), true));   // measured from the new one
         }
     }
 }
