@@ -86,12 +86,11 @@ namespace Zaltelio.Tests
         }
 
         // The host's part: lay the frame out on the screen and draw it.
-        private Android.Graphics.Bitmap Draw(Window aWindow)
+        private void Draw(Window aWindow)
         {
             aWindow.Frame.Measure(0, 0);
             aWindow.Frame.Layout(0, 0, aWindow.Frame.MeasuredWidth, aWindow.Frame.MeasuredHeight);
             aWindow.Frame.Draw(new Android.Graphics.Canvas(iScreen));
-            return iScreen;
         }
 
         private static void Touch(Window aWindow, MotionEventActions aAction, int aX, int aY)
