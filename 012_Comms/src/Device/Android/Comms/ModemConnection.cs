@@ -58,7 +58,7 @@ namespace Comms
 		private byte iConnectionFails;
 		private byte iOverallConnectionFails;
 		protected DebugLogger iLogger = new DebugLogger();
-		protected WinMessageHandler iMsgWindow;
+		protected AddressLookup.WinMessageHandler iMsgWindow;
 		
 		protected abstract bool InitiateConnection();
 		protected abstract void CloseConnection();
