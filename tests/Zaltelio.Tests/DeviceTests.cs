@@ -1,16 +1,69 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using Android.Bluetooth;
+using Zaltelio.Core.Bluetooth;
 using Zaltelio.Core.Printing;
+using Zaltelio.Core.Sound;
+using Zaltelio.Devices;
+using Zaltelio.Devices.Audio;
+using Zaltelio.UI.Controls;
 using Xunit;
 
 namespace Zaltelio.Tests
 {
+    /// <summary>
+    /// The Android device under the tests, with a paired Bluetooth printer whose serial link is a local TCP port.
+    /// </summary>
+    internal static class TestDevice
+    {
+        public const string KPrinterAddress = "00:11:22:33:44:55";
+
+        private static readonly object sLock = new object();
+        private static TcpListener sPrinterLink;
+
+        public static TcpListener PrinterLink
+        {
+            get { Start(); return sPrinterLink; }
+        }
+
+        public static void Start()
+        {
+            TestAndroid.Start();
+            lock (sLock)
+            {
+                if (sPrinterLink != null)
+                {
+                    return;
+                }
+
+                sPrinterLink = new TcpListener(IPAddress.Loopback, 0);
+                sPrinterLink.Start();
+                BluetoothAdapter.AddPairedDevice("Printer", KPrinterAddress, ((IPEndPoint)sPrinterLink.LocalEndpoint).Port);
+
+                if (Device.Current == null)
+                {
+                    Device.Current = new AndroidCoreDevice(true);
+                    Device.Current.FixScreenOrientation(false);
+                }
+                if (Window.Synchroniser == null)
+                {
+                    Window.Synchroniser = new Window();
+                }
+                Device.Current.Bluetooth.InitialiseBluetooth();
+            }
+        }
+    }
+
     public class DeviceTests
     {
         public DeviceTests()
         {
-            TestAndroid.Start();
+            TestDevice.Start();
         }
 
         // A 24-bit BMP, bottom row first; aBlack(x, y) for each pixel.
@@ -62,6 +115,64 @@ namespace Zaltelio.Tests
             Assert.Equal(lRaster.Concat(Encoding.ASCII.GetBytes("Fare 12.50\n")), lSent);
             Assert.False(lPrinter.CheckActive());
             Assert.True(lComplete);
+        }
+
+        [Fact]
+        public void AReceiptIsPrintedOnABluetoothPrinter()
+        {
+            BluetoothPrinter lPrinter = new BluetoothPrinter(new Zaltelio.Core.Bluetooth.BluetoothDevice("Printer", TestDevice.KPrinterAddress, BluetoothPort.BluetoothDeviceType.Printer));
+            ManualResetEventSlim lComplete = new ManualResetEventSlim();
+            lPrinter.PrintingComplete += () => lComplete.Set();
+
+            PrintJob lJob = new PrintJob("Receipt");
+            lJob.Append("Fare 12.50\n");
+            lPrinter.StartPrinting(lJob);
+            lPrinter.Start();
+
+            using (TcpClient lLink = TestDevice.PrinterLink.AcceptTcpClient())
+            {
+                byte[] lReceived = new byte[11];
+                int lCount = 0;
+                while (lCount < lReceived.Length)
+                {
+                    lCount += lLink.GetStream().Read(lReceived, lCount, lReceived.Length - lCount);
+                }
+                Assert.Equal("Fare 12.50\n", Encoding.ASCII.GetString(lReceived));
+                Assert.True(lComplete.Wait(5000));
+                lPrinter.Stop();
+            }
+        }
+
+        [Fact]
+        public void AScanReportsThePairedDevices()
+        {
+            List<string> lFound = new List<string>();
+            bool lSuccess = false;
+            ManualResetEventSlim lDone = new ManualResetEventSlim();
+            Zaltelio.Devices.Bluetooth.BluetoothHandler.OnDeviceFoundDelegate lOnFound = (aName, aAddress) => lFound.Add(aName + " " + aAddress);
+            Zaltelio.Devices.Bluetooth.BluetoothHandler.OnSearchCompleteDelegate lOnComplete = aSuccess => { lSuccess = aSuccess; lDone.Set(); };
+
+            Device.Current.Bluetooth.DeviceFound += lOnFound;
+            Device.Current.Bluetooth.SearchComplete += lOnComplete;
+            Device.Current.Bluetooth.StartScan();
+            Assert.True(lDone.Wait(5000));
+            Device.Current.Bluetooth.DeviceFound -= lOnFound;
+            Device.Current.Bluetooth.SearchComplete -= lOnComplete;
+
+            Assert.True(lSuccess);
+            Assert.Equal(new[] { "Printer " + TestDevice.KPrinterAddress }, lFound);
+        }
+
+        [Fact]
+        public void APortToADeviceThatDoesNotAnswerFailsToOpen()
+        {
+            using (BluetoothPort lPort = Device.Current.Bluetooth.CreatePort(BluetoothPort.BluetoothDeviceType.GpsReceiver, "66:77:88:99:AA:BB", BluetoothPortType.None, 1))
+            {
+                int lWritten;
+                Assert.False(lPort.Open());
+                Assert.False(lPort.Write(new byte[] { 1 }, out lWritten));
+                Assert.Equal(0, lWritten);
+            }
         }
 
         [Fact]
