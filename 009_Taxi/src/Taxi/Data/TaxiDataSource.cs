@@ -166,13 +166,13 @@ namespace Zaltelio.Taxi.Data
         public void SendAutoPlot(AutoPlotPosition aPosition)
         {
             byte[] message = aPosition.CreateMessage();
-            Current.TransmitMessage(MobileToBaseMessage.AutoPlotTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.Device);
+            Current.TransmitMessage(MobileToBaseMessage.AutoPlotTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.AutoPlot);
         }
 
         public void SendAutoPlotInvalid(AutoPlotPosition aPosition)
         {
             byte[] message = aPosition.CreateInvalidMessage();
-            Current.TransmitMessage(MobileToBaseMessage.AutoPlotInvalidTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.Device);
+            Current.TransmitMessage(MobileToBaseMessage.AutoPlotInvalidTrackPosition, true, false, message, Configuration.Current.AutoPlot.MessageRetries, MessageSource.AutoPlot);
         }
 
         /// <summary>
@@ -327,6 +327,18 @@ namespace Zaltelio.Taxi.Data
             iCurrentCommand = aZoneNumber;
             iCurrentCommandJobStage = 0xff;
             iCurrentCommandMessage = aBid ? MobileToBaseMessage.Bid : MobileToBaseMessage.CommandPlot;
+
+            return DoSendCurrentCommand();
+        }
+
+        /// <summary>
+        /// Asks base about the vehicles in a zone. Returns true if it is being sent.
+        /// </summary>
+        public bool SendVehicleQuery(int aZoneNumber)
+        {
+            iCurrentCommand = aZoneNumber;
+            iCurrentCommandJobStage = 0xff;
+            iCurrentCommandMessage = MobileToBaseMessage.VehicleQuery;
 
             return DoSendCurrentCommand();
         }

@@ -144,7 +144,7 @@ namespace Zaltelio.Taxi.Data
                 // shorten the tariff index off the front of the message, confirm to server 
                 byte[] lRadioMessage = new byte[lMessage.Length - 1];
                 Buffer.BlockCopy(lMessage, 1, lRadioMessage, 0, lRadioMessage.Length);
-                TransmitMessage(Globals.MobileToBaseMessage.CHANGE_TARIFF, true, false, lRadioMessage, Configuration.Current.AckRetry.MessageRetries);
+                TransmitMessage(Globals.MobileToBaseMessage.CHANGE_TARIFF, true, false, lRadioMessage, Configuration.Current.AckRetry.MessageRetries, MessageSource.None);
             }
 
             // dissmiss change tariff await screen
@@ -565,7 +565,7 @@ namespace Zaltelio.Taxi.Data
 
         public void WakeUp()
         {
-            if (Configuration.Current.Misc.PowerDownMode == PowerDown.SemiDumb)
+            if (Configuration.Current.Misc.PowerDownMode == PowerDown.StandbyAndWakeOnEvent)
             {
                 Device.Current.Power.TurnOn();
             }
@@ -590,16 +590,16 @@ namespace Zaltelio.Taxi.Data
             {
                 switch (Configuration.Current.Misc.PowerDownMode)
                 {
-                    case PowerDown.Smart:
+                    case PowerDown.Normal:
                         if (!Device.Current.Power.OpSysActionsPowerKeyPress())
                         {
                             iWindowManager.PopUp("ShutDownScreen");
                         }
                         break;
-                    case PowerDown.Dumb:
+                    case PowerDown.NoPowerDown:
                         Device.Current.Power.TurnOn();
                         break;
-                    case PowerDown.SemiDumb:
+                    case PowerDown.StandbyAndWakeOnEvent:
                         if (!Device.Current.Power.OpSysActionsPowerKeyPress())
                         {
                             iWindowManager.PopUp("ShutDownScreen");
