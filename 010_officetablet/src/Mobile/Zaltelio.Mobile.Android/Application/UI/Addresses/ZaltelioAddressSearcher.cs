@@ -5,12 +5,10 @@ using System.Collections.Generic;
 using Zaltelio.Locales;
 using AddressLookup;
 using AddressQuery;
-using Zaltelio.Core.Log.Receiver;
 using Zaltelio.VirtualFileSystem;
 using Zaltelio.UI.Controls;
 using Zaltelio.Parameters;
 using Zaltelio.OperatingSystems;
-using Zaltelio.Diagnostics;
 
 
 namespace Zaltelio.UI.Addresses
@@ -65,10 +63,10 @@ namespace Zaltelio.UI.Addresses
 			{
 				switch (iAddressLookup.SelectionOrder)
 				{
-					case SelectionOrderType.NumberStreetTown: return SelectionOrder.NumberStreetTown;
-					case SelectionOrderType.StreetTownNumber: return SelectionOrder.StreetTownNumber;
-					case SelectionOrderType.StreetNumberTown: return SelectionOrder.StreetNumberTown;
-					default: return SelectionOrder.TownStreetNumber;
+					case SelectionOrderType.StreetAreaHouse: return SelectionOrder.StreetAreaHouse;
+					case SelectionOrderType.LocalAreaStreetHouse: return SelectionOrder.LocalAreaStreetHouse;
+					case SelectionOrderType.CompositeAreaStreetHouse: return SelectionOrder.CompositeAreaStreetHouse;
+					default: return SelectionOrder.PostcodeOnly;
 				}
 			}
 			set
@@ -87,11 +85,11 @@ namespace Zaltelio.UI.Addresses
 			{
 				switch (iAddressLookup.CurrentState)
 				{
-					case AddressLookup.AddressNameType.AddressText: return State.AddressText;
-					case AddressLookup.AddressNameType.EnterPostCode: return State.EnterPostCode;
-					case AddressLookup.AddressNameType.Location: return State.Location;
-					case AddressLookup.AddressNameType.Number: return State.Number;
-					default: return State.Unknown;
+					case AddressLookup.AddressNameType.Street: return State.Street;
+					case AddressLookup.AddressNameType.LocalArea: return State.LocalArea;
+					case AddressLookup.AddressNameType.GreaterArea: return State.GreaterArea;
+					case AddressLookup.AddressNameType.Postcode: return State.Postcode;
+					default: return State.PostcodeOnly;
 				}
 			}
 
@@ -142,10 +140,10 @@ namespace Zaltelio.UI.Addresses
 		{
 			switch (aOrder)
 			{
-				case SelectionOrder.NumberStreetTown: return SelectionOrderType.NumberStreetTown;
-				case SelectionOrder.StreetTownNumber: return SelectionOrderType.StreetTownNumber;
-				case SelectionOrder.StreetNumberTown: return SelectionOrderType.StreetNumberTown;
-				default:return SelectionOrderType.TownStreetNumber;
+				case SelectionOrder.StreetAreaHouse: return SelectionOrderType.StreetAreaHouse;
+				case SelectionOrder.LocalAreaStreetHouse: return SelectionOrderType.LocalAreaStreetHouse;
+				case SelectionOrder.CompositeAreaStreetHouse: return SelectionOrderType.CompositeAreaStreetHouse;
+				default:return SelectionOrderType.PostcodeOnly;
 			}
 		}
 
