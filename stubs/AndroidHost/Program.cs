@@ -52,7 +52,7 @@ namespace AndroidHost
             lData = System.IO.Path.GetFullPath(lData);
             System.Environment.SetEnvironmentVariable("ANDROID_DATA", lData);
             Provision(lData);
-            SetDisplaySize();
+            Display.SetHostSize(sWidth, sHeight);
 
             Type lLauncher = FindLauncherActivity();
             if (lLauncher == null)
@@ -112,17 +112,6 @@ namespace AndroidHost
             foreach (string lFolder in Directory.GetDirectories(aSource))
             {
                 CopyFolder(lFolder, System.IO.Path.Combine(aDestination, System.IO.Path.GetFileName(lFolder)));
-            }
-        }
-
-        // The display's size for the program's screen layout (the stand-in's Display, where it has one).
-        private static void SetDisplaySize()
-        {
-            Type lDisplay = typeof(View).Assembly.GetType("Android.Views.Display");
-            MethodInfo lSetHostSize = lDisplay == null ? null : lDisplay.GetMethod("SetHostSize");
-            if (lSetHostSize != null)
-            {
-                lSetHostSize.Invoke(null, new object[] { sWidth, sHeight });
             }
         }
 
