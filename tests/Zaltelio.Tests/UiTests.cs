@@ -3,6 +3,8 @@ using MotionEvent = Android.Views.MotionEvent;
 using MotionEventActions = Android.Views.MotionEventActions;
 using Zaltelio.Data;
 using Zaltelio.Devices;
+using Zaltelio.Locales;
+using Zaltelio.OperatingSystems;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
 using Zaltelio.UI.Imaging;
@@ -13,6 +15,8 @@ using Xunit;
 
 namespace Zaltelio.Tests
 {
+    // Labels read Locale.Current's translations, which other tests change.
+    [Collection("Locale.Current")]
     public class UiTests
     {
         private class CountingControl : Control
@@ -83,6 +87,8 @@ namespace Zaltelio.Tests
         {
             TestAndroid.Start();
             UiTestDevice.Start();
+            Locale.Current = Locale.FromCountryCode(CountryCode.UK);
+            Locale.Current.LoadTranslations(CountryCode.UK);
         }
 
         // The host's part: lay the frame out on the screen and draw it.
@@ -145,6 +151,21 @@ namespace Zaltelio.Tests
             Touch(lWindow, MotionEventActions.Down, 130, 180);
             Touch(lWindow, MotionEventActions.Up, 130, 180);
             Assert.Equal(1, lClicks);
+        }
+
+        [Fact]
+        public void AScrollingTextPanelShowsItsTitleAboveItsWrappedMessage()
+        {
+            Window lWindow = new Window();
+            lWindow.Controls.Add(new ScrollingTextPanel
+            {
+                Bounds = new Rectangle(50, 50, 300, 200), Title = "Version", TranslateTitle = false,
+                Message = "A long message that wraps over several lines", TranslateMessage = false
+            });
+
+            Draw(lWindow);
+            Assert.Equal(new[] { "Version", "A long message that wraps over", "several lines" }, iScreen.Texts.OrderBy(t => t.Y).Select(t => t.Text));
+            Assert.All(iScreen.Texts, t => Assert.InRange(t.X, 50, 70));
         }
 
         [Fact]
@@ -393,11 +414,11 @@ namespace Zaltelio.Tests
             using (Graphics lGraphics = Graphics.FromImage(lBitmap))
             using (Font lFont = new Font("Tahoma", 10, FontStyle.Regular))
             {
-                RectangleF lRect = new RectangleF(10, 10, 60, 25);
+                RectangleF lRect = new RectangleF(10, 10, 60, 20);
                 Painting.DrawText(lGraphics, "the quick brown fox jumps", ref lRect, lFont, Color.Black, Painting.Alignment.TopLeft, aSingleLine, aWrapping);
 
                 Assert.Equal(aExpected, lBitmap.Image.Texts.Select(t => t.Text));
-                Assert.All(lBitmap.Image.Texts, t => Assert.True(t.X >= 10 && t.Y > 10 && t.Y < 35));
+                Assert.All(lBitmap.Image.Texts, t => Assert.True(t.X >= 10 && t.Y > 10 && t.Y < 30));
             }
         }
     }

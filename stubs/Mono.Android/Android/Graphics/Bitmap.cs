@@ -11,20 +11,25 @@ namespace Android.Graphics
             Argb8888
         }
 
-        /// <summary>A text drawn on the bitmap (DrawText draws no glyphs): what the screen shows.</summary>
+        /// <summary>A text drawn on the bitmap (DrawText draws no glyphs): what the screen shows.
+        /// It shows while the middle of its box is inside the clip and not painted over.</summary>
         public sealed class TextRecord
         {
             public string Text { get; }
             public int X { get; }
             public int Y { get; }
             public int Colour { get; }
+            internal int MiddleX { get; }
+            internal int MiddleY { get; }
 
-            public TextRecord(string text, int x, int y, int colour)
+            internal TextRecord(string text, int x, int y, int colour, int middleX, int middleY)
             {
                 Text = text;
                 X = x;
                 Y = y;
                 Colour = colour;
+                MiddleX = middleX;
+                MiddleY = middleY;
             }
 
             public override string ToString()

@@ -177,24 +177,34 @@ namespace Android.Graphics
             }
             foreach (Bitmap.TextRecord text in texts)
             {
-                if (s.Contains(text.X, text.Y))
+                if (s.Contains(text.MiddleX, text.MiddleY))
                 {
-                    int x = d.L + (int)((long)(text.X - s.L) * dw / sw);
-                    int y = d.T + (int)((long)(text.Y - s.T) * dh / sh);
-                    AddText(new Bitmap.TextRecord(text.Text, x, y, text.Colour));
+                    AddText(new Bitmap.TextRecord(text.Text, MapX(text.X, s, d), MapY(text.Y, s, d), text.Colour,
+                        MapX(text.MiddleX, s, d), MapY(text.MiddleY, s, d)));
                 }
             }
+        }
+
+        private static int MapX(int x, Box s, Box d)
+        {
+            return d.L + (int)((long)(x - s.L) * (d.R - d.L) / (s.R - s.L));
+        }
+
+        private static int MapY(int y, Box s, Box d)
+        {
+            return d.T + (int)((long)(y - s.T) * (d.B - d.T) / (s.B - s.T));
         }
 
         /// <summary>Draws no glyphs: records the text, its position (left, baseline) and colour on the bitmap.</summary>
         public void DrawText(string text, float x, float y, Paint paint)
         {
-            AddText(new Bitmap.TextRecord(text, (int)x, (int)y, paint.Color.ToArgb()));
+            AddText(new Bitmap.TextRecord(text, (int)x, (int)y, paint.Color.ToArgb(),
+                (int)(x + paint.MeasureText(text) / 2), (int)(y + paint.Ascent() / 2)));
         }
 
         private void AddText(Bitmap.TextRecord text)
         {
-            if (InClip(text.X, text.Y) && text.Text.Length > 0)
+            if (InClip(text.MiddleX, text.MiddleY) && text.Text.Length > 0)
             {
                 lock (iBitmap.TextList)
                 {
@@ -220,7 +230,7 @@ namespace Android.Graphics
             Fill(area, (x, y) => colour, mode);
         }
 
-        // Writes the source colours into area's pixels inside the clip; an opaque pixel hides the text drawn at it.
+        // Writes the source colours into area's pixels inside the clip; an opaque pixel over the middle of a text hides it.
         private void Fill(Box area, Func<int, int, int> sourceAt, Xfermode mode)
         {
             bool atop = mode is PorterDuffXfermode pd && pd.Mode == PorterDuff.Mode.SrcAtop;
@@ -247,7 +257,7 @@ namespace Android.Graphics
             }
             lock (iBitmap.TextList)
             {
-                iBitmap.TextList.RemoveAll(t => area.Contains(t.X, t.Y) && InClip(t.X, t.Y) && (uint)sourceAt(t.X, t.Y) >= 0xFF000000u);
+                iBitmap.TextList.RemoveAll(t => area.Contains(t.MiddleX, t.MiddleY) && InClip(t.MiddleX, t.MiddleY) && (uint)sourceAt(t.MiddleX, t.MiddleY) >= 0xFF000000u);
             }
         }
 
