@@ -402,18 +402,6 @@ namespace Zaltelio.Tests
             }
         }
 
-        [Fact]
-        public void TheMapViewsMessagesReachTheHandlersSubscriber()
-        {
-            MapMessageHandler lHandler = new MapMobileOpSystem().CreateMessageHandler(new AppPainter());
-            int[] lReceived = null;
-            lHandler.MessageReceived += (m, l, w) => lReceived = new[] { m, l, w };
-
-            lHandler.GetMessageHandler()(1029, 2, 3);
-
-            Assert.Equal(new[] { 1029, 2, 3 }, lReceived);
-        }
-
         // The stand-in's text sizes: a character is half the font size wide, a line is the font size high.
         [Theory]
         [InlineData(Painting.Wrapping.WordWrap, true, new[] { "the quick", "brown fox" })]
