@@ -105,6 +105,124 @@ namespace Zaltelio.Taxi.Data
 
 
         /// <summary>
+        /// The card reader's transaction thread has ended.
+        /// </summary>
+        protected override void ExternalCardTransactionEnd(ExternalCardTransaction aTransaction)
+        {
+            OnExternalCardTransactionEnd();
+        }
+
+        /// <summary>
+        /// The card reader reports a transaction made on it without the MDT: keep it as a completed one.
+        /// </summary>
+        protected override void PassiveExternalCardTransaction(PassiveCardTransaction aTransaction)
+        {
+            CompleteExternalCardTransaction(new ExternalCardTransaction(aTransaction, iDriverCallsign));
+        }
+
+        /// <summary>
+        /// A card was swiped: keep its track 2 data and let the user interface know whether it was read.
+        /// </summary>
+        protected override void CreditCardSwiped(string aTrack2Data, string aTrack3Data)
+        {
+            Zaltelio.Taxi.Data.CreditCard.CardSwipeInfo lInfo;
+            bool lRead = Zaltelio.Taxi.Data.CreditCard.CardSwipeParser.Parse(aTrack2Data, out lInfo);
+
+            if (lRead)
+            {
+                iRawTrack2Data = aTrack2Data;
+                iCreditCardInformation.CardNumber = lInfo.CardNumber;
+                iCreditCardInformation.ExpiryDateYYMM = lInfo.ExpiryDate;
+            }
+            iUserInterface.OnCardSwiped(lRead);
+        }
+
+        #region Credit and loyalty cards
+
+        public Zaltelio.Taxi.Data.CreditCard.CreditCardDataSource CreditCardInformation
+        {
+            get { return iCreditCardInformation; }
+        }
+
+        /// <summary>
+        /// Shows the credit card screen for a swiped card, or for a card number typed in (manual).
+        /// </summary>
+        public void ShowCreditCardScreen(bool aManual, Zaltelio.Taxi.Data.CreditCard.CreditCardDataSource.SwipeType aSwipeType)
+        {
+            if (aManual)
+            {
+                iRawTrack2Data = String.Empty;
+            }
+            iCreditCardInformation.SwipeDataType = aSwipeType;
+            iWindowManager.PopUp("CreditCardScreen");
+        }
+
+        /// <summary>
+        /// Sends the card's details; when base acks them the amount follows (OnCreditCardAckorNak).
+        /// </summary>
+        public void SendCreditCardInfo()
+        {
+            byte[] lData = iCreditCardInformation.BuildCardInformationMessage(iRawTrack2Data ?? String.Empty);
+
+            iAwaitingCardInfoResponse = true;
+            TransmitMessage(Globals.MobileToBaseMessage.CreditCard, true, false, lData, Configuration.Current.Command.CommandRetries, MessageSource.CreditCard);
+        }
+
+        private void SendCreditCardMoney()
+        {
+            iAwaitResponseManager.ShowAwaitResponseScreen(DoSendCreditCardMoney, MessageSource.CreditCard);
+        }
+
+        /// <summary>
+        /// A loyalty card was swiped: ask for its password, which sends it (SendLoyaltyCardMessage).
+        /// </summary>
+        public void DoLoyaltyCard()
+        {
+            MainForm.Instance.PopUpNumericEntryScreen("LoyaltyPasswordScreen.Title", String.Empty, MaxLoyaltyPasswordLength, ValueEntryAction.LoyaltyPassword, true);
+        }
+
+        /// <summary>
+        /// Asks for a loyalty card's number (LoyaltyCardNumberEntered), then for its password.
+        /// </summary>
+        public void DoManualLoyaltyCard()
+        {
+            MainForm.Instance.PopUpNumericEntryScreen("LoyaltyCardNumberScreen.Title", String.Empty, Zaltelio.Core.Text.FormatType.Integer, ValueEntryAction.LoyaltyCardNumber, true);
+        }
+
+        public void LoyaltyCardNumberEntered(string aCardNumber)
+        {
+            iRawTrack2Data = String.Empty;
+            iCreditCardInformation.CardNumber = aCardNumber;
+            DoLoyaltyCard();
+        }
+
+        public void SendLoyaltyCardMessage(string aPassword)
+        {
+            iLoyaltyPassword = aPassword;
+            iAwaitResponseManager.ShowAwaitResponseScreen(DoSendLoyaltyCardMessage, MessageSource.CreditCard);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The GPRS connection state changed: keep whether we are connected and show it.
+        /// </summary>
+        private void OnGprsConnectionStateChanged()
+        {
+            if (Window.Synchroniser.InvokeRequired)
+            {
+                Window.Synchroniser.BeginInvoke(new SimpleAction(OnGprsConnectionStateChanged));
+                return;
+            }
+
+            GprsConnectionState lState = iGprsDiagnostics.ConnectionState;
+
+            iConnectedOnGprs = lState == GprsConnectionState.Connected ||
+                (iExternalGprsDiagnostics != null && iExternalGprsDiagnostics.ConnectionState == GprsConnectionState.Connected);
+            iUserInterface.UpdateGprsStatus(lState);
+        }
+
+        /// <summary>
         /// Called on completion of a send external card transactions to base request.
         /// If called when transaction end received, then failed the network is dead so data
         /// wont be sent, so we should send complete.             
@@ -570,19 +688,19 @@ namespace Zaltelio.Taxi.Data
 
 			switch(Configuration.Current.Misc.PrinterType)
 			{
-				case PrinterType.ExternalCardReader:
+				case PrinterType.ExternalCardPrinter:
 					if(iExternalCardHandler!=null)
 					{
 						iPrinter = iExternalCardHandler.Printer;
 					}
 					break;
-				case PrinterType.ExternalPrinter_SerialPortA:
+				case PrinterType.SerialPrinter:
 					iPrinter = new SerialPrinter(true);
 					break;
-				case PrinterType.SerialPortB:
+				case PrinterType.SerialPrinterNoHandshaking:
 					iPrinter = new SerialPrinter(false);
 					break;
-				case PrinterType.ExternalMeter:
+				case PrinterType.ExternalMeterPrinter:
 					if(iExternalMeterHandler!=null)
 					{
 						iPrinter = iExternalMeterHandler.Printer;

@@ -5,7 +5,7 @@ using Zaltelio.Core.Data;
 using Zaltelio.Data;
 using Zaltelio.Debug;
 using Zaltelio.Parameters;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 using Zaltelio.Taxi.Data.ZoneLocating;
 using Zaltelio.Taxi.Data.Bids;

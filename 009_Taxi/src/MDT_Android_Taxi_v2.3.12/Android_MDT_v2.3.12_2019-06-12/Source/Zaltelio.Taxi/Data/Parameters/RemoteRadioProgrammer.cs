@@ -1,19 +1,12 @@
 using System;
 using System.Text;
-using Zaltelio.Core.Configuration;
-using Zaltelio.Logging;
 using Zaltelio.Taxi.Data;
-using Zaltelio.Network;
 using Zaltelio.Parameters;
 using Zaltelio.Storage;
-using Zaltelio.IO;
-using Zaltelio.Taxi.Data.Global;
 using Zaltelio.Core.Threading;
 using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.Taxi.Data.DriverMessages;
-using Zaltelio.Taxi.Data.ZoneRadii;
 using Zaltelio.Taxi.Data.ZoneChannels;
-using Zaltelio.TaxiCommon.Sound;
 
 
 namespace Zaltelio.Taxi.Data.Parameters
@@ -85,7 +78,7 @@ namespace Zaltelio.Taxi.Data.Parameters
             {
                 Zaltelio.Parameters.Globals.MobileToBaseMessage msg = this.iUpdate ? Zaltelio.Parameters.Globals.MobileToBaseMessage.TX_MDT_UPDATE : Zaltelio.Parameters.Globals.MobileToBaseMessage.TX_MDT_PROGRAM;
 
-                TaxiDataSource.Current.TransmitMessage(msg, true, false, aData, Zaltelio.Parameters.Configuration.Current.AckRetry.MessageRetries, MessageSource.Unknown);
+                TaxiDataSource.Current.TransmitMessage(msg, true, false, aData, Zaltelio.Parameters.Configuration.Current.AckRetry.MessageRetries, MessageSource.None);
             }
         }
 
