@@ -11,6 +11,7 @@ using Zaltelio.Core.Printing;
 using Zaltelio.Core.Sound;
 using Zaltelio.Devices;
 using Zaltelio.Devices.Audio;
+using Zaltelio.Devices.Modem;
 using Zaltelio.UI.Controls;
 using Xunit;
 
@@ -173,6 +174,23 @@ namespace Zaltelio.Tests
                 Assert.False(lPort.Write(new byte[] { 1 }, out lWritten));
                 Assert.Equal(0, lWritten);
             }
+        }
+
+        [Fact]
+        public void TheModemReportsTheSimAndNetwork()
+        {
+            ModemHandler lModem = Device.Current.GetModem(0);
+            SubscriberIdentity lIdentity;
+            SignalInfo lSignal = new SignalInfo();
+
+            // Android 9 (the stand-in's) and later keep the SIM's identity from apps
+            Assert.False(lModem.GetSubscriberIdentity(out lIdentity));
+            Assert.Equal(string.Empty, lIdentity.Imsi);
+            Assert.Equal(string.Empty, ((AndroidCoreDevice)Device.Current).GetModemImei());
+            Assert.True(lModem.CheckGsmSignalStrength(lSignal));
+            Assert.Equal("00101", lSignal.Operator);
+            Assert.True(lSignal.Registered);
+            Assert.Equal(1, Device.Current.NumberOfSimCards());
         }
 
         [Fact]

@@ -83,6 +83,16 @@ namespace Zaltelio.Tests
         }
 
         [Theory]
+        [InlineData(51.5007, -0.1246, 48.8584, 2.2945, 34070000)]   // Westminster - Eiffel Tower, 340.7 km
+        [InlineData(0.0, 0.0, 0.0, 0.001, 11120)]                  // a thousandth of a degree on the equator, 111.2 m
+        [InlineData(10.0, 20.0, 10.0, 20.0, 0)]
+        public void DistancesAreInCentimetres(double aLatitude1, double aLongitude1, double aLatitude2, double aLongitude2, double aCentimetres)
+        {
+            ulong lDistance = GlobalPositioning.GreatCircleDistance(aLatitude1, aLongitude1, aLatitude2, aLongitude2);
+            Assert.InRange((double)lDistance, aCentimetres * 0.995, aCentimetres * 1.005);
+        }
+
+        [Theory]
         [InlineData("$GPRMC,123520.00,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*4F")]   // checksum
         [InlineData("GPRMC,123520.00,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*4E")]    // no '$'
         [InlineData("$GPRMC,123520.00,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W")]      // no checksum

@@ -145,33 +145,20 @@ namespace Zaltelio.Devices
         }
 
         /// <summary>
-        /// Gets the modem's IMEI, waiting up to KImeiTimeout for the modem to report it
+        /// Gets the modem's IMEI (kept once the modem has reported it), empty if it cannot be read
         /// </summary>
         public string GetModemImei()
         {
-            int start = System.Environment.TickCount;
-
-            while (true)
+            lock (iImeiLock)
             {
-                lock (iImeiLock)
+                if (String.IsNullOrEmpty(iImei))
                 {
-                    if (!String.IsNullOrEmpty(iImei))
-                        return iImei;
+                    SubscriberIdentity identity;
+                    iModemHandler.GetSubscriberIdentity(out identity);
+                    iImei = identity.Imei;
                 }
 
-                SubscriberIdentity identity;
-                iModemHandler.GetSubscriberIdentity(out identity);
-
-                if (!String.IsNullOrEmpty(identity.Imei) || System.Environment.TickCount - start > KImeiTimeout)
-                {
-                    lock (iImeiLock)
-                    {
-                        iImei = identity.Imei;
-                        return iImei;
-                    }
-                }
-
-                System.Threading.Thread.Sleep(500);
+                return iImei;
             }
         }
 
