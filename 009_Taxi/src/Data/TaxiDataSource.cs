@@ -15,14 +15,9 @@ using Zaltelio.Parameters;
 using static Zaltelio.Parameters.Globals;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.Data.Comms;
-using Zaltelio.Taxi.Data.Job;
 using Zaltelio.Taxi.Data.Voice;
 using Zaltelio.Taxi.Data.Diagnostics;
-using Zaltelio.Taxi.Data.Payment;
-using Zaltelio.Taxi.Data.MdtLogon;
-using Zaltelio.Taxi.Misc;
-using Zaltelio.UI.Controls.PopUp;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 namespace Zaltelio.Taxi.Data
 {
@@ -342,7 +337,7 @@ namespace Zaltelio.Taxi.Data
 
             switch (aSource)
             {
-                case MessageSource.Plotting:
+                case MessageSource.AutoPlot:
                     iAutoPlotHandler.AckOrNakReceived();
                     break;
 
@@ -358,11 +353,11 @@ namespace Zaltelio.Taxi.Data
                     OnCreditCardAckorNak(aAck);
                     break;
 
-                case MessageSource.MeterStateNoJob:
+                case MessageSource.MeterState:
                     OnMeterStateAckorNak(aAck);
                     break;
                 
-                case MessageSource.FixedLocation:
+                case MessageSource.RejectJob:
                     OnRejectJobAckorNak(aAck);
                     break;
 
@@ -515,9 +510,9 @@ namespace Zaltelio.Taxi.Data
             }
             else
             {
-                if (OnSearchComplete != null)
+                if (BluetoothScanComplete != null)
                 {
-                    OnSearchComplete();
+                    BluetoothScanComplete();
                 }
             }
         }
@@ -597,6 +592,31 @@ namespace Zaltelio.Taxi.Data
                     // Pass the meter data on to the meter handler
                     iExternalMeterHandler.BluetoothDataReceived(aData, aDataLength);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Data read by a Bluetooth device's thread: pass it to the handler of that device type.
+        /// </summary>
+        public override void OnBluetoothDataReceived(BluetoothPort.BluetoothDeviceType aType, byte[] aData, int aDataLength)
+        {
+            byte[] lData = new byte[aDataLength];
+            Array.Copy(aData, lData, aDataLength);
+
+            switch (aType)
+            {
+                case BluetoothPort.BluetoothDeviceType.GpsReceiver:
+                    BluetoothGpsReceiver_ReceivedData(System.Text.Encoding.ASCII.GetString(lData, 0, aDataLength));
+                    break;
+                case BluetoothPort.BluetoothDeviceType.Meter:
+                    BluetoothMeter_ReceivedData(lData, (uint)aDataLength);
+                    break;
+                case BluetoothPort.BluetoothDeviceType.CardReader:
+                    if (iExternalCardHandler != null)
+                    {
+                        iExternalCardHandler.OnBluetoothRead(lData, aDataLength);
+                    }
+                    break;
             }
         }
 

@@ -494,7 +494,7 @@ namespace Zaltelio.Taxi.Data
         {
             TransmitCommand(Zaltelio.Parameters.Globals.MobileToBaseMessage.EmergencyPanic,
                              999, 255,
-                             Zaltelio.Parameters.MessageSource.EmergencyPanic);
+                             Zaltelio.Parameters.MessageSource.Panic);
             UpdateAutoplottingState(true);
 
             iEmergencyState = EmergencyState.WaitForAck;
@@ -909,6 +909,18 @@ namespace Zaltelio.Taxi.Data
             }
         }
 
+        /// <summary>
+        /// Fills a logged event with the current GPS position and speed.
+        /// </summary>
+        void Zaltelio.Comms.EventLog.IEventInitialiser.Initialise(Zaltelio.Comms.EventLog.Event aEvent)
+        {
+            AutoPlotPosition lPosition = CurrentGpsPosition;
+
+            aEvent.Latitude = lPosition.LatitudeMilliArcSeconds;
+            aEvent.Longitude = lPosition.LongitudeMilliArcSeconds;
+            aEvent.SpeedInKnots = (byte)lPosition.SpeedInKnots;
+        }
+
         public IFusedLocationReceiver FusedLocationReceiver
         {
             get
@@ -975,7 +987,7 @@ namespace Zaltelio.Taxi.Data
                         MapControl.Instance.UpdateGpsPosition(position.LatitudeMilliArcSeconds,
                                                                position.LongitudeMilliArcSeconds,
                                                                position.HeadingDegrees,
-                                                               position.SpeedInMetresPerSecond);
+                                                               (int)position.SpeedInMetresPerSecond);
                         MapControl.Instance.SetReceivingValidGps(true);
                     }
                     else
