@@ -1,6 +1,4 @@
-// Stand-in for Android.Net.ConnectivityManager: the active network is the host's network.
-using System.Net.NetworkInformation;
-
+// Stand-in for Android.Net.ConnectivityManager: the device's mobile data network is always connected.
 namespace Android.Net
 {
     [Android.Content.SystemService(Android.Content.Context.ConnectivityService)]
@@ -8,7 +6,7 @@ namespace Android.Net
     {
         public NetworkInfo ActiveNetworkInfo
         {
-            get { return new NetworkInfo(NetworkInterface.GetIsNetworkAvailable()); }
+            get { return new NetworkInfo(true); }
         }
 
         public ConnectivityType NetworkPreference { get; set; }
