@@ -168,7 +168,7 @@ static class DispatchBase
             {
                 // ID [HEX...]: any base message by name or number
                 string[] a = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-                byte id = byte.TryParse(a[0], out byte n) ? n : (byte)Enum.Parse<Globals.BaseToMobileMessage>(a[0]);
+                byte id = a[0].StartsWith("0x") ? Convert.ToByte(a[0], 16) : (byte)Enum.Parse<Globals.BaseToMobileMessage>(a[0]);
                 SendMessage(mdt, id, a.Length > 1 ? Convert.FromHexString(a[1].Replace(" ", "")) : new byte[0]);
                 break;
             }

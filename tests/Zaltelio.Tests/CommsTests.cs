@@ -153,6 +153,15 @@ public class CommsTests
 
             Assert.False(acked);
             Assert.Equal(new byte[] { 0, 1 }, attempts);             // attempt number in the low bits
+
+            // While the channel is busy the first attempt waits, and the wait ends when it is free.
+            Assert.False(connection.StartFirstAttemptTimer());
+            ((IChannelBusyObserver)connection).OnChannelBusyStateChange(true);
+            Assert.True(connection.StartFirstAttemptTimer());
+            Thread.Sleep(50);
+            Assert.False(connection.RetryTimerExpired(Environment.TickCount));
+            ((IChannelBusyObserver)connection).OnChannelBusyStateChange(false);
+            Assert.True(Wait(connection, () => connection.RetryTimerExpired(Environment.TickCount)));
         }
         finally
         {
