@@ -1,17 +1,14 @@
 using System;
-using Zaltelio.Taxi.Core;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.Theming;
-using Zaltelio.UI.TreeView;
 using Zaltelio.Data;
-using Zaltelio.Resources;
 using Zaltelio.Locales;
 
 namespace Zaltelio.Taxi.Data.Themes {
     class HomeScreenDataSource : TableDataSource {
         public HomeScreenDataSource() {
-            Add(new HomeScreenDataRow(HomeScreenTheme.HomeScreenMenuOnly, "HomeScreenTheme.MenuOnly"));
-            Add(new HomeScreenDataRow(HomeScreenTheme.HomeScreenMenuAndMobileStatus, "HomeScreenTheme.MenuAndStatus"));
+            Add(new HomeScreenDataRow(HomeScreenTheme.MenuOnly, "HomeScreenTheme.MenuOnly"));
+            Add(new HomeScreenDataRow(HomeScreenTheme.MenuAndStatus, "HomeScreenTheme.MenuAndStatus"));
             SelectCurrent();
         }
 
