@@ -3,7 +3,10 @@ using Zaltelio.Core.Gps;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
+using Zaltelio.Storage;
 using Zaltelio.Taxi.AutoPlotting;
+using Zaltelio.Taxi.Data.Database;
+using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.ZoneLocating;
 using Xunit;
 
@@ -79,6 +82,41 @@ namespace Zaltelio.Tests
             lLocator.Stop = true;
 
             Assert.Equal(aZone, lLocator.GetZoneContainingPoint(aLatitude, aLongitude));
+        }
+
+        // A user message as the base sends it: the 8-byte header (control 0x01 = ack wanted), the message id, the text.
+        private static global::Comms.Packet UserMessage(byte aControl, string aText)
+        {
+            byte[] lText = Locale.Current.Encoding.GetBytes(aText);
+            byte[] lBytes = new byte[9 + lText.Length];
+            lBytes[5] = aControl;
+            lBytes[8] = (byte)Globals.BaseToMobileMessage.UserMessage;
+            lText.CopyTo(lBytes, 9);
+            return new global::Comms.Packet(lBytes);
+        }
+
+        [Fact]
+        public void TextAndUrgentMessagesAreStoredAndReadBackAfterARestart()
+        {
+            PersistentStorage.CreateDirectory();
+            PersistentStorage.DeleteAll("IIJ");
+            MessagesStorage lStorage = new MessagesStorage();
+
+            foreach (global::Comms.Packet lPacket in new[] { UserMessage(0x00, "Call the office"), UserMessage(0x01, "Road closed at the bridge") })
+            {
+                MessageDataRow lMessage = MessageDataRow.ParseMessage(lPacket);
+                lStorage.Add(lMessage.ToBytes());
+            }
+
+            MessageDataSource lLoaded = new MessagesStorage().Load();
+
+            Assert.Equal(2, lLoaded.Count);
+            MessageDataRow lLatest = (MessageDataRow)lLoaded[0];
+            MessageDataRow lFirst = (MessageDataRow)lLoaded[1];
+            Assert.Equal("Road closed at the bridge", lLatest.Message);
+            Assert.Equal(MessageDataRow.MessageType.Urgent, lLatest.Type);
+            Assert.Equal("Call the office", lFirst.Message);
+            Assert.Equal(MessageDataRow.MessageType.Normal, lFirst.Type);
         }
 
         private static AutoPlotPosition At(double aLatitude)
