@@ -348,9 +348,10 @@ namespace Zaltelio.Taxi.Data
         /// </summary>
         public void SendCurrentCommand()
         {
-            if (iCurrentCommand == (int)CommandNumber.PickedUp && iMeterEnabled && !MeterActive && !iFareCalculationStarting)
+            if (Configuration.Current.Meter.UsingFareCalculator && iCurrentCommandMessage == MobileToBaseMessage.CommandPlot &&
+                iCurrentCommand == (int)CommandNumber.PickedUp && !InternalMeterActive && !iFareCalculationStarting)
             {
-                // Picked up starts the fare: the command is sent once the meter is on.
+                // With the fare calculator, picked up starts the fare: the command is sent once the meter is on.
                 BeginFareCalculation();
                 return;
             }
