@@ -33,7 +33,7 @@ namespace Zaltelio.UI.Addresses
 			catch (Exception ex)
 			{
 				String msg = ex.Message;
-				ex.DisposeIfNeeded();
+				DisposeUtils.DisposeIfNeeded(ex);
 			}
 		}
 
