@@ -99,7 +99,7 @@ public class AddressLookupTests : IDisposable
         AssertDestination(185410000, -350000);
     }
 
-    static void WriteAddressFile(string aPath)
+    internal static void WriteAddressFile(string aPath)
     {
         Encoding encoding = Encoding.GetEncoding(1252);
         PostcodeRecord.InitialiseMetaData(8, 8);

@@ -1,14 +1,22 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using System.Globalization;
+using System.Text;
 using Zaltelio.Core.Gps;
+using Zaltelio.Locales;
 using Zaltelio.Navigation;
 using Zaltelio.OperatingSystems;
+using Zaltelio.Parameters;
+using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Map;
+using Zaltelio.VirtualFileSystem;
 using Xunit;
 
 namespace Zaltelio.Tests
 {
+    // The built-in map reads Locale.Current and DeviceSecurity.Current.
+    [Collection("Locale.Current")]
     public class NavigationTests
     {
         // An activity on a device with NDrive installed that keeps the intents it starts.
@@ -37,9 +45,26 @@ namespace Zaltelio.Tests
             }
         }
 
+        private readonly NavigationActivity iActivity = new NavigationActivity();
+
         public NavigationTests()
         {
             TestAndroid.Start();
+        }
+
+        // Runs aAction with the activity that keeps the intents it starts as the app's main activity.
+        private void WithNavigationActivity(System.Action aAction)
+        {
+            Activity lMain = AndroidAppContext.MainActivity;
+            AndroidAppContext.MainActivity = iActivity;
+            try
+            {
+                aAction();
+            }
+            finally
+            {
+                AndroidAppContext.MainActivity = lMain;
+            }
         }
 
         [Theory]
@@ -49,23 +74,49 @@ namespace Zaltelio.Tests
         [InlineData(typeof(NDriveAppController), "com.ndrive.android", "geo:51.5,-0.125")]
         public void EachNavigationAppIsStartedWithTheDestination(System.Type aController, string aPackage, string aData)
         {
-            Activity lMain = AndroidAppContext.MainActivity;
-            NavigationActivity lActivity = new NavigationActivity();
-            AndroidAppContext.MainActivity = lActivity;
-            try
+            WithNavigationActivity(() =>
             {
                 NavigationAppController lController = (NavigationAppController)System.Activator.CreateInstance(aController);
                 lController.ShowAndNavigateTo(MapPoint.FromDegrees(51.5, -0.125));
+            });
 
-                Intent lIntent = lActivity.Started.Last();
-                Assert.Equal(Intent.ActionView, lIntent.Action);
-                Assert.Equal(aPackage, lIntent.Package);
-                Assert.Equal(aData, lIntent.Data.ToString());
-            }
-            finally
-            {
-                AndroidAppContext.MainActivity = lMain;
-            }
+            Intent lIntent = iActivity.Started.Last();
+            Assert.Equal(Intent.ActionView, lIntent.Action);
+            Assert.Equal(aPackage, lIntent.Package);
+            Assert.Equal(aData, lIntent.Data.ToString());
+        }
+
+        [Fact]
+        public void AnAddressChosenInTheMapsAddressFileIsNavigatedTo()
+        {
+            // The map "Town" in the maps folder, with its address file; the configuration names it.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            string lMapDirectory = Path.Combine(FileSystem.Current.MapsDirectory, "Town");
+            Directory.CreateDirectory(lMapDirectory);
+            AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
+            Configuration.Current = new Configuration();
+            Configuration.Current.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
+            DeviceSecurity.Current ??= new DeviceSecurity();
+            Locale.Current ??= Locale.FromCountryCode(CountryCode.UK);
+
+            // As MainWindow does for the built-in map: the map, its address searcher, and navigation to the address.
+            ZaltelioNavigationControl lMap = new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
+                FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);
+            AddressSearcher lSearcher = (AddressSearcher)System.Activator.CreateInstance(
+                typeof(AddressSearcher).Assembly.GetType("Zaltelio.UI.Addresses.ZaltelioAddressSearcher"), lMap);
+            lSearcher.AddressSelected += (lat, lon) => new GoogleMapsAppController().ShowAndNavigateTo(
+                new MapPoint(GlobalPositioning.DegreesToMilliArcSeconds(lat), GlobalPositioning.DegreesToMilliArcSeconds(lon)));
+
+            lSearcher.Order = AddressSearcher.SelectionOrder.PostcodeOnly;
+            lSearcher.PageSize = 10;
+            lSearcher.Reset();
+            AddressLookupDataRow lPostcode = lSearcher.Search("ab3").Single();
+            WithNavigationActivity(() => lSearcher.Confirm(lPostcode.Id, "ab3", 0).ToList());
+
+            // AB3 4EF is at 185410000, -350000 milliarcseconds
+            string[] lLatLon = iActivity.Started.Single().Data.ToString().Substring(4).Split('?')[0].Split(',');
+            Assert.Equal(185410000, GlobalPositioning.DegreesToMilliArcSeconds(double.Parse(lLatLon[0], CultureInfo.InvariantCulture)));
+            Assert.Equal(-350000, GlobalPositioning.DegreesToMilliArcSeconds(double.Parse(lLatLon[1], CultureInfo.InvariantCulture)));
         }
     }
 }
