@@ -4,6 +4,7 @@ using Android.Content.PM;
 using System.Globalization;
 using System.Text;
 using Zaltelio.Core.Gps;
+using Zaltelio.Geographic;
 using Zaltelio.Locales;
 using Zaltelio.Navigation;
 using Zaltelio.OperatingSystems;
@@ -86,22 +87,49 @@ namespace Zaltelio.Tests
             Assert.Equal(aData, lIntent.Data.ToString());
         }
 
-        [Fact]
-        public void AnAddressChosenInTheMapsAddressFileIsNavigatedTo()
+        // The built-in map on the map "Town" in the maps folder (its projection and address file), which the
+        // configuration names.
+        private static ZaltelioNavigationControl CreateMap()
         {
-            // The map "Town" in the maps folder, with its address file; the configuration names it.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             string lMapDirectory = Path.Combine(FileSystem.Current.MapsDirectory, "Town");
             Directory.CreateDirectory(lMapDirectory);
+            new MapInfo(185000000, 186000000, -400000, -300000).Save(Path.Combine(lMapDirectory, "MapInfo.dat"));
             AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
             Configuration.Current = new Configuration();
             Configuration.Current.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
             DeviceSecurity.Current ??= new DeviceSecurity();
             Locale.Current ??= Locale.FromCountryCode(CountryCode.UK);
 
-            // As MainWindow does for the built-in map: the map, its address searcher, and navigation to the address.
-            ZaltelioNavigationControl lMap = new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
+            return new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
                 FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);
+        }
+
+        [Fact]
+        public void TheMapEnginesMessagesDriveTheRoute()
+        {
+            ZaltelioNavigationControl lMap = CreateMap();
+            Assert.True(lMap.CreatedSuccessfully);
+            List<string> lEvents = new List<string>();
+            lMap.NavigateDestinationSet += s => lEvents.Add("set " + s);
+            lMap.RouteCalculated += (s, r) => lEvents.Add("route " + s + " " + r);
+            lMap.OffRoute += () => lEvents.Add("off route");
+
+            // The engine's messages (WM_USER + n, lParam, route serial) come through 014's handler.
+            MobileMapMessageHandler.OnReceivedMessage(0x402, 1, 0);     // destination set: route 1 asked for
+            MobileMapMessageHandler.OnReceivedMessage(0x403, 7, 0);     // an earlier route's: ignored
+            MobileMapMessageHandler.OnReceivedMessage(0x403, 7, 1);
+            MobileMapMessageHandler.OnReceivedMessage(0x400, 0, 1);     // off route: route 2 asked for
+            MobileMapMessageHandler.OnReceivedMessage(0x403, -1, 2);    // no route found
+
+            Assert.Equal(new[] { "set True", "route True False", "off route", "route False True" }, lEvents);
+        }
+
+        [Fact]
+        public void AnAddressChosenInTheMapsAddressFileIsNavigatedTo()
+        {
+            // As MainWindow does for the built-in map: the map, its address searcher, and navigation to the address.
+            ZaltelioNavigationControl lMap = CreateMap();
             AddressSearcher lSearcher = (AddressSearcher)System.Activator.CreateInstance(
                 typeof(AddressSearcher).Assembly.GetType("Zaltelio.UI.Addresses.ZaltelioAddressSearcher"), lMap);
             lSearcher.AddressSelected += (lat, lon) => new GoogleMapsAppController().ShowAndNavigateTo(
