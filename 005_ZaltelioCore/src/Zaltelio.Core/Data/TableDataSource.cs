@@ -171,6 +171,38 @@ namespace Zaltelio.Data
       return MoveSelectedAndShow (SelectedItemPos, Count - 1);
     }
 
+    /// <summary>
+    /// Scrolls each display to the selected row; with aUpdate a display that did not scroll is repainted.
+    /// </summary>
+    public void ScrollToSelected (bool aUpdate)
+    {
+      int lPos = SelectedItemPos;
+
+      foreach (IDataSourceDisplay display in iInterfaces)
+      {
+        if (!display.ScrollToItem (lPos) && aUpdate)
+        {
+          display.UpdateDisplay (-1, null);
+        }
+      }
+    }
+
+    /// <summary>
+    /// A row moved from aOldPos to aNewPos: each display shows the new position and repaints both rows
+    /// (a null row repaints the whole display).
+    /// </summary>
+    public void ScrolledItem (int aNewPos, TableDataRow aNewRow, int aOldPos, TableDataRow aOldRow)
+    {
+      foreach (IDataSourceDisplay display in iInterfaces)
+      {
+        if (!display.ScrollToItem (aNewPos))
+        {
+          display.UpdateDisplay (aNewPos, aNewRow);
+          display.UpdateDisplay (aOldPos, aOldRow);
+        }
+      }
+    }
+
     public void CheckScrollOffsets()
     {
       foreach (IDataSourceDisplay display in iInterfaces)
