@@ -24,6 +24,11 @@ namespace Zaltelio.Data
         string iValue;
 
         // Constructors
+        public TableDataRowColumn(string aValue)
+            : this(aValue, TableDataType.Text)
+        {
+        }
+
         public TableDataRowColumn(string aValue, TableDataType aType)
         {
             iValue = aValue;
