@@ -65,6 +65,14 @@ namespace Zaltelio.Core.Gps
     }
 
     /// <summary>
+    /// True if both points are the same location.
+    /// </summary>
+    public bool IdenticalTo(MapPoint aOther)
+    {
+      return iLatitudeMilliArcSeconds == aOther.iLatitudeMilliArcSeconds && iLongitudeMilliArcSeconds == aOther.iLongitudeMilliArcSeconds;
+    }
+
+    /// <summary>
     /// Used to repesent an invalid location.
     /// Much quicker and tidier to use this rather than literally calling new MapPoint(0,0)
     /// </summary>
