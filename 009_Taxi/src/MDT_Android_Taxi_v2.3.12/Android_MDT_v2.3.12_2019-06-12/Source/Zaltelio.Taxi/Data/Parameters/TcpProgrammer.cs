@@ -131,7 +131,7 @@ namespace Zaltelio.Taxi.Data.Parameters
 
                                 for (int i = 0; i < read; i++)
                                 {
-                                    if (builder.ProcessReceivedByte(buf[i]) == MessageBuilder.DecodeResult.Complete)
+                                    if (builder.ProcessReceivedByte(buf[i]) == MessageBuilder.DecodeResult.MessageComplete)
                                     {
                                         byte[] message = builder.DecodedMessage;
 
