@@ -659,7 +659,7 @@ namespace Zaltelio.Taxi.Data
 			InitialisePanic();
 
 			//Create pulse handler, depending on parameter
-			if(Configuration.Current.Meter.MeterPulseInput == MeterPulseInput.SerialPort)
+			if(Configuration.Current.Meter.MeterPulseInput == MeterPulseInput.RadioSerialPortCts)
 			{
 				Device.Current.Pulse = new Zaltelio.Devices.Pulse.SerialPulseHandler();
 			}
