@@ -5,9 +5,11 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Storage;
 using Zaltelio.Taxi.AutoPlotting;
+using Zaltelio.Taxi.Data.Commands;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.ZoneLocating;
+using Zaltelio.VirtualFileSystem;
 using Xunit;
 
 namespace Zaltelio.Tests
@@ -27,6 +29,10 @@ namespace Zaltelio.Tests
             if (Configuration.Current == null)
             {
                 Configuration.Current = new Configuration();
+            }
+            if (DeviceSecurity.Current == null)
+            {
+                DeviceSecurity.Current = new DeviceSecurity();
             }
         }
 
@@ -117,6 +123,42 @@ namespace Zaltelio.Tests
             Assert.Equal(MessageDataRow.MessageType.Urgent, lLatest.Type);
             Assert.Equal("Call the office", lFirst.Message);
             Assert.Equal(MessageDataRow.MessageType.Normal, lFirst.Type);
+        }
+
+        private static string[] Names(CommandsDataSource aCommands)
+        {
+            string[] lNames = new string[aCommands.Count];
+            for (int i = 0; i < aCommands.Count; i++)
+            {
+                lNames[i] = aCommands[i].UntranslatedCommandName;
+            }
+            return lNames;
+        }
+
+        [Fact]
+        public void CommandsFollowTheCommandsMapAndKeepAMovedOrderAfterARestart()
+        {
+            PersistentStorage.CreateDirectory();
+            PersistentStorage.DeleteAll("CCC");
+            Directory.CreateDirectory(FileSystem.Current.SettingsDirectory);
+            string lMap = Path.Combine(FileSystem.Current.SettingsDirectory, "CommandsMap.txt");
+            File.WriteAllText(lMap, "[Commands]\nPlot\nClear\nStatus\n\n[Shortcuts]\nClear show\n");
+            try
+            {
+                CommandsDataSource lCommands = new CommandsDataSource();
+                Assert.Equal(new[] { "Commands.Plot", "Commands.Clear", "Commands.Status" }, Names(lCommands));
+
+                lCommands.SelectItem(2, true);
+                lCommands.MoveSelectedCommandOrderTop();
+                lCommands.StoreCurrentOrder();
+                Assert.True(new CommandsStorage().Save(lCommands));
+
+                Assert.Equal(new[] { "Commands.Status", "Commands.Plot", "Commands.Clear" }, Names(new CommandsStorage().Load()));
+            }
+            finally
+            {
+                File.Delete(lMap);
+            }
         }
 
         private static AutoPlotPosition At(double aLatitude)
