@@ -218,7 +218,7 @@ namespace Zaltelio.Taxi.Data.Meter
         private long GetMoneyValue()
         {
             ulong lShifted = iValue;
-            for (int i = Parameters.Configuration.Current.Meter.FareDecimalShift; i > 0; --i)
+            for (int i = Zaltelio.Parameters.Configuration.Current.Meter.FareDecimalShift; i > 0; --i)
                 lShifted *= 10;
             return (long)lShifted + iSurge;
         }
