@@ -1279,12 +1279,12 @@ namespace Zaltelio.Taxi.Data.Meter
                 {
                     byte[] changeMessage = this.BuildRequestTariffMessage(aTariffId);
                     TaxiDataSource.Current.TransmitMessage(
-                        (Parameters.Globals.MobileToBaseMessage)DataMessage.MeterData,
+                        Zaltelio.Parameters.Globals.MobileToBaseMessage.MeterRequest,
                         true,
                         false,
                         changeMessage,
                         Configuration.Current.AckRetry.MessageRetries,
-                        Parameters.MessageSource.Other);
+                        Zaltelio.Parameters.MessageSource.Default);
                     this.iMeterTimetable.WantedTariffId = aTariffId;
                 }
             }
@@ -1421,7 +1421,7 @@ namespace Zaltelio.Taxi.Data.Meter
         {
             switch (Configuration.Current.Meter.MeterRoofLightOutput)
             {
-            case MeterRoofLightOutput.RadioDtr:
+            case MeterRoofLightOutput.RadioSerialPortDtr:
                 MySerialPort radio = Device.Current.RadioSerialPort;
                 if (null != radio)
                 {
@@ -1429,11 +1429,11 @@ namespace Zaltelio.Taxi.Data.Meter
                 }
                 break;
 
-            case MeterRoofLightOutput.Relay:
+            case MeterRoofLightOutput.ZeusMinos:
                 Device.Current.HardwareInputMonitor.SetRoofLight(!aSet);
                 break;
 
-            case MeterRoofLightOutput.PiaOutput2:
+            case MeterRoofLightOutput.BtPia:
                 BtPiaController.Instance.SetRoofLight(!aSet);
                 break;
             }

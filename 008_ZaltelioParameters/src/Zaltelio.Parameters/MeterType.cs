@@ -22,6 +22,21 @@ namespace Zaltelio.Parameters
     GpsFareCalculator   = 18,
     Nitax57Heartbeat   = 20,
     F1MdtExtras		=21,
+    // The names TaxiDataSource.CreateExternalMeter gives these meters
+    GenericOrP50Taxit      = Default,
+    GenericOrP50String     = 17,
+    F1WM3                  = F1MdtExtras,
+    PrestrictEpsilonTaxit  = Epsilon,
+    PrestrictEpsilonString = EpsilonDisplay,
+    NovaxDdsTaxit          = Novax,
+    NovaxDdsString         = NovaxStoredEvents,
+    GenericWithGps         = DefaultWithGpsDist,
+    NitaxTaxit             = Nitax57,
+    NitaxM3                = Nitax57Heartbeat,
+    MicrotaxMeter          = Microtax06,
+    MiniTaxTaxit           = MiniTax,
+    MiniTaxString          = MiniTaxAlternate,
+    TaxitronicDiamond      = Taxitronic,
     NoMeter     = 100
   }
 }

@@ -169,7 +169,7 @@ namespace Zaltelio.Taxi.Data.CreditCard
 				byte[] data = transactionToSend.ToBytes(false);
 				LogTransaction("Sending", transactionToSend);
 
-				TaxiDataSource.Current.TransmitMessage(Globals.MobileToBaseMessage.Payment, true, false, data, Configuration.Current.AckRetry.MessageRetries);
+				TaxiDataSource.Current.TransmitMessage(Globals.MobileToBaseMessage.Payment, true, false, data, Configuration.Current.AckRetry.MessageRetries, MessageSource.ChipAndPin);
 				iTransactionBeingSent = transactionToSend;
 				iAwaitingAck = true;
 			}

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Zaltelio.Core.Text;
 using Zaltelio.Locales;
-using Zaltelio.Parameters.Globals;
+using static Zaltelio.Parameters.Globals;
 
 namespace Zaltelio.Taxi.Data.Meter
 {

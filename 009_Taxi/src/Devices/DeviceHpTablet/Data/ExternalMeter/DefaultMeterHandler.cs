@@ -29,11 +29,11 @@ namespace Zaltelio.Taxi.Data.Meter
         {
             if (aMeterCmd.Id == ExternalMeterCommands.EndTrip)
             {
-                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Parameters.Globals.MobileToBaseMessage.Meter, null);
+                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Zaltelio.Parameters.Globals.MobileToBaseMessage.Meter, null);
             }
             else
             {
-                TaxiDataSource.Current.TransmitMeterMessage(Parameters.Globals.MobileToBaseMessage.Meter, null);
+                TaxiDataSource.Current.TransmitMeterMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.Meter, null);
             }
         }
 

@@ -74,11 +74,11 @@ namespace Zaltelio.Taxi.Data.Meter
         {
             if (aMeterCmd.Id == ExternalMeterCommands.EndTrip)
             {
-                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Parameters.Globals.MobileToBaseMessage.Fare, BuildFareMessage());
+                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Zaltelio.Parameters.Globals.MobileToBaseMessage.Fare, BuildFareMessage());
             }
             else
             {
-                TaxiDataSource.Current.TransmitMeterMessage(Parameters.Globals.MobileToBaseMessage.Fare, null);
+                TaxiDataSource.Current.TransmitMeterMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.Fare, null);
             }
         }
 

@@ -1,4 +1,3 @@
-using Zaltelio.Core.Forms;
 using Zaltelio.Core.Gps;
 using Zaltelio.Core.Ports;
 using Zaltelio.Core.Printing;
@@ -137,15 +136,15 @@ namespace Zaltelio.Taxi.Data.Meter
         {
             if (aMeterCmd.Id == ExternalMeterCommands.EndTrip)
             {
-                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Parameters.Globals.MobileToBaseMessage.Fare, aMeterCmd.ToFareMessage());
+                TaxiDataSource.Current.TransmitMeterMessageWithRetry(Zaltelio.Parameters.Globals.MobileToBaseMessage.Fare, aMeterCmd.ToFareMessage());
             }
             else if (aMeterCmd.IncludesTariff)
             {
-                TaxiDataSource.Current.TransmitMeterMessage(Parameters.Globals.MobileToBaseMessage.MeterWithTariff, aMeterCmd.Tariff());
+                TaxiDataSource.Current.TransmitMeterMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.MeterWithTariff, aMeterCmd.Tariff());
             }
             else
             {
-                TaxiDataSource.Current.TransmitMeterMessage(Parameters.Globals.MobileToBaseMessage.Fare, null);
+                TaxiDataSource.Current.TransmitMeterMessage(Zaltelio.Parameters.Globals.MobileToBaseMessage.Fare, null);
             }
         }
 
@@ -218,7 +217,7 @@ namespace Zaltelio.Taxi.Data.Meter
         protected int MeterPortWrite(byte[] aData, int aOffset, int aCount)
         {
             uint lLength = 0;
-            iExternalMeterPort.Write(aData, aOffset, aCount, out lLength);
+            lLength = (uint)iExternalMeterPort.Write(aData, aOffset, aCount);
             iLogger.Log("Wrote {0} bytes to serial port", lLength);
             return (int)lLength;
         }

@@ -124,13 +124,13 @@ namespace Zaltelio.Taxi.Data.SpeedDistance
 				}
 				else
 				{
-					aState = (iWaiting) ? OdometerState.Waiting : OdometerState.Running;
+					aState = (iWaiting) ? OdometerState.Waiting : OdometerState.Active;
 				}
 			}
 			else
 			{
 				aWaitingTime = 0;
-				aState = (iJourneyDistanceStarted) ? OdometerState.Starting : OdometerState.Standby;
+				aState = (iJourneyDistanceStarted) ? OdometerState.ActiveNoWaiting : OdometerState.Off;
 			}
 
 			return (iJourneyDistanceStarted) ? TotalDistance - iJourneyStartDistance : 0;
