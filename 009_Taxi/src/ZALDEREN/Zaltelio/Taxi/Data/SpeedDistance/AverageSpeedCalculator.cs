@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zaltelio.UI.Controls.Window;
+using static Zaltelio.UI.Controls.Window;
 
 
 namespace Zaltelio.Taxi.Data.SpeedDistance
