@@ -1,0 +1,43 @@
+using System.Text;
+using Xunit;
+using Zaltelio.Taxi.Data.CreditCard.Messages;
+using Zaltelio.Taxi.Data.Meter;
+
+namespace Zaltelio.Tests;
+
+// The meter side's messages to and from the base (009).
+[Collection("Locale.Current")]
+public class MeterTests
+{
+    public MeterTests() => CommsTestHost.Init();
+
+    [Fact]
+    public void FareFromTheMeterGoesToBaseAsTheFareMessage()
+    {
+        // Fare 7.56 with 1.00 extras over 1.2 km, docket 00000: the fare without the extras, and (UK) the distance in tenths of a mile.
+        var command = new ExternalMeterCommand(true);
+        command.Fare.SetFare(756);
+        command.Fare.SetExtras(100);
+        command.Fare.SetDistance(12);
+
+        byte[] message = command.ToFareMessage();
+
+        Assert.Equal("656\0\0" + "7\0\0\0" + "0\0\0\0" + "00000" + "100\0\0", Encoding.ASCII.GetString(message));
+        // A value too long for its field goes as 0xFF and its low bytes.
+        Assert.Equal(new byte[] { 0xFF, 0xA0, 0x86, 0x01, 0x00 }, ExternalMeterCommand.BuildFareMessage(100000, 0, 0, 0, new byte[5], null)[..5]);
+    }
+
+    [Fact]
+    public void CreditCardReplyFromBaseIsShownToTheDriver()
+    {
+        // Date and time, then (complete) the reference and the amount, or (failed) the base's text.
+        byte[] time = { 10, 12, 26, 19, 5, 0 };
+        var complete = new CCMessageComplete(new BinaryReader(new MemoryStream(time.Concat(BitConverter.GetBytes(4711)).Concat(BitConverter.GetBytes(1250)).ToArray())));
+        var failed = new CCMessageFailed(new BinaryReader(new MemoryStream(time.Concat("Declined\0\0"u8.ToArray()).ToArray())));
+
+        Assert.Equal("10/12/26 19:05:00", complete.GetTimeString());
+        Assert.Contains(": 4711", complete.ToString());
+        Assert.Contains("12.50", complete.ToString());
+        Assert.Equal("10/12/26 19:05:00\nDeclined", failed.ToString());
+    }
+}
