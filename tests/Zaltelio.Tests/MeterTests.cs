@@ -1,6 +1,8 @@
 using System.Text;
 using Xunit;
 using Zaltelio.Taxi.Data.CreditCard.Messages;
+using Zaltelio.Taxi.Data.Database;
+using Zaltelio.Taxi.Data.PulseCalibration;
 using Zaltelio.Taxi.Data.Meter;
 
 namespace Zaltelio.Tests;
@@ -39,5 +41,18 @@ public class MeterTests
         Assert.Contains(": 4711", complete.ToString());
         Assert.Contains("12.50", complete.ToString());
         Assert.Equal("10/12/26 19:05:00\nDeclined", failed.ToString());
+    }
+
+    [Fact]
+    public void PulseCalibrationIsKeptForItsCradleAndATamperedOneRefused()
+    {
+        var storage = new PulseCalibrationStorage();
+        Assert.True(storage.Save(2.5, 77));
+        Assert.True(storage.Save(3.25, 78));
+
+        Assert.Equal((2.5, 3.25, -1.0), (new PulseCalibrationStorage().Load(77), storage.Load(78), storage.Load(79)));
+        byte[] data = PulseEncryption.Encrypt(77, 2.5);
+        data[9] ^= 1;
+        Assert.Equal(-1.0, PulseEncryption.Decrypt(data));
     }
 }
