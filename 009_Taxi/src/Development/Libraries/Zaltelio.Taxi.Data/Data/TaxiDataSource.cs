@@ -644,6 +644,14 @@ namespace Zaltelio.Taxi.Data
         }
 
         /// <summary>
+        /// Sets whether the meter is emulated (the MDT goes off air as with the meter on).
+        /// </summary>
+        private void SetMeterEmulation(bool aOn)
+        {
+            iMeterEmulationOn = aOn;
+        }
+
+        /// <summary>
         /// Hides the meter message.
         /// </summary>
         public void HideMeterMessage()
