@@ -7,7 +7,6 @@ using Zaltelio.Debug;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.Dialogs;
 using Zaltelio.Taxi.Data.Jobs;
 
 namespace Zaltelio.Taxi.Data.Fare
@@ -129,7 +128,7 @@ namespace Zaltelio.Taxi.Data.Fare
             try
             {
                 IPAddress address = GetRemoteHostAddress();
-                byte[] sigBytes = Comms.PacketCoder.Encode(record.ToBytes(), Comms.CommsSecurity.Create(0));
+                byte[] sigBytes = global::Comms.PacketCoder.Encode(record.ToBytes(), global::Comms.CommsSecurity.Create(0));
                 
                 using (Socket socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp))
                 {
