@@ -1,5 +1,6 @@
 using System.Text;
 using Xunit;
+using Zaltelio.Taxi.Data.CreditCard;
 using Zaltelio.Taxi.Data.CreditCard.Messages;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Taxi.Data.PulseCalibration;
@@ -41,6 +42,24 @@ public class MeterTests
         Assert.Contains(": 4711", complete.ToString());
         Assert.Contains("12.50", complete.ToString());
         Assert.Equal("10/12/26 19:05:00\nDeclined", failed.ToString());
+    }
+
+    [Fact]
+    public void CardTypedInGoesToBaseAsCardAndMoneyMessages()
+    {
+        var card = new CreditCardDataSource { SwipeDataType = CreditCardDataSource.SwipeType.ManualCredit };
+        card.CardNumber = "4111111111111111";
+        card.ExpiryDate = "1226";
+        card[card.Count - 1].Value = "1250";
+
+        // Sub id "manual", connection 1, then the track 2 data made from the card, encrypted.
+        byte[] info = card.BuildCardInformationMessage("");
+        byte[] track = info[2..];
+        global::Comms.Encryption.Encrypt(track);
+        Assert.Equal((0x10, 1, ";4111111111111111=2612101??"), (info[0], info[1], Encoding.ASCII.GetString(track)));
+        // The amount follows on the same connection.
+        Assert.Equal(new byte[] { 0x02, 1, 0xE2, 0x04, 0, 0 }, card.BuildMoneyMessage());
+        Assert.Equal("4111********1111", CreditCardDataSource.MakeCardNumberPrivate(card.CardNumber));
     }
 
     [Fact]
