@@ -18,7 +18,7 @@ namespace Zaltelio.Taxi.Data.Meter.F1
         private const byte KXOff = 19;
         private const int KMaxMessageLength = 99;
         private const int KMaxRetries = 3;
-        protected const byte KSetExtras = (byte)'X';
+        private const byte KSetExtras = (byte)'X';
         private const int KFareDigits = 8;
         private const int KDistanceDigits = 5;
 
