@@ -8,6 +8,7 @@ namespace Zaltelio.Taxi.Data.PulseCalibration
 		private ulong iStartCount;
 		private ulong iPulseCount;
 		private PulseCount iLastPulseCount;
+		private bool iRecording;
 
 		public ulong PulseCount
 		{
@@ -30,15 +31,18 @@ namespace Zaltelio.Taxi.Data.PulseCalibration
 			Device.Current.Pulse.Start();
 			iStartCount = Device.Current.Pulse.Count() - iPulseCount;
 			iLastPulseCount = null;
+			iRecording = true;
 		}
 
+		// Keeps the count (the device goes on counting for the meter)
 		public void Stop()
 		{
-			Device.Current.Pulse.Stop();
+			iRecording = false;
 		}
 
 		public void Reset()
 		{
+			iStartCount = Device.Current.Pulse.Count();
 			iPulseCount = 0;
 			iLastPulseCount = null;
 		}
@@ -46,6 +50,10 @@ namespace Zaltelio.Taxi.Data.PulseCalibration
 		// Reads the count; true if it changed since the last reading
 		public bool Record()
 		{
+			if (!iRecording)
+			{
+				return false;
+			}
 			ulong count = Device.Current.Pulse.Count() - iStartCount;
 			iLastPulseCount = new PulseCount(count, iLastPulseCount);
 			if (count != iPulseCount)
