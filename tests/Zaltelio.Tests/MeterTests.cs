@@ -62,9 +62,33 @@ public class MeterTests
         Assert.Equal("4111********1111", CreditCardDataSource.MakeCardNumberPrivate(card.CardNumber));
     }
 
-    [Fact]
-    public void PulseCalibrationIsKeptForItsCradleAndATamperedOneRefused()
+    class Pulses : Zaltelio.Devices.Pulse.PulseHandler
     {
+        public ulong Counted = 1000;
+        public override ulong Count() => Counted;
+    }
+
+    [Fact]
+    public void PulsesAreCountedForCalibrationAndItIsKeptForItsCradle()
+    {
+        // The calibration screen's recorder counts from its start until it is stopped.
+        var pulses = new Pulses();
+        var device = Zaltelio.Devices.Device.Current.Pulse;
+        Zaltelio.Devices.Device.Current.Pulse = pulses;
+        try
+        {
+            var recorder = new PulseRecorder();
+            recorder.Reset();
+            recorder.Start();
+            pulses.Counted = 3500;
+            Assert.True(recorder.Record());
+            recorder.Stop();
+            pulses.Counted = 4000;
+            Assert.False(recorder.Record());
+            Assert.Equal(2500ul, recorder.PulseCount);
+        }
+        finally { Zaltelio.Devices.Device.Current.Pulse = device; }
+
         var storage = new PulseCalibrationStorage();
         Assert.True(storage.Save(2.5, 77));
         Assert.True(storage.Save(3.25, 78));
