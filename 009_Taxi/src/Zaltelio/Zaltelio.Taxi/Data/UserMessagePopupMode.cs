@@ -6,6 +6,7 @@ namespace Zaltelio.Taxi.Data
 		NoIndicator = 2,
 		NoTimer,
 		Passenger, // used for user messages sent by the passenger screen
-		CancelJob
+		CancelJob,
+		UrgentMessage
 	}
 }

@@ -22,9 +22,10 @@ using System.IO;
 using Zaltelio.VirtualFileSystem;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Devices;
-using Zaltelio.Devices.ExternalCardTransaction;
+using static Zaltelio.Devices.ExternalCardTransaction;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.UI.DataModel;
+using Zaltelio.Taxi.Application;
 
 namespace Zaltelio.UI.Application
 {
@@ -77,7 +78,7 @@ namespace Zaltelio.UI.Application
 		{
 			switch( aAction )
 			{
-				case ValueEntryAction.SendBid:
+				case ValueEntryAction.BidInZone:
 					TaxiDataSource.Current.SendBid( StringParser.ToInt32( aValue ) );
 					break;
 				case ValueEntryAction.PlotInZone:
@@ -86,53 +87,53 @@ namespace Zaltelio.UI.Application
 				case ValueEntryAction.EnquireInZone:
 					TaxiDataSource.Current.EnquireInZone( StringParser.ToInt32( aValue ) );
 					break;
-				case ValueEntryAction.SendVehicleQuery:
+				case ValueEntryAction.VehicleQueryInZone:
 					TaxiDataSource.Current.SendVehicleQuery( StringParser.ToInt32( aValue ) );
 					break;
-                case ValueEntryAction.SendDocumentNumber:
+                case ValueEntryAction.DocumentNumber:
                     TaxiDataSource.Current.SendDocumentNumber( aValue );
                     break;
-				case ValueEntryAction.SendETA:
+				case ValueEntryAction.EtaCallback:
 					TaxiDataSource.Current.SendEtaCallback( StringParser.ToByte( aValue ) );
 					break;
-				case ValueEntryAction.ExternalCardEntry:
+				case ValueEntryAction.ExternalCreditCard:
 					TaxiDataSource.Current.NewExternalCardTransaction( StringParser.ToUInt32( aValue ) );
 					break;
-				case ValueEntryAction.LoyaltyCardNumberEntry:
+				case ValueEntryAction.LoyaltyCardNumber:
 					TaxiDataSource.Current.LoyaltyCardNumberEntered( aValue );
 					break;
-				case ValueEntryAction.DriverExtras:
+				case ValueEntryAction.MeterExtras:
 					TaxiDataSource.Current.MeterData.UnshiftedExtras = StringParser.ToUInt64( aValue );
 
 					break;
 
-                case ValueEntryAction.UserMenuPasswordEntry:
+                case ValueEntryAction.ToolsMenuPassword:
                     if (TaxiDataSource.Current.GetToolsPassword() == aValue)
                         iWindowManager.BringToFront( "ToolsScreen" );
                     break;
 
-                case ValueEntryAction.ToolsMenuPasswordEntry:
+                case ValueEntryAction.UserMenuPassword:
                     if (Configuration.Current.Misc.UserPassword == aValue)
                         iWindowManager.BringToFront( "UserMenuScreen" );
 					break;
 
-				case ValueEntryAction.LoyaltyCardMessageEntry:
+				case ValueEntryAction.LoyaltyPassword:
                     TaxiDataSource.Current.SendLoyaltyCardMessage( aValue );
 					break;
 
-				case ValueEntryAction.PulseCalibrationPulseEntry:
+				case ValueEntryAction.PulseCountManual:
 					TaxiDataSource.Current.PulseCalibration.SetPulseCount( aValue );
 					break;
 
-				case ValueEntryAction.PulseCalibrationDistanceEntry:
+				case ValueEntryAction.PulseDistance:
 					TaxiDataSource.Current.PulseCalibration.SetDistance( aValue );
 					break;
 
-				case ValueEntryAction.PasswordEnteredOnExternalCardTestScreen:
+				case ValueEntryAction.CreditCardTestPassword:
                     TaxiDataSource.Current.OnExternalCardTestPasswordEntered( aValue );
 					break;
 				
-				case ValueEntryAction.Voice:
+				case ValueEntryAction.VoiceCall:
 					iPhoneNumber = aValue;
 					TaxiDataSource.Current.BeginVoiceMode( 250,
 														   ChannelChangeFlags.DisableAutomaticAreaSwitching | ChannelChangeFlags.SwitchingToVoiceMode,
@@ -140,17 +141,17 @@ namespace Zaltelio.UI.Application
 														   int.MaxValue );
 					break;
 
-				case ValueEntryAction.BluetoothPinEntry:
+				case ValueEntryAction.BluetoothPin:
 					TaxiDataSource.Current.BluetoothPinEntered( aValue );
 					break;
 
-				case ValueEntryAction.CloudActivation:
+				case ValueEntryAction.ActivationCode:
 					iActivationCode = aValue;
 
 					DoCloudActivation( false );
 					break;
 
-                case ValueEntryAction.SignatureSend:
+                case ValueEntryAction.ClearSignature:
                     TaxiDataSource.Current.FareInformation.SetSignature( (Taxi.Data.Fare.SignatureRecord)null );
                     break;
 			}
@@ -164,29 +165,29 @@ namespace Zaltelio.UI.Application
 		{
 			switch( aYesNoAction )
 			{
-				case YesNoAction.CalibrateTouchScreen:
+				case YesNoAction.CalibrateScreen:
 					OpSystem.Current.StartTouchScreenCalibration();
 					Refresh();
 					break;
-				case YesNoAction.BeginGprsInternalCardTransactionMode:
+				case YesNoAction.CreditCardTestMode:
 					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.Gprs );
 					break;
-				case YesNoAction.BeginGprsExternalCardTransactionMode:
+				case YesNoAction.CreditCardTrainingMode:
 					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.BT );
 					break;
-				case YesNoAction.ResetShiftMeterTotals:
+				case YesNoAction.ResetShiftTotals:
 					TaxiDataSource.Current.ResetShiftMeterTotals();
 					break;
-				case YesNoAction.SendCurrentCommand:
+				case YesNoAction.ConfirmCommand:
 					TaxiDataSource.Current.SendCurrentCommand();
 					break;
-				case YesNoAction.CancelTransaction:
+				case YesNoAction.ExternalCreditCardCancel:
 					TaxiDataSource.Current.CancelExternalCardTransaction( TaxiDataSource.Current.ExternalCardTransactions.GetLastTransaction() );
 					break;
-				case YesNoAction.PrintReceipt:
+				case YesNoAction.PrintMeterReceipt:
                     TaxiDataSource.Current.MeterData.PrintReceipt();
 					break;
-				case YesNoAction.ActivationFromStorage:
+				case YesNoAction.ReplaceExistingActivation:
 					DoCloudActivation( true );
 
 					break;
@@ -197,7 +198,7 @@ namespace Zaltelio.UI.Application
         {
             switch (aYesNoAction)
             {
-                case YesNoAction.PrintReceipt:
+                case YesNoAction.PrintMeterReceipt:
                     TaxiDataSource.Current.EndHireMeter();
                     break;
             }
@@ -212,7 +213,7 @@ namespace Zaltelio.UI.Application
 				TextEntryValue _value = new TextEntryValue( "ActivationScreen.Prompt", iActivationCode, 20 );
 				_value.KeyLayout = UI.Controls.Keyboard.KeyLayout.CapTextAndNumeric;
 
-				PopUpTextEntryScreen( _value, ValueEntryAction.CloudActivation );
+				PopUpTextEntryScreen( _value, ValueEntryAction.ActivationCode );
 			}
 			else
 			{
@@ -240,7 +241,7 @@ namespace Zaltelio.UI.Application
 		public override bool PopUpMessage( string aMessage, bool aShowIndicator, UserMessagePopupMode aMode )
 		{
 			bool _useTimer = ( aMode != UserMessagePopupMode.UrgentMessage );
-			string _messageScreenName = ( aMode == UserMessagePopupMode.PassengerMessage ) ? "ReceivedPassengerMessageScreen" : "ReceivedMessageScreen";
+			string _messageScreenName = ( aMode == UserMessagePopupMode.Passenger ) ? "ReceivedPassengerMessageScreen" : "ReceivedMessageScreen";
 
 			if( ShowPopUpMessage( aMessage, aShowIndicator, _useTimer, _messageScreenName ) )
 			{
@@ -294,7 +295,7 @@ namespace Zaltelio.UI.Application
 		/// </summary>
 		public override void PopupPhoneNumberEntryScreen()
 		{
-			PopUpNumericEntryScreen( "PhoneNumberEntryScreen.Title", iPhoneNumber, MaxPhoneNumberLength, ValueEntryAction.Voice, true );
+			PopUpNumericEntryScreen( "PhoneNumberEntryScreen.Title", iPhoneNumber, MaxPhoneNumberLength, ValueEntryAction.VoiceCall, true );
 		}
 
 		/// <summary>
@@ -385,7 +386,7 @@ namespace Zaltelio.UI.Application
 		{
             switch ( Configuration.Current.Map.NavigationSoftware )
             {
-                case NavSoftware.ZaltelioNav:
+                case NavSoftware.Zaltelio:
                 {
                     string _pointVectorFolder = FileSystem.Current.NavigationVoicesDirectory;
                     string _voiceFolder = Utility.AppendPathSeparator( Path.Combine( _pointVectorFolder, Configuration.Current.Map.NavigationVoice ) );
@@ -403,13 +404,13 @@ namespace Zaltelio.UI.Application
                     break;
                 }
 
-                case NavSoftware.TomTomNav:
+                case NavSoftware.Tomtom:
                 {
                     NavigationAppController.Instance = new TomTomAppController();
                     break;
                 }
 
-                case NavSoftware.NDriveNav:
+                case NavSoftware.NDrive:
                 {
                     NavigationAppController.Instance = new NDriveAppController();
                     break;
@@ -421,7 +422,7 @@ namespace Zaltelio.UI.Application
                     break;
                 }
 
-                case NavSoftware.GoogleNav:
+                case NavSoftware.GoogleNavigation:
                 {
                     NavigationAppController.Instance = new GoogleNavigationController();
                     break;

@@ -830,14 +830,14 @@ namespace Zaltelio.Taxi.UI.CommonScreens
 
                 switch (Configuration.Current.Misc.BidBeepMode)
                 {
-                    case BidBeep.WhenInBidMode:
+                    case BidBeep.BidScreen:
                         lBeepEnabled = (this.iWindowManager.FrontScreenName == "BidsScreen");
                         break;
-                    case BidBeep.WhenOnBidScreens:
+                    case BidBeep.BidAndPlotScreens:
                         lBeepEnabled = ((this.iWindowManager.FrontScreenName == "BidsScreen")
                             || (this.iWindowManager.FrontScreenName == "ZonesScreen"));
                         break;
-                    case BidBeep.Always:
+                    case BidBeep.AllScreens:
                         lBeepEnabled = true;
                         break;
                 }
