@@ -1,5 +1,4 @@
 using System.Drawing;
-using Zaltelio.Taxi.UI.Forms;
 using Zaltelio.Devices;
 using Zaltelio.UI.Drawing;
 using static Zaltelio.UI.Drawing.Painting;
@@ -387,13 +386,13 @@ namespace Zaltelio.Taxi.UI.Controls
       int symbolWidth = iGsaWidth / 3;
 
       // Place indicator border.
-      if ((iEmergencyFlags & EmergencyIndicatorFlags.ShowBorder) != 0)
+      if ((iEmergencyFlags & EmergencyIndicatorFlags.On) != 0)
       {
         Rectangle indicatorRect = new Rectangle(x, y, iGsaWidth + 6, Height);
-        System.Drawing.Color borderColour = ((iEmergencyFlags & EmergencyIndicatorFlags.Indicator) != 0 ?
+        System.Drawing.Color borderColour = ((iEmergencyFlags & EmergencyIndicatorFlags.ResponseReceived) != 0 ?
           System.Drawing.Color.Green : System.Drawing.Color.DarkRed);
 
-        if ((iEmergencyFlags & EmergencyIndicatorFlags.BorderFilled) != 0)
+        if ((iEmergencyFlags & EmergencyIndicatorFlags.Voice) != 0)
         {
           Painting.SolidFill(graphics, indicatorRect, borderColour);
         }

@@ -1,14 +1,11 @@
 using Zaltelio.Taxi.Data;
-using Zaltelio.Taxi.UI.Forms;
 using Zaltelio.Core.Sound;
-using Zaltelio.Data.Controls;
 using Zaltelio.Data;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Theming;
 using Zaltelio.UI.Drawing;
 using Zaltelio.Parameters;
 using Zaltelio.Devices;
-using Zaltelio.Devices.Card;
 using Zaltelio.Taxi.UI;
 
 namespace Zaltelio.Taxi.UI.Controls 

@@ -2,7 +2,6 @@ using System.Drawing;
 
 using Zaltelio.Core.Sound;
 using Zaltelio.Data;
-using Zaltelio.Data.Controls;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Theming;
 

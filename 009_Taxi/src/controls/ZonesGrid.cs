@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Zaltelio.Taxi.UI.Forms;
 using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.Data;
 using Zaltelio.UI.Theming;

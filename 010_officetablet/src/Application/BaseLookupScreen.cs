@@ -1,13 +1,11 @@
 using System;
 using Zaltelio.Taxi.Application;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Scaling;
 using Zaltelio.Devices;
 using System.Drawing;
-using Zaltelio.Taxi.Application.Input;
 using Zaltelio.UI.Drawing;
 using Zaltelio.Locales;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using System.Collections.Generic;
 using Zaltelio.Taxi.Data;
 

@@ -12,6 +12,9 @@ namespace Zaltelio.Devices
         Size_800x480,
         Size_1024x600,
         Size_Android,
+        Size640x480 = Size_600x480,
+        SVGA = Size_800x480,
+        XGA = Size_1024x600,
     }
 
     /// <summary>

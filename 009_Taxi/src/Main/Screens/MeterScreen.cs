@@ -11,7 +11,7 @@ using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

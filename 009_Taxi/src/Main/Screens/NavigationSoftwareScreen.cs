@@ -3,7 +3,7 @@ using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.User;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Settings;
 
 namespace Zaltelio.Taxi.Application

@@ -1,9 +1,10 @@
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Zaltelio.Devices;
-using Zaltelio.Devices.ExternalCardHandler;
+using static Zaltelio.Devices.ExternalCardHandler;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.GenericList;
 using Zaltelio.Taxi.UI.CommonScreens;
@@ -195,7 +196,7 @@ namespace Zaltelio.Taxi.Application
             float fontSize = 18;
             int labelHeight = 90;
 
-            if (screenLogistics.GetScreenSize() == ScreenSize.Small)
+            if (screenLogistics.GetScreenSize() == ScreenSize.Size_480x272)
             {
                 fontSize = 16;
                 labelHeight = 45;

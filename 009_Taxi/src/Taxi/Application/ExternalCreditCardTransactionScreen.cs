@@ -5,6 +5,7 @@ using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

@@ -3,7 +3,7 @@ using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Fare;
 using Zaltelio.Taxi.Data.GenericList;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Parameters;
 
 namespace Zaltelio.Taxi.Application

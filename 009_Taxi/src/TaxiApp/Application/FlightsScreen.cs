@@ -1,4 +1,3 @@
-using Zaltelio.Diagnostics;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.Taxi.Data.AirportInformation;
 using Zaltelio.Taxi.Data;

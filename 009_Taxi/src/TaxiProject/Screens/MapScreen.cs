@@ -8,7 +8,7 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.Devices;
 
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Theming;
 
 using Zaltelio.Taxi.Data;
@@ -437,7 +437,7 @@ namespace Zaltelio.Taxi.Application
             base.OnThemeChanged();
             if (MapControl.Instance != null)
             {
-                if (Theme.Current.NightMap)
+                if (Zaltelio.UI.Theming.Theme.Current.NightMap)
                 {
                     MapControl.Instance.SetNightMap();
                 }

@@ -7,7 +7,7 @@ using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Parameters;
 
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Locales;
 

@@ -1,5 +1,5 @@
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Devices;
 using Zaltelio.Data;
 

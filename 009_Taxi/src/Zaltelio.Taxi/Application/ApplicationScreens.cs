@@ -6,7 +6,7 @@ using Zaltelio.Taxi.Data.CreditCard;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {
@@ -223,11 +223,11 @@ namespace Zaltelio.Taxi.Application
                     vMinimumRowHeight = 48;
                     break;
 
-                case ScreenSize.Size800x600:
+                case ScreenSize.Size_800x480:
                     vMargin = 7;
                     break;
 
-                case ScreenSize.Size1024x768:
+                case ScreenSize.Size_1024x600:
                     vMinimumRowHeight = 120;
                     break;
             }
@@ -261,8 +261,8 @@ namespace Zaltelio.Taxi.Application
 
         protected override void InitialiseSidebars(ScreenLogistics aScreen)
         {
-            SideBar vLeftTopSidebar = GetSideBar((int)Location.LeftTop);
-            SideBar vRightBottom = GetSideBar((int)Location.RightBottom);
+            SideBar vLeftTopSidebar = GetSideBar(SideBarName.SideBar1);
+            SideBar vRightBottom = GetSideBar(SideBarName.SideBar2);
 
             vLeftTopSidebar.AddGraphicButton(
                 "MiniHomeButton",
@@ -485,7 +485,7 @@ namespace Zaltelio.Taxi.Application
 
         protected override void AddSidebarButtons(bool aUseScrollTopAndBottom)
         {
-            SideBar vLeftTopSidebar = GetSideBar((int)Location.LeftTop);
+            SideBar vLeftTopSidebar = GetSideBar(SideBarName.SideBar1);
 
             vLeftTopSidebar.AddGraphicButton(
                 "SaveButton",
@@ -559,7 +559,7 @@ namespace Zaltelio.Taxi.Application
                     vCommandColumnWidth = 70;
                     break;
 
-                case ScreenSize.Size800x480:
+                case ScreenSize.Size_800x480:
                     vCommandColumnWidth = 40;
                     break;
             }
@@ -633,8 +633,8 @@ namespace Zaltelio.Taxi.Application
 
         private void InitializeSideBars(bool aUseScrollTopAndBottom, bool aMoveButtonsInSideBar)
         {
-            SideBar vLeftTopSidebar = GetSideBar((int)Location.LeftTop);
-            SideBar vRightBottomSidebar = GetSideBar((int)Location.RightBottom);
+            SideBar vLeftTopSidebar = GetSideBar(SideBarName.SideBar1);
+            SideBar vRightBottomSidebar = GetSideBar(SideBarName.SideBar2);
 
             vLeftTopSidebar.AddGraphicButton(
                 "MiniHomeButton",
@@ -789,7 +789,7 @@ namespace Zaltelio.Taxi.Application
 
         protected override void AddSidebarButtons(bool aUseScrollTopAndBottom)
         {
-            SideBar vLeftTopSidebar = GetSideBar((int)Location.LeftTop);
+            SideBar vLeftTopSidebar = GetSideBar(SideBarName.SideBar1);
 
             vLeftTopSidebar.AddGraphicButton("MiniHomeButton", new OnButtonClickedDelegate(OnHomeButtonClicked));
             vLeftTopSidebar.AddGraphicButton("CancelButton", new OnButtonClickedDelegate(OnBackButtonClicked));
@@ -855,7 +855,7 @@ namespace Zaltelio.Taxi.Application
 
         protected override void AddSidebarButtons(bool aUseScrollTopAndBottom)
         {
-            SideBar vLeftTopSidebar = GetSideBar((int)Location.LeftTop);
+            SideBar vLeftTopSidebar = GetSideBar(SideBarName.SideBar1);
 
             vLeftTopSidebar.AddGraphicButton("MiniHomeButton", new OnButtonClickedDelegate(OnHomeButtonClicked));
             vLeftTopSidebar.AddGraphicButton("CancelButton", new OnButtonClickedDelegate(OnBackButtonClicked));
@@ -867,7 +867,7 @@ namespace Zaltelio.Taxi.Application
             }
             else
             {
-                SideBar vRightBottomSidebar = GetSideBar((int)Location.RightBottom);
+                SideBar vRightBottomSidebar = GetSideBar(SideBarName.SideBar2);
                 vRightBottomSidebar.AddGraphicButton("MapViewButton", new OnButtonClickedDelegate(OnMapViewsButtonClicked));
             }
         }

@@ -4,7 +4,7 @@ using System.Drawing;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Devices;
 
 namespace Zaltelio.Taxi.Application

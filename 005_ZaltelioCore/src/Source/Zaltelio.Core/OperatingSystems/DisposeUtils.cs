@@ -19,7 +19,7 @@ namespace Zaltelio.OperatingSystems
         /// <summary>
         /// Disposes an object that holds a platform resource, such as a Java exception.
         /// </summary>
-        public static void DisposeIfNeeded(object aObject)
+        public static void DisposeIfNeeded(this object aObject)
         {
             IDisposable lDisposable = aObject as IDisposable;
             if (lDisposable != null)

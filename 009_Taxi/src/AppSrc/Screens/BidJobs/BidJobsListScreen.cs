@@ -1,7 +1,7 @@
 using Zaltelio.Data;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

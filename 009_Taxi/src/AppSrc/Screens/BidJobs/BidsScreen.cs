@@ -6,7 +6,7 @@ using Zaltelio.Taxi.Data.Commands;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

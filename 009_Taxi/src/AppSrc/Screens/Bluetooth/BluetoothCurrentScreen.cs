@@ -4,7 +4,7 @@ using Zaltelio.Data;
 using Zaltelio.Devices;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {
@@ -78,7 +78,7 @@ namespace Zaltelio.Taxi.Application
         private void UpdateInfo()
         {
             iDataSource.Clear();
-            List<BluetoothThread> lDevices = TaxiDataSource.Current.GetCurrentBluetoothDevices();
+            List<BluetoothThread> lDevices = new List<BluetoothThread>(TaxiDataSource.Current.GetCurrentBluetoothDevices());
             foreach (BluetoothThread device in lDevices)
             {
                 if (device.Started == true)

@@ -1,4 +1,4 @@
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Parameters;
 using Zaltelio.Locales;

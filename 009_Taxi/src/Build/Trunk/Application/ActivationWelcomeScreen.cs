@@ -1,4 +1,4 @@
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Controls;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Devices;

@@ -6,7 +6,7 @@ using Zaltelio.Devices;
 using Zaltelio.Locales;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

@@ -1,6 +1,6 @@
 using Zaltelio.Data;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.Devices;

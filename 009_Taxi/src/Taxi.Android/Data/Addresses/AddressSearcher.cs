@@ -11,19 +11,25 @@ namespace Zaltelio.Taxi.Data.Addresses
             LocalArea,
             GreaterArea,
             Postcode,
-            PostcodeOnly
+            PostcodeOnly,
+            HouseRange
         }
         public enum SelectionOrder
         {
             StreetAreaHouse,
             LocalAreaStreetHouse,
             CompositeAreaStreetHouse,
-            PostcodeOnly
+            PostcodeOnly,
+            StreetThenArea = StreetAreaHouse,
+            AreaThenStreet = LocalAreaStreetHouse,
+            AreaOrPostcodeThenStreet = CompositeAreaStreetHouse,
+            PostcodeThenStreet = PostcodeOnly
         }
         public enum AddressSelectionAction
         {
             Navigate,
-            SelectDestination
+            SelectDestination,
+            Destination = SelectDestination
         }
         #endregion
 

@@ -4,11 +4,9 @@ using Zaltelio;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Parameters;
 using Zaltelio.Locales;
-using Zaltelio.Rtl;
-using Zaltelio.Composite;
 
 namespace Zaltelio.Taxi.Application
 {

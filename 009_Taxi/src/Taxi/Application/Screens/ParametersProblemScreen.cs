@@ -5,7 +5,7 @@ using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.OperatingSystems;
 
 namespace Zaltelio.Taxi.Application

@@ -4,7 +4,7 @@ using Zaltelio.Locales;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

@@ -2,7 +2,7 @@ using System.Drawing;
 
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 using Zaltelio.Parameters;
 using Zaltelio.Devices;

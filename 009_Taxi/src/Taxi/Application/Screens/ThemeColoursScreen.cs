@@ -1,7 +1,7 @@
 using System.Drawing;
 
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Devices;
 
 using Zaltelio.Taxi.Data;

@@ -3,7 +3,7 @@ using System.Drawing;
 using Zaltelio.Taxi.UI.CommonScreens;
 
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Drawing;
 using Zaltelio.UI.Settings;
 

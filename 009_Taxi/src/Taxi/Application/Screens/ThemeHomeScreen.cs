@@ -1,6 +1,6 @@
 using Zaltelio.Devices;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 using Zaltelio.Taxi.Data.Themes;
 

@@ -2,7 +2,7 @@ using Zaltelio.Data;
 using Zaltelio.UI.Controls;
 
 using Zaltelio.Taxi.Data;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.UI.Controls;
 
 using Zaltelio.Devices;

@@ -1,15 +1,13 @@
 using System;
 using Zaltelio.Core.Sound;
 using Zaltelio.Devices;
-using Zaltelio.Devices.GSM;
-using Zaltelio.Devices.Modem.ModemHandler;
-using Zaltelio.Devices.Serial;
+using Zaltelio.Devices.Modem;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.Parameters;
 using Alignment = Zaltelio.UI.Drawing.Painting.Alignment;

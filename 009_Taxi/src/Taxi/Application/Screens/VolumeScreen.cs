@@ -62,8 +62,8 @@ namespace Zaltelio.Taxi.Application
             iVolumesList.SelectionChanged += new ListView.SelectionChangedDelegate(OnVolumesListSelectionChanged);
 
             // Add the columns for viewing.
-            iVolumesList.Header.Columns.Add("VolumesList.Header.Type", 70, Drawing.Painting.Alignment.MiddleLeft);
-            iVolumesList.Header.Columns.Add("VolumesList.Header.Level", 30, Drawing.Painting.Alignment.MiddleLeft);
+            iVolumesList.Header.Columns.Add("VolumesList.Header.Type", 70, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
+            iVolumesList.Header.Columns.Add("VolumesList.Header.Level", 30, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
 
             // Position the VolumeSlider.
             iVolumeSlider.Location = new Point(mainRect.Left, mainRect.Bottom - labelHeight);

@@ -62,7 +62,7 @@ namespace Zaltelio.Taxi.Application
             int spacing = aScreen.ControlSpacing;
             aMainRect.Inflate(-spacing, -spacing);
 
-            if (aScreen.IsPortrait || aScreen.Width < 500 || Configuration.Current.Misc.ZoneDisplayLayout == ZoneDisplayLayout.ListView)
+            if (aScreen.IsPortrait || aScreen.Width < 500 || Configuration.Current.Misc.ZoneDisplayLayout == ZoneDisplayLayout.AlwaysUseList)
             {
                 // Construct the widgets needed for the zoneslist.
                 // ZonesList.
@@ -72,12 +72,12 @@ namespace Zaltelio.Taxi.Application
 
                 // Add the columns for viewing.
                 //ZoneNo | Zone name | Cars | Jobs
-                iZonesList.Header.Columns.Add("ZonesList.Header.ZoneNumber", 13, Drawing.Painting.Alignment.MiddleLeft);
-                iZonesList.Header.Columns.Add("ZonesList.Header.ZoneName", 35, Drawing.Painting.Alignment.MiddleLeft);
-                iZonesList.Header.Columns.Add("ZonesList.Header.CarCount", 13, Drawing.Painting.Alignment.MiddleLeft);
-                iZonesList.Header.Columns.Add("ZonesList.Header.JobCount", 13, Drawing.Painting.Alignment.MiddleLeft);
-                iZonesList.Header.Columns.Add(Configuration.Current.Misc.ZoneCol3Time.ToString(), 13, Drawing.Painting.Alignment.MiddleLeft, false);
-                iZonesList.Header.Columns.Add(Configuration.Current.Misc.ZoneCol4Time.ToString(), 13, Drawing.Painting.Alignment.MiddleLeft, false);
+                iZonesList.Header.Columns.Add("ZonesList.Header.ZoneNumber", 13, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
+                iZonesList.Header.Columns.Add("ZonesList.Header.ZoneName", 35, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
+                iZonesList.Header.Columns.Add("ZonesList.Header.CarCount", 13, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
+                iZonesList.Header.Columns.Add("ZonesList.Header.JobCount", 13, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
+                iZonesList.Header.Columns.Add(Configuration.Current.Misc.ZoneCol3Time.ToString(), 13, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft, false);
+                iZonesList.Header.Columns.Add(Configuration.Current.Misc.ZoneCol4Time.ToString(), 13, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft, false);
 
                 // Set as the datasource for viewing.
                 iZonesList.DataSource = TaxiDataSource.Current.ZoneInformation;

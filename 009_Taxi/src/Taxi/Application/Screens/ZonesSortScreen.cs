@@ -45,7 +45,7 @@ namespace Zaltelio.Taxi.Application
             ListView list = new ListView();
 
             // Just a single column.
-            list.Header.Columns.Add("ZonesSortList.Header.Method", 100, Drawing.Painting.Alignment.MiddleLeft);
+            list.Header.Columns.Add("ZonesSortList.Header.Method", 100, Zaltelio.UI.Drawing.Painting.Alignment.MiddleLeft);
             return list;
         }
 

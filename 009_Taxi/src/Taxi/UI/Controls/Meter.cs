@@ -1,13 +1,10 @@
 using System.Drawing;
 
 using Zaltelio.Core.Threading;
-using Zaltelio.Core.Reflection;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
 using Zaltelio.Devices;
-using Zaltelio.Terminals;
 using Zaltelio.Locales;
-using Zaltelio.Runtime;
 using Zaltelio.Core;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data;
@@ -375,7 +372,7 @@ namespace Zaltelio.Taxi.UI.Controls
                 if (TaxiDataSource.Current.MeterData.MeterCharging)
                 {
                     // For private hire meters erase TAXI from the HIRED state
-                    if (Configuration.Current.Meter.MeterType == MeterType.ZaltelioPrivateMeter )
+                    if (Configuration.Current.Meter.MeterType == MeterType.GpsPrivateHire )
                        return Locale.Current.Translations["Meter.HiredPrivateState"];
                     else
                         return Locale.Current.Translations["Meter.HiredState"];
@@ -386,7 +383,7 @@ namespace Zaltelio.Taxi.UI.Controls
             else
             {
                 // For private hire meters erase TAXI from the FOR HIRE state
-                if (Configuration.Current.Meter.MeterType == MeterType.ZaltelioPrivateMeter)
+                if (Configuration.Current.Meter.MeterType == MeterType.GpsPrivateHire)
                     return Locale.Current.Translations["Meter.ForHirePrivateState"];
                 else
                     return Locale.Current.Translations["Meter.ForHireState"];

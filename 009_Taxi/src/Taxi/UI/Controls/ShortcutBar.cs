@@ -40,7 +40,7 @@ namespace Zaltelio.Taxi.UI.Controls
             int buttonCount = 0;
 
             ScreenSize screenSize = screen.GetScreenSize();
-            if (screenSize == ScreenSize.Vga)
+            if (screenSize == ScreenSize.Size_600x480)
                 buttonCount = 5;
                         
             ShortcutBar result = new ShortcutBar(aScreenName);

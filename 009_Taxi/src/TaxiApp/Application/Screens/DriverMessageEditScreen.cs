@@ -1,15 +1,11 @@
 using System.Drawing;
 using Zaltelio.Data;
-using Zaltelio.Diagnostics;
 using Zaltelio.Devices;
 using Zaltelio.Parameters;
-using Zaltelio.Parameters.Data;
-using Zaltelio.Taxi.Data.Fares;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
-using Zaltelio.Utilities;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.Data.DriverMessages;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Locales;

@@ -3,21 +3,16 @@ using System.Drawing;
 using Zaltelio.Core;
 using Zaltelio.Core.Gps;
 using Zaltelio.Core.Sound;
-using Zaltelio.Core.Utility;
 using Zaltelio.Devices;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
-using Zaltelio.OperatingSystems.MOTOROLA.BOSS;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Addresses;
-using Zaltelio.Taxi.Data.App;
 using Zaltelio.Taxi.Data.Jobs;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.Editors;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
-using Zaltelio.UI.Skins.ThemeEditor;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.Taxi.Application
 {
@@ -157,8 +152,8 @@ namespace Zaltelio.Taxi.Application
             iTimer.Enabled = false;
             iCloseTimer.Enabled = false;
 
-            Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
-            Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
+            Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
+            Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
 
 			Visible = false;
 		}
@@ -182,7 +177,7 @@ namespace Zaltelio.Taxi.Application
 					case JobState.Rejected:
 					case JobState.RejectFailed:
 						iCloseTimer.Enabled = false;
-						Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
+						Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
 						MainForm.Instance.ShowCurrentJobScreen();
 						break;
 				}
@@ -318,10 +313,10 @@ namespace Zaltelio.Taxi.Application
 			iJobState = JobState.Offering;
 
 			// Make sure the 'Job Rejected' message gets removed from the UI, just in case
-			Sound.SoundPlayer.Stop( Sounds.MdtJobRejectedAck );
+			Zaltelio.Core.Sound.SoundPlayer.Stop( Sounds.MdtJobRejectedAck );
 
             // Start job offer tone
-            Sound.SoundPlayer.Play(Sounds.MdtJobOffer, 100 /* Volume*/, true /*endless*/);
+            Zaltelio.Core.Sound.SoundPlayer.Play(Sounds.MdtJobOffer, 100 /* Volume*/, true /*endless*/);
 
 			// Set job offer UI.
 			iProgressBar.CurrentValue = 0;
@@ -345,7 +340,7 @@ namespace Zaltelio.Taxi.Application
 			iJobState = JobState.Accepted;
 
 			// Stop job offer tone.
-            Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
+            Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
 
 			// Clear progress bar.
 			iProgressBar.CurrentValue = 0;
@@ -361,7 +356,7 @@ namespace Zaltelio.Taxi.Application
 			iJobState = JobState.Rejecting;
 
 			// Stop job offer tone.
-            Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
+            Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobOffer);
 
 			// Use state UI.
 			iProgressBar.Visible = false;
@@ -413,7 +408,7 @@ namespace Zaltelio.Taxi.Application
 			// Set correct state.
 			iJobState = JobState.Rejected;
 
-			Sound.SoundPlayer.Play( Sounds.MdtJobRejectedAck, 100, true );
+			Zaltelio.Core.Sound.SoundPlayer.Play( Sounds.MdtJobRejectedAck, 100, true );
 			iCloseTimer.Enabled = true;
 
 			// Clear progress bar.
@@ -475,7 +470,7 @@ namespace Zaltelio.Taxi.Application
         {
             iCloseTimer.Enabled = false;
 
-            Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
+            Zaltelio.Core.Sound.SoundPlayer.Stop(Sounds.MdtJobRejectedAck);
             MainForm.Instance.SetCurrentJobScreenActive();
             Visible = false;
         }

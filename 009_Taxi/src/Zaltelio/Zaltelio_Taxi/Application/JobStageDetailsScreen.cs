@@ -81,7 +81,7 @@ namespace Zaltelio.Taxi.Application
 			int margin = 3;
 			int toolbarButtons = 0;
 
-			if (aScreen.GetScreenSize() == ScreenSize.x240)
+			if (aScreen.GetScreenSize() == ScreenSize.Size_240x320)
 			{
 				margin = 1;
 				toolbarButtons = 6;

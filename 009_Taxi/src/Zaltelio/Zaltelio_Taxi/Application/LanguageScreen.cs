@@ -1,7 +1,6 @@
 using Zaltelio.Data;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Data;
 
 namespace Zaltelio.Taxi.Application
 {
@@ -60,8 +59,8 @@ namespace Zaltelio.Taxi.Application
 		{
 			ListView listView = new ListView();
 
-			listView.Header.Columns.Add("LocalesList.Header.Flag", 17, UI.Drawing.Painting.Alignment.Centre);
-			listView.Header.Columns.Add("LocalesList.Header.Language", 83, UI.Drawing.Painting.Alignment.Centre);
+			listView.Header.Columns.Add("LocalesList.Header.Flag", 17, Zaltelio.UI.Drawing.Painting.Alignment.Centre);
+			listView.Header.Columns.Add("LocalesList.Header.Language", 83, Zaltelio.UI.Drawing.Painting.Alignment.Centre);
 
 			return listView;
 		}

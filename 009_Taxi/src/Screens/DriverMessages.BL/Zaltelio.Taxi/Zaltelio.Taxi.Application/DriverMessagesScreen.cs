@@ -1,9 +1,7 @@
 using System.Drawing;
 using Zaltelio.Locales;
-using Zaltelio.UI.Controls.Keypads;
-using Zaltelio.UI.Data;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Comms;

@@ -1,10 +1,9 @@
 using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Scaling;
 using Zaltelio.UI.Drawing;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Devices;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using System;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.UI.CommonScreens;

@@ -5,12 +5,11 @@ using Zaltelio.Core.Threading;
 using Zaltelio.Core.Sound;
 using Zaltelio.Core.Text;
 using Zaltelio.Parameters;
+using static Zaltelio.Parameters.Globals;
 using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.Addresses;
-using Zaltelio.Taxi.Hardware;
 using Zaltelio.Taxi.Map;
-using Zaltelio.Taxi.UI.StatusBar;
 using Zaltelio.UI.Application.Input;
 using Zaltelio.UI.Application.Menus;
 using Zaltelio.UI.Controls;
@@ -24,7 +23,6 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.Devices;
 using static Zaltelio.Devices.ExternalCardTransaction;
 using Zaltelio.Taxi.UI.CommonScreens;
-using Zaltelio.UI.DataModel;
 using Zaltelio.Taxi.Application;
 
 namespace Zaltelio.UI.Application
@@ -170,10 +168,10 @@ namespace Zaltelio.UI.Application
 					Refresh();
 					break;
 				case YesNoAction.CreditCardTestMode:
-					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.Gprs );
+					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.Test );
 					break;
 				case YesNoAction.CreditCardTrainingMode:
-					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.BT );
+					TaxiDataSource.Current.SetExternalCardTransactionMode( Mode.Training );
 					break;
 				case YesNoAction.ResetShiftTotals:
 					TaxiDataSource.Current.ResetShiftMeterTotals();

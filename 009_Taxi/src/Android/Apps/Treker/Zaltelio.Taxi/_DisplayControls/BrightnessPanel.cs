@@ -3,7 +3,7 @@ namespace Zaltelio.Taxi.UI.Controls
     using System.Drawing;
 
     using Zaltelio.UI.Controls;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
 
     #region BrightnessPanel
 

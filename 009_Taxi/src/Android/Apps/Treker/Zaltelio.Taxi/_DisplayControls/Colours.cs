@@ -40,23 +40,23 @@ namespace Zaltelio.Taxi.UI.Colours
         {
             switch (aState)
             {
-                case GprsConnectionState.NotConnected:
+                case GprsConnectionState.Disconnected:
                 case GprsConnectionState.Off:
                     return Color.FromArgb(0, 0, 0);
-                case GprsConnectionState.Starting:
+                case GprsConnectionState.StartingModem:
                     return Color.FromArgb(255, 255, 255);
-                case GprsConnectionState.In_a_call:
-                case GprsConnectionState.SMS_sent:
-                case GprsConnectionState.AttachingGprsService:
+                case GprsConnectionState.WaitingModem:
+                case GprsConnectionState.WaitingNetwork:
+                case GprsConnectionState.Registering:
                     return Color.FromArgb(192, 192, 192);
-                case GprsConnectionState.Downloading:
+                case GprsConnectionState.RequestingAddress:
                 case GprsConnectionState.Connecting:
                     return Color.FromArgb(255, 0, 255);
                 case GprsConnectionState.Connected:
                     return Color.FromArgb(255, 0, 0);
-                case GprsConnectionState.SynchronisingBinaryData:
+                case GprsConnectionState.ConnectedToBase:
                     return Color.FromArgb(255, 255, 0);
-                case GprsConnectionState.SynchronisingPingData:
+                case GprsConnectionState.ACK_1:
                     return Color.FromArgb(0, 255, 0);
                 default:
                     return Color.FromArgb(0, 0, 0);

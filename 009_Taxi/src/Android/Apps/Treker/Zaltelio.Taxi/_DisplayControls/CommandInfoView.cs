@@ -3,7 +3,7 @@ namespace Zaltelio.Taxi.UI.Controls
     using Zaltelio.Taxi.Data.Commands;
     using Zaltelio.UI.Controls;
     using Zaltelio.UI.Drawing;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
 
     #region CommandInfoView
 

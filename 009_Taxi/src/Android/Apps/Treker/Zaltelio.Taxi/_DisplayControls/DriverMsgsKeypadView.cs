@@ -10,7 +10,7 @@ namespace Zaltelio.Taxi.UI.Controls
 	using Zaltelio.Taxi.Data.DriverMessages;
 	using Zaltelio.UI.Controls;
 	using Zaltelio.UI.Drawing;
-	using Zaltelio.UI.Drawing.Painting;
+	using static Zaltelio.UI.Drawing.Painting;
 
 	internal class DriverMsgsKeypadView : Control
 	{

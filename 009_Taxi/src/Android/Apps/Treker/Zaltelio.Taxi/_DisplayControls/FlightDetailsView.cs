@@ -4,7 +4,7 @@ namespace Zaltelio.Taxi.UI.Controls
     using Zaltelio.Devices;
     using Zaltelio.Taxi.Data.AirportInformation;
     using Zaltelio.UI.Controls;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
 
     #region FlightDetailsView
 

@@ -2,7 +2,7 @@ namespace Zaltelio.Taxi.UI.Controls
 {
     using Zaltelio.Locales;
     using Zaltelio.UI.Controls;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
     #region GenericEditableList
 
     public class GenericEditableList : ListView

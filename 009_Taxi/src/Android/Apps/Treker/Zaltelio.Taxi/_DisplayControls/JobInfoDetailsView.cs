@@ -8,7 +8,7 @@ namespace Zaltelio.Taxi.UI.Controls
     using Zaltelio.Taxi.Data.CurrentJobActions;
     using Zaltelio.Taxi.Data.Jobs;
     using Zaltelio.UI.Controls;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
 
     #region JobInfoDetailsView
 

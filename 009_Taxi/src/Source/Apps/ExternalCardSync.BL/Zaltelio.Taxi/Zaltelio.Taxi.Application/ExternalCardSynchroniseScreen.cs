@@ -1,9 +1,10 @@
 namespace Zaltelio.Taxi.Application
 {
+    using System.Drawing;
     using Zaltelio.Devices;
     using Zaltelio.UI.Controls;
     using Zaltelio.UI.Drawing;
-    using Zaltelio.UI.Drawing.Painting;
+    using static Zaltelio.UI.Drawing.Painting;
 
     /// <summary>
     /// An externa credit card synchronisation progress screen.

@@ -2,12 +2,10 @@ using System;
 using System.Drawing;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Locales;
 using Zaltelio.Core.Gps;
 using Zaltelio.Devices;
-using Zaltelio.Commands;
-using Zaltelio.UI.Controls.Events;
 using Zaltelio.Taxi.Data.CurrentJobActions;
 
 namespace Zaltelio.Taxi.UI.Controls

@@ -5,7 +5,7 @@ using Zaltelio.Taxi.Data;
 using Zaltelio.Taxi.Data.Messages;
 using System.Drawing;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Zaltelio.Devices;
 using Zaltelio.Data;
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.ListView;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Controls.ListView;
+using static Zaltelio.UI.Drawing.Painting;
 
 namespace Zaltelio.UI.Application.Input
 {

@@ -1,7 +1,7 @@
 using System;
 
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 using Taxi = Zaltelio.Taxi;
 

@@ -4,7 +4,7 @@ using Zaltelio.Devices;
 using Zaltelio.UI.Controls;
 using Taxi = Zaltelio.Taxi;
 using Zaltelio.UI.Drawing;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Locales = Zaltelio.Locales;
 
 

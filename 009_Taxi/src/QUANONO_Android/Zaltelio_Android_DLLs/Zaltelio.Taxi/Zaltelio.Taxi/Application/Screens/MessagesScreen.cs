@@ -6,9 +6,8 @@ using Zaltelio.Taxi.UI.Controls;
 using Zaltelio.Devices;
 using Zaltelio.UI;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
-using AlertManager = Zaltelio.UI.Alerts.AlertManager;
 using Rectangle = System.Drawing.Rectangle;
 using Zaltelio.Taxi.Data.Commands;
 
@@ -22,7 +21,7 @@ namespace Zaltelio.Taxi.Application
         private MessagesList iMessagesList;
         private MessageDetailsView iMessageDetailsView;
         private ShortcutBar iToolbar;
-		private UI.Controls.GraphicButton iViewButton;
+		private Zaltelio.UI.Controls.GraphicButton iViewButton;
 
 		public MessagesScreen()
             : base("MessagesScreen", "WindowHierarchy.Messages")
@@ -55,7 +54,7 @@ namespace Zaltelio.Taxi.Application
 
             // Slightly different layout for info mode screens
             ScreenSize screenSize = aScreen.GetScreenSize();
-            if (screenSize == ScreenSize.Wide_16_10)
+            if (screenSize == ScreenSize.Size_1024x600)
             {
                 buttonInset = 7;
             }

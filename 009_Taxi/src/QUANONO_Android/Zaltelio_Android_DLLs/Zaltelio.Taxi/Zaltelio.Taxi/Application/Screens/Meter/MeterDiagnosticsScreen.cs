@@ -1,4 +1,4 @@
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 using Rectangle = System.Drawing.Rectangle;
 using Zaltelio.Taxi.Data;
 using Zaltelio.UI.Controls;

@@ -1,6 +1,6 @@
 using Zaltelio.UI;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Drawing.Painting;
+using static Zaltelio.UI.Drawing.Painting;
 
 using Zaltelio.Taxi.Data.Diagnostics;
 using Zaltelio.UI;
