@@ -336,6 +336,32 @@ namespace Zaltelio.Devices
          return iTime < aOldest && (iSentToBase || !ShouldSend());
       }
 
+      /// <summary>
+      /// The transaction's title for its details view: time and status.
+      /// </summary>
+      public string BuildTitleString()
+      {
+         Zaltelio.Locales.Locale lLocale = Zaltelio.Locales.Locale.Current;
+         return iTime.ToString("g") + " " + lLocale.Translations["ExternalCardTransaction." + iStatus];
+      }
+
+      /// <summary>
+      /// The transaction's details, one per line: amounts, card and references.
+      /// </summary>
+      public string BuildInfoString()
+      {
+         Zaltelio.Locales.Locale lLocale = Zaltelio.Locales.Locale.Current;
+         System.Text.StringBuilder lInfo = new System.Text.StringBuilder();
+         lInfo.AppendLine(lLocale.Translations["ExternalCardTransaction.Fare"] + " " + lLocale.ToMoneyString(iFare.ToString()));
+         lInfo.AppendLine(lLocale.Translations["ExternalCardTransaction.Surcharge"] + " " + lLocale.ToMoneyString(iSurcharge.ToString()));
+         lInfo.AppendLine(lLocale.Translations["ExternalCardTransaction.Gratuity"] + " " + lLocale.ToMoneyString(iGratuity.ToString()));
+         lInfo.AppendLine(lLocale.Translations["ExternalCardTransaction.Total"] + " " + lLocale.ToMoneyString(Total.ToString()));
+         lInfo.AppendLine(lLocale.Translations["ExternalCardTransaction.Card"] + " " + iPartialPan);
+         lInfo.AppendLine(lLocale.Translations[iGatewayRefIsAuthCode ? "ExternalCardTransaction.AuthCode" : "ExternalCardTransaction.GatewayReference"] + " " + iGatewayRef);
+         lInfo.Append(lLocale.Translations["ExternalCardTransaction.Receipt"] + " " + iReceiptNumber);
+         return lInfo.ToString();
+      }
+
       public bool ShouldSend()
       {
          switch (iStatus)
