@@ -7,7 +7,6 @@ using Zaltelio.Debug;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi;
 using Zaltelio.UI.Controls;
-using Zaltelio.UI.Controls.Dialogs;
 using Zaltelio.Taxi.Data.Jobs;
 
 namespace Zaltelio.Taxi.Data.Fare
