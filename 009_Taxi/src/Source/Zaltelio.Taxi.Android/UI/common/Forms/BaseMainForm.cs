@@ -7,29 +7,23 @@ namespace Zaltelio.Taxi.UI.CommonScreens
 
     using Android.App;
     using Android.Content;
-    using Android.Media.Audiofx;
     using Android.Runtime;
     using Zaltelio.Core.Bluetooth;
     using Zaltelio.Core.Gps;
-    using Zaltelio.Core.Http;
     using Zaltelio.Core.Sound;
     using Zaltelio.Core.Speech;
-    using Zaltelio.Core.ThreadManagement;
     using Zaltelio.Core.Threading;
     using Zaltelio.Data;
     using Zaltelio.Devices;
     using Zaltelio.Devices.Bluetooth;
     using Zaltelio.Devices.LEDs;
-    using Zaltelio.Devices.Printers;
     using Zaltelio.Locales;
     using Zaltelio.OperatingSystems;
     using Zaltelio.Parameters;
     using Zaltelio.Taxi.Application;
-    using Zaltelio.Taxi.Contracts;
     using Zaltelio.Taxi.Data;
     using Zaltelio.Taxi.Data.Comms;
     using Zaltelio.Taxi.Data.CreditCard;
-    using Zaltelio.Taxi.Data.Fares;
     using Zaltelio.Taxi.Data.Jobs;
     using Zaltelio.Taxi.Data.Messages;
     using Zaltelio.Taxi.Data.Parameters;
@@ -830,14 +824,14 @@ namespace Zaltelio.Taxi.UI.CommonScreens
 
                 switch (Configuration.Current.Misc.BidBeepMode)
                 {
-                    case BidBeep.WhenInBidMode:
+                    case BidBeep.BidScreen:
                         lBeepEnabled = (this.iWindowManager.FrontScreenName == "BidsScreen");
                         break;
-                    case BidBeep.WhenOnBidScreens:
+                    case BidBeep.BidAndPlotScreens:
                         lBeepEnabled = ((this.iWindowManager.FrontScreenName == "BidsScreen")
                             || (this.iWindowManager.FrontScreenName == "ZonesScreen"));
                         break;
-                    case BidBeep.Always:
+                    case BidBeep.AllScreens:
                         lBeepEnabled = true;
                         break;
                 }
