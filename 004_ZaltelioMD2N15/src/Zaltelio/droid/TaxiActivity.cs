@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.Net;
 using Android.OS;
 using Android.Views;
-using Android.Widget;
 using Zaltelio.Core;
 using Zaltelio.Core.Threading;
 using Zaltelio.Taxi.Application;
