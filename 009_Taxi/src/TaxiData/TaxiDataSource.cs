@@ -494,7 +494,7 @@ namespace Zaltelio.Taxi.Data
         {
             TransmitCommand(Zaltelio.Parameters.Globals.MobileToBaseMessage.EmergencyPanic,
                              999, 255,
-                             Zaltelio.Parameters.MessageSource.EmergencyPanic);
+                             Zaltelio.Parameters.MessageSource.Panic);
             UpdateAutoplottingState(true);
 
             iEmergencyState = EmergencyState.WaitForAck;
@@ -987,7 +987,7 @@ namespace Zaltelio.Taxi.Data
                         MapControl.Instance.UpdateGpsPosition(position.LatitudeMilliArcSeconds,
                                                                position.LongitudeMilliArcSeconds,
                                                                position.HeadingDegrees,
-                                                               position.SpeedInMetresPerSecond);
+                                                               (int)position.SpeedInMetresPerSecond);
                         MapControl.Instance.SetReceivingValidGps(true);
                     }
                     else
