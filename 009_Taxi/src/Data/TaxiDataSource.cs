@@ -706,7 +706,7 @@ namespace Zaltelio.Taxi.Data
             // Pause comms and transit to the phone channel for emergency voice channel
             iCommHandler.Paused = true;
 
-            iUserInterface.UpdateEmergencyStatus(EmergencyIndicatorFlags.VoiceChannel, EmergencyIndicatorFlags.VoiceChannel);
+            iUserInterface.UpdateEmergencyStatus(EmergencyIndicatorFlags.Voice, EmergencyIndicatorFlags.Voice);
 
             iCommHandler.ChangeChannel(
                     Zaltelio.Parameters.Configuration.Current.ChannelChange.VoiceChannel,

@@ -515,7 +515,7 @@ namespace Zaltelio.Taxi.Data
             if (iCurrentEmergency.ControlFlags.MdtId && (iCurrentEmergency.MdtId == Zaltelio.Parameters.Configuration.Current.Identity.MdtId))
             {
                 // its our emergency
-                iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.MicActive, Zaltelio.Parameters.EmergencyIndicatorFlags.MicActive);
+                iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.ResponseReceived, Zaltelio.Parameters.EmergencyIndicatorFlags.ResponseReceived);
                 if (EmergencyState.WaitAfterAck == iEmergencyState)
                 {
                     BeginEmergencyVoice();
@@ -555,8 +555,8 @@ namespace Zaltelio.Taxi.Data
                     {
                         iEmergencyVoiceControl = true;
                         iEmergencyCycles = 0;
-                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.UnitNotResponding | Zaltelio.Parameters.EmergencyIndicatorFlags.SpeechActive | Zaltelio.Parameters.EmergencyIndicatorFlags.MicActive,
-                                                              Zaltelio.Parameters.EmergencyIndicatorFlags.UnitNotResponding);
+                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.On | Zaltelio.Parameters.EmergencyIndicatorFlags.Voice | Zaltelio.Parameters.EmergencyIndicatorFlags.ResponseReceived,
+                                                              Zaltelio.Parameters.EmergencyIndicatorFlags.On);
                     }
 
                     SendEmergencyCommand();
@@ -585,13 +585,13 @@ namespace Zaltelio.Taxi.Data
                     {
                         iEmergencyVoiceControl = false;
                         iEmergencyState = EmergencyState.Idle;
-                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.UnitNotResponding | Zaltelio.Parameters.EmergencyIndicatorFlags.SpeechActive | Zaltelio.Parameters.EmergencyIndicatorFlags.MicActive,
+                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.On | Zaltelio.Parameters.EmergencyIndicatorFlags.Voice | Zaltelio.Parameters.EmergencyIndicatorFlags.ResponseReceived,
                                                               0);
                     }
                     else
                     {
                         StartEmergencyTimer(EmergencyState.WaitToRepeat, Zaltelio.Parameters.Configuration.Current.Emergency.PanicRepeatTime);
-                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.SpeechActive,
+                        iUserInterface.UpdateEmergencyStatus(Zaltelio.Parameters.EmergencyIndicatorFlags.Voice,
                                                               0);
                     }
                     break;
