@@ -1033,7 +1033,7 @@ namespace Zaltelio.Taxi.Data
             MobileToBaseMessage type = MobileToBaseMessage.MeterShoutClean;
             byte[] data = null;
 
-            if (Configuration.Current.Meter.ShoutMode == MeterShoutMode.Clean)
+            if (Configuration.Current.Meter.ShoutMode == MeterShoutMode.SignalFare)
             {
                 type = MobileToBaseMessage.MeterShoutFile;
                 data = aMessageData;
