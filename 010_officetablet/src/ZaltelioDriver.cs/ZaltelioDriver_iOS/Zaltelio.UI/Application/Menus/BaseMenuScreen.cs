@@ -76,7 +76,7 @@ namespace Zaltelio.UI.Application.Menus
 			else
 			{
 				iMenuButtons.ButtonCornerArcSize = 8;
-				iMenuButtons.CalculateButtonSize( 3, 3 );
+				iMenuButtons.CalculateButtonSize( 5, 3 );
 			}
 
 			AddMenuButtons();
