@@ -1,5 +1,6 @@
 using System.Text;
 using Xunit;
+using Zaltelio.Taxi.Data.CreditCard;
 using Zaltelio.Taxi.Data.CreditCard.Messages;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Taxi.Data.PulseCalibration;
@@ -44,8 +45,50 @@ public class MeterTests
     }
 
     [Fact]
-    public void PulseCalibrationIsKeptForItsCradleAndATamperedOneRefused()
+    public void CardTypedInGoesToBaseAsCardAndMoneyMessages()
     {
+        var card = new CreditCardDataSource { SwipeDataType = CreditCardDataSource.SwipeType.ManualCredit };
+        card.CardNumber = "4111111111111111";
+        card.ExpiryDate = "1226";
+        card[card.Count - 1].Value = "1250";
+
+        // Sub id "manual", connection 1, then the track 2 data made from the card, encrypted.
+        byte[] info = card.BuildCardInformationMessage("");
+        byte[] track = info[2..];
+        global::Comms.Encryption.Encrypt(track);
+        Assert.Equal((0x10, 1, ";4111111111111111=2612101??"), (info[0], info[1], Encoding.ASCII.GetString(track)));
+        // The amount follows on the same connection.
+        Assert.Equal(new byte[] { 0x02, 1, 0xE2, 0x04, 0, 0 }, card.BuildMoneyMessage());
+        Assert.Equal("4111********1111", CreditCardDataSource.MakeCardNumberPrivate(card.CardNumber));
+    }
+
+    class Pulses : Zaltelio.Devices.Pulse.PulseHandler
+    {
+        public ulong Counted = 1000;
+        public override ulong Count() => Counted;
+    }
+
+    [Fact]
+    public void PulsesAreCountedForCalibrationAndItIsKeptForItsCradle()
+    {
+        // The calibration screen's recorder counts from its start until it is stopped.
+        var pulses = new Pulses();
+        var device = Zaltelio.Devices.Device.Current.Pulse;
+        Zaltelio.Devices.Device.Current.Pulse = pulses;
+        try
+        {
+            var recorder = new PulseRecorder();
+            recorder.Reset();
+            recorder.Start();
+            pulses.Counted = 3500;
+            Assert.True(recorder.Record());
+            recorder.Stop();
+            pulses.Counted = 4000;
+            Assert.False(recorder.Record());
+            Assert.Equal(2500ul, recorder.PulseCount);
+        }
+        finally { Zaltelio.Devices.Device.Current.Pulse = device; }
+
         var storage = new PulseCalibrationStorage();
         Assert.True(storage.Save(2.5, 77));
         Assert.True(storage.Save(3.25, 78));
