@@ -13,7 +13,6 @@ using System.Threading;
 using Zaltelio.OperatingSystems;
 using Zaltelio.UI.Application;
 using Zaltelio.Devices;
-using Zaltelio.Taxi.UI.Core;
 using Zaltelio.UI.Settings;
 using Zaltelio.UI.Controls;
 using Zaltelio.Droid;

@@ -3,7 +3,6 @@ using Android.Content;
 using Zaltelio.Core;
 using Android.OS;
 using Android.Telephony;
-using Zaltelio.Taxi.UI.Core;
 using Android.App;
 
 namespace Zaltelio.Droid

@@ -149,6 +149,12 @@ namespace Zaltelio.Taxi.Data
         /// </summary>
         public void ShowCreditCardScreen(bool aManual, Zaltelio.Taxi.Data.CreditCard.CreditCardDataSource.SwipeType aSwipeType)
         {
+            if (aManual && iExternalCardHandler != null)
+            {
+                //The external card reader takes the card: prompt for the amount (NewExternalCardTransaction).
+                PopUpExternalCardAmountScreen();
+                return;
+            }
             if (aManual)
             {
                 iRawTrack2Data = String.Empty;
@@ -200,6 +206,232 @@ namespace Zaltelio.Taxi.Data
         {
             iLoyaltyPassword = aPassword;
             iAwaitResponseManager.ShowAwaitResponseScreen(DoSendLoyaltyCardMessage, MessageSource.CreditCard);
+        }
+
+        #endregion
+
+        #region External card transactions
+
+        /// <summary>
+        /// Creates the external card handler the parameters name, hooks its events and starts the swipe reader.
+        /// </summary>
+        private void InitialiseSwipe()
+        {
+            iExternalCardParameters = new ExternalCardParameters();
+            iExternalCardTransactionMode = ExternalCardTransaction.Mode.Normal;
+
+            switch (Configuration.Current.Swipe.ExternalCardReaderType)
+            {
+                case SwipeParameters.CardReaderType.Uniteller:
+                    iExternalCardHandler = new UnitellerCardHandler(Configuration.Current.Swipe.CardReaderComPort, DeviceSecurity.Current.VerboseLogging);
+                    break;
+            }
+
+            if (iExternalCardHandler != null)
+            {
+                iExternalCardHandler.HandlerStatusChanged += OnHandlerStatusChanged;
+                iExternalCardHandler.ProgressMessage += OnProgressMessage;
+                iExternalCardHandler.Initialise();
+                iSynchroniseTransactionsEnabled = Configuration.Current.Swipe.ExternalCardHandlerUploadEnabled;
+            }
+            else
+            {
+                iExternalCardHandlerStatus = ExternalCardHandler.HandlerStatus.NotInstalled;
+            }
+
+            iExternalCardTransactionDataSource.UpdateFilteredList();
+
+            if (Configuration.Current.Swipe.UsingSwipe)
+            {
+                Device.Current.Swipe.Start();
+            }
+        }
+
+        /// <summary>
+        /// The chip and pin parameters from base: tell the user interface whether card payments are allowed.
+        /// </summary>
+        private void ChipAndPinParametersReceived()
+        {
+            iUserInterface.OnPaymentInitialised(iExternalCardAllowed, iExternalCardParameters);
+        }
+
+        private void SetExternalCardHandlerAvailable(bool aAvailable)
+        {
+            iExternalCardHandlerAvailable = aAvailable;
+        }
+
+        /// <summary>
+        /// A new driver: show his transactions and ask base for his card parameters.
+        /// </summary>
+        private void ExternalCreditCardDriverChanged()
+        {
+            iExternalCardTransactionDataSource.UpdateFilteredList();
+            if (iExternalCardHandler != null)
+            {
+                DoRequestExternalCardParameters(MessageSource.ChipAndPin);
+            }
+        }
+
+        /// <summary>
+        /// A transaction has finished (or a passive one was reported): store it, count a payment taken and send it to base.
+        /// </summary>
+        private void CompleteExternalCardTransaction(ExternalCardTransaction aTransaction)
+        {
+            //A passive transaction was never started here, so it is new to the list.
+            iExternalCardTransactionDataSource.AddNew(aTransaction, aTransaction != iCurrentExternalCardTransaction);
+            iExternalCardTransactionInProgress = false;
+
+            if (aTransaction.Status == ExternalCardHandler.CardStatus.Authorised)
+            {
+                MdtStatus.Instance.OnExternalCardPaymentTaken(aTransaction);
+            }
+            iExternalCardTransactionDataSource.UpdateFilteredList();
+            iExternalCardTransactionDataSource.SendNext();
+        }
+
+        private void PopUpExternalCardAmountScreen()
+        {
+            MainForm.Instance.PopUpNumericEntryScreen("CreditCardScreen.Amount", String.Empty, Zaltelio.Core.Text.FormatType.Price, ValueEntryAction.ExternalCreditCard, true);
+        }
+
+        /// <summary>
+        /// The amount for a card transaction was entered: show it with its surcharge on the external credit card screen.
+        /// </summary>
+        public void NewExternalCardTransaction(uint aAmount)
+        {
+            iCurrentExternalCardTransaction = new ExternalCardTransaction(iExternalCardTransactionMode, aAmount, DriverCallsign, iExternalCardParameters);
+
+            ExternalCreditCardScreen lScreen = (ExternalCreditCardScreen)iWindowManager.GetScreen("ExternalCreditCardScreen");
+            if (lScreen != null)
+            {
+                lScreen.SetAmount(iCurrentExternalCardTransaction, iExternalCardParameters.WarnIfOffline(iCurrentExternalCardTransaction.Subtotal));
+            }
+            iWindowManager.BringToFront("ExternalCreditCardScreen");
+        }
+
+        /// <summary>
+        /// Hands the current transaction to the card reader.
+        /// </summary>
+        public bool StartExternalCardTransaction()
+        {
+            if (iExternalCardHandler == null || iCurrentExternalCardTransaction == null || !iExternalCardAllowed)
+            {
+                return false;
+            }
+
+            iCurrentExternalCardTransaction.InProgress = true;
+            if (!iExternalCardHandler.Start(iCurrentExternalCardTransaction))
+            {
+                iCurrentExternalCardTransaction.InProgress = false;
+                return false;
+            }
+
+            iExternalCardTransactionInProgress = true;
+            iCommHandler.SetPreventNetDisconnect(true);
+            iExternalCardTransactionDataSource.AddNew(iCurrentExternalCardTransaction, true);
+            return true;
+        }
+
+        /// <summary>
+        /// The external credit card screen is left: stop a transaction still running; the next one is a normal one.
+        /// </summary>
+        public void EndExternalCardTransaction()
+        {
+            CancelExternalCardTransaction(iCurrentExternalCardTransaction);
+            iExternalCardTransactionMode = ExternalCardTransaction.Mode.Normal;
+        }
+
+        /// <summary>
+        /// Asks the card reader to stop the transaction if it is still running.
+        /// </summary>
+        public void CancelExternalCardTransaction(ExternalCardTransaction aTransaction)
+        {
+            if (aTransaction != null && aTransaction.InProgress && iExternalCardHandler != null)
+            {
+                iExternalCardHandler.Abort();
+            }
+        }
+
+        public void CancelLastExternalCardTransaction()
+        {
+            MainForm.Instance.PopUpYesNoScreen("ExternalCreditCard.CancelQuestion", true, "CreditCardScreen.Title", YesNoAction.ExternalCreditCardCancel, true);
+        }
+
+        public void PrintExternalCardReceipts()
+        {
+            if (iExternalCardHandler != null)
+            {
+                iExternalCardHandler.ReprintReceipts();
+            }
+        }
+
+        /// <summary>
+        /// Sends the card reader's stored transactions; OnTransactionsSynchronised shows the result.
+        /// </summary>
+        public void SynchroniseTransactions()
+        {
+            if (iExternalCardHandler != null)
+            {
+                iWindowManager.PopUp("ExternalCardSynchroniseScreen");
+                iExternalCardHandler.SynchroniseTransactions(OnTransactionsSynchronised);
+            }
+        }
+
+        /// <summary>
+        /// The test password was entered: if it is base's test pin, ask to confirm the test or training mode asked for.
+        /// </summary>
+        public void OnExternalCardTestPasswordEntered(string aPassword)
+        {
+            if (aPassword == iExternalCardParameters.TestPin)
+            {
+                switch (iExternalCardConfigAction)
+                {
+                    case ExternalCardConfigAction.TestMode:
+                        MainForm.Instance.PopUpYesNoScreen("ExternalCreditCard.TestModeQuestion", true, "CreditCardScreen.Title", YesNoAction.CreditCardTestMode, true);
+                        break;
+                    case ExternalCardConfigAction.TrainingMode:
+                        MainForm.Instance.PopUpYesNoScreen("ExternalCreditCard.TrainingModeQuestion", true, "CreditCardScreen.Title", YesNoAction.CreditCardTrainingMode, true);
+                        break;
+                }
+            }
+            iExternalCardConfigAction = ExternalCardConfigAction.None;
+        }
+
+        /// <summary>
+        /// Sets the mode of the next transaction and prompts for its amount.
+        /// </summary>
+        public void SetExternalCardTransactionMode(ExternalCardTransaction.Mode aMode)
+        {
+            iExternalCardTransactionMode = aMode;
+            PopUpExternalCardAmountScreen();
+        }
+
+        public Zaltelio.Taxi.Data.CreditCard.ExternalCardTransactionDataSource ExternalCardTransactions
+        {
+            get { return iExternalCardTransactionDataSource; }
+        }
+
+        public ExternalCardHandler.HandlerStatus ExternalCardHandlerStatus
+        {
+            get { return iExternalCardHandlerStatus; }
+        }
+
+        public bool ExternalCardRequiresPrinter
+        {
+            get { return iExternalCardHandler != null && iExternalCardHandler.RequiresSeparatePrinter; }
+        }
+
+        public bool SynchroniseTransactionsEnabled
+        {
+            get { return iSynchroniseTransactionsEnabled; }
+        }
+
+        /// <summary>
+        /// Whether card transactions are still waiting to be sent to base.
+        /// </summary>
+        public bool ExternalCardOfflineTransactionsPending
+        {
+            get { return iExternalCardTransactionDataSource != null && iExternalCardTransactionDataSource.TransactionsPending; }
         }
 
         #endregion

@@ -130,6 +130,24 @@ namespace Zaltelio.Taxi.Data.CreditCard
 			return null;
 		}
 
+		/// <summary>
+		/// Whether a transaction that should go to base has not been sent yet.
+		/// </summary>
+		public bool TransactionsPending
+		{
+			get
+			{
+				foreach (ExternalCardTransaction transaction in iAllTransactions)
+				{
+					if (!transaction.SentToBase && transaction.ShouldSend())
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+		}
+
 		public void SendNext()
 		{
 			if (iAwaitingAck)

@@ -161,6 +161,15 @@ namespace Zaltelio.Devices
 		{
 		}
 
+		/// <summary>
+		/// Sends the transactions the reader keeps to its host, then calls aHandler with the result.
+		/// A reader that keeps none has nothing left to send.
+		/// </summary>
+		public virtual void SynchroniseTransactions(TransactionsSynchronisedDelegate aHandler)
+		{
+			aHandler(true);
+		}
+
 		public virtual bool CanStart()
 		{
 			return true;
