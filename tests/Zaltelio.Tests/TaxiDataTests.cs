@@ -1,10 +1,13 @@
 using System.Collections.Concurrent;
+using System.Reflection;
 using Zaltelio.Core.Gps;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Storage;
 using Zaltelio.Taxi.AutoPlotting;
+using Zaltelio.Taxi.Data;
+using Zaltelio.Taxi.Data.Jobs;
 using Zaltelio.Taxi.Data.Commands;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Taxi.Data.Messages;
@@ -178,6 +181,119 @@ namespace Zaltelio.Tests
             Assert.False(lTrigger.Check(At(51.2), false));   // no valid GPS
             Assert.True(lTrigger.Check(At(51.1), true));     // 11 km from the last plot
             Assert.False(lTrigger.Check(At(51.15), true));   // measured from the new one
+        }
+    
+        // The user interface as the data layer sees it: records the calls; commands may be sent.
+        public class TaxiUi : RecordingUi
+        {
+            protected override object Invoke(MethodInfo aMethod, object[] aArgs)
+            {
+                object lResult = base.Invoke(aMethod, aArgs);
+                return aMethod.Name == "CanSendCommand" ? true : lResult;
+            }
+
+            public object[] Last(string aName)
+            {
+                lock (Calls) return Calls.LastOrDefault(c => c.Item1 == aName).Item2;
+            }
+        }
+
+        // The data layer as the main window starts it (StartUpMainForm), with the test user interface.
+        private static (TaxiDataSource, TaxiUi) StartTaxi()
+        {
+            CommsTestHost.Init();
+            Zaltelio.UI.Application.MainWindow lMain = new Zaltelio.UI.Application.MainWindow();
+            IUserInterface lUi = DispatchProxy.Create<IUserInterface, TaxiUi>();
+            TaxiDataSource lTaxi = TaxiDataSource.Current = new TaxiDataSource(lUi);
+            lTaxi.LoadProgrammerData();
+            lTaxi.CreateData(new Zaltelio.UI.WindowManagement.WindowManager(lMain));
+            return (lTaxi, (TaxiUi)(object)lUi);
+        }
+
+        // What the data layer has handed the comm handler to send.
+        private static List<global::Comms.TransmitMessage> Sent(TaxiDataSource aTaxi)
+        {
+            object lHandler = typeof(TaxiDataSource).GetField("iCommHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(aTaxi);
+            return (List<global::Comms.TransmitMessage>)lHandler.GetType().GetField("iTransmitQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lHandler);
+        }
+
+        // A job as the base sends it: header, job message id, job type, text, its sequence number, pickup and destination.
+        private static global::Comms.Packet JobPacket(byte aSequence, string aText)
+        {
+            List<byte> lBytes = new List<byte>(new byte[8]);
+            lBytes[5] = 0x01;
+            lBytes.Add((byte)Globals.BaseToMobileMessage.JobMessage);
+            lBytes.Add((byte)Globals.JobMessageTypes.Job);
+            lBytes.AddRange(Configuration.Current.Identity.LanguageEncoding.GetBytes(aText));
+            lBytes.AddRange(new byte[] { 0, aSequence, 0 });
+            lBytes.AddRange(new byte[16]);
+            return new global::Comms.Packet(lBytes.ToArray());
+        }
+
+        [Fact]
+        public void JobReceivedIsOfferedThenAcceptedOrRejected()
+        {
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+
+            // As the comm handler does: the repeat check before its ack, then the message.
+            global::Comms.Packet lJob = JobPacket(7, "Fr: 12 High Street\n");
+            Assert.False(lTaxi.IsJobMessageRepeated(lJob));
+            lTaxi.OnRxMessage(lJob);
+
+            JobDataRow lOffered = (JobDataRow)lUi.Last("OnJobReceived")[0];
+            Assert.Same(lTaxi.JobHistory.OfferedJob, lOffered);
+            Assert.Equal(TaxiDataSource.MdtJobStatus.Offered, lTaxi.JobStatus);
+            Assert.True(lTaxi.IsJobMessageRepeated(lJob));
+
+            // The answer goes to base in the status bits of the control byte of the ack and of every message.
+            lTaxi.AcceptJob();
+            Assert.Equal(0x80, lTaxi.BuildControlByte(false, false) & 0xE0);
+
+            lTaxi.OnRxMessage(JobPacket(8, "Fr: 1 Station Road\n"));
+            lTaxi.RejectJob(true);
+            global::Comms.TransmitMessage lReject = Sent(lTaxi).Last();
+            Assert.Equal(Globals.MobileToBaseMessage.RejectJobAck, lReject.MessageId);
+            Assert.Equal(MessageSource.RejectJob, lReject.Source);
+            Assert.Equal((int)TaxiDataSource.MdtJobStatus.MdtRejectNoPenalty, lReject.Packet[5] & 0xE0);
+        }
+
+        [Fact]
+        public void JobIsRejectedWithItsReasonWhenThereIsNoGps()
+        {
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+            Configuration.Current.SetParameter((ushort)ParameterIds.Job_RejectJobMode, "2");
+            try
+            {
+                Assert.True(lTaxi.IsJobMessageRepeated(JobPacket(9, "Fr: 3 Mill Lane\n")));
+
+                Assert.Equal(new object[] { (byte)JobRejectReasonCode.NoGps }, lUi.Last("OnMdtReject"));
+                Assert.Equal((int)TaxiDataSource.MdtJobStatus.MdtReject, lTaxi.BuildControlByte(false, false) & 0xE0);
+            }
+            finally
+            {
+                Configuration.Current.SetParameter((ushort)ParameterIds.Job_RejectJobMode, "0");
+            }
+        }
+
+        [Fact]
+        public void PlotInZoneSendsThePlotAndReportsItsAckOrItsFailure()
+        {
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+
+            lTaxi.PlotInZone(12);
+            global::Comms.TransmitMessage lPlot = Sent(lTaxi).Last();
+            Assert.Equal(Globals.MobileToBaseMessage.CommandPlot, lPlot.MessageId);
+            Assert.Equal(new byte[] { 0, 12, 0xff }, lPlot.Packet[9..12]);
+            Assert.NotNull(lUi.Last("ShowAwaitResponse"));
+
+            // The comm handler reports the base's ack, or a nak once the retries are used up.
+            lTaxi.OnRxAckOrNak(MessageSource.Command, true, 0);
+            Assert.Equal(MessageSource.Command, lUi.Last("OnSystemAck")[1]);
+
+            lTaxi.PlotInZone(13);
+            Assert.Equal(13, Sent(lTaxi).Last().Packet[10]);
+            lTaxi.OnRxAckOrNak(MessageSource.Command, false, 0);
+            Assert.Equal(MessageSource.Command, lUi.Last("OnSystemNak")[1]);
         }
     }
 }
