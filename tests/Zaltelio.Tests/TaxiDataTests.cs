@@ -12,6 +12,7 @@ using Zaltelio.Taxi.Data.Commands;
 using Zaltelio.Taxi.Data.Database;
 using Zaltelio.Taxi.Data.Messages;
 using Zaltelio.Taxi.Data.ZoneLocating;
+using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.VirtualFileSystem;
 using Xunit;
 
@@ -199,13 +200,17 @@ namespace Zaltelio.Tests
         }
 
         // The data layer as the main window starts it (StartUpMainForm), with the test user interface.
-        private static (TaxiDataSource, TaxiUi) StartTaxi()
+        private static (TaxiDataSource, TaxiUi) StartTaxi(params (ushort, string)[] aParameters)
         {
             CommsTestHost.Init();
             Zaltelio.UI.Application.MainWindow lMain = new Zaltelio.UI.Application.MainWindow();
             IUserInterface lUi = DispatchProxy.Create<IUserInterface, TaxiUi>();
             TaxiDataSource lTaxi = TaxiDataSource.Current = new TaxiDataSource(lUi);
             lTaxi.LoadProgrammerData();
+            foreach ((ushort lId, string lValue) in aParameters)
+            {
+                Configuration.Current.SetParameter(lId, lValue);
+            }
             lTaxi.CreateData(new Zaltelio.UI.WindowManagement.WindowManager(lMain));
             return (lTaxi, (TaxiUi)(object)lUi);
         }
@@ -294,6 +299,53 @@ namespace Zaltelio.Tests
             Assert.Equal(13, Sent(lTaxi).Last().Packet[10]);
             lTaxi.OnRxAckOrNak(MessageSource.Command, false, 0);
             Assert.Equal(MessageSource.Command, lUi.Last("OnSystemNak")[1]);
+        }
+    
+        [Fact]
+        public void StatusAndZoneUpdatesChangeTheStatusAndTheZoneList()
+        {
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+            lTaxi.ReplaceZones(new[] { new ZoneDataRow(1, "Centre", 0), new ZoneDataRow(2, "Station", 0) }, new ZonePolygons(), 0);
+
+            // Clear in zone 7, third in the queue at 10:30, vehicle V1 driven by D42.
+            byte[] lStatus = { 0, 0, 0, 0, 0, 0, 0, 0, (byte)Globals.BaseToMobileMessage.DefinedNewStatus, 10, 30 << 1, 7, 3,
+                               (2 << 3) | 3, (byte)'V', (byte)'1', (byte)'D', (byte)'4', (byte)'2' };
+            lTaxi.OnRxMessage(new global::Comms.Packet(lStatus));
+            Assert.Equal((7, 3, false, "D42"), (MdtStatus.Instance.Zone, MdtStatus.Instance.Position, MdtStatus.Instance.Busy, lTaxi.DriverCallsign));
+
+            // A column of car counts, two zones a byte: 4 cars in zone 1, 2 in zone 2.
+            byte[] lColumn = new byte[8 + 35];
+            lColumn[8] = (byte)Globals.BaseToMobileMessage.ZoneInfoColumn;
+            lColumn[9] = 0x42;
+            lTaxi.OnRxMessage(new global::Comms.Packet(lColumn));
+            Assert.Equal((4, 2), (lTaxi.ZoneInformation.GetZone(1).CarCount.Get(0), lTaxi.ZoneInformation.GetZone(2).CarCount.Get(0)));
+            Assert.NotNull(lUi.Last("OnZonesUpdated"));
+        }
+
+        [Fact]
+        public void AutoplotIsSentOnceAPositionIsKnown()
+        {
+            // Distance trigger only, checked every second.
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi(((ushort)ParameterIds.Autoplot_AutoPlotMode, "1"), ((ushort)ParameterIds.Autoplot_CheckTime, "1"));
+            try
+            {
+                lTaxi.FusedLocationReceiver.OnFusedLocationReceived(DateTime.UtcNow, 5, 51.5, -0.1, 10, 90);
+
+                global::Comms.TransmitMessage lPlot = null;
+                for (int i = 0; i < 100 && lPlot == null; i++)
+                {
+                    Thread.Sleep(50);
+                    lock (Sent(lTaxi)) lPlot = Sent(lTaxi).LastOrDefault(m => m.Source == MessageSource.AutoPlot);
+                }
+                Assert.NotNull(lPlot);
+                Assert.Equal(Globals.MobileToBaseMessage.AutoPlotTrackPosition, lPlot.MessageId);
+            }
+            finally
+            {
+                lTaxi.StopAutoPlotting();
+                Configuration.Current.SetParameter((ushort)ParameterIds.Autoplot_AutoPlotMode, "6");
+                Configuration.Current.SetParameter((ushort)ParameterIds.Autoplot_CheckTime, "5");
+            }
         }
     }
 }
