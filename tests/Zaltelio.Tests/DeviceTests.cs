@@ -58,6 +58,15 @@ namespace Zaltelio.Tests
                 Device.Current.Bluetooth.InitialiseBluetooth();
             }
         }
+
+        /// <summary>
+        /// The app's device, as TaxiActivity creates it (the class is internal to the app).
+        /// </summary>
+        public static Device CreateAndroidDevice()
+        {
+            System.Type lType = typeof(AndroidCoreDevice).Assembly.GetType("Zaltelio.Droid.AndroidDevice");
+            return (Device)System.Activator.CreateInstance(lType, new object[] { true });
+        }
     }
 
     public class DeviceTests
@@ -191,6 +200,34 @@ namespace Zaltelio.Tests
             Assert.Equal("00101", lSignal.Operator);
             Assert.True(lSignal.Registered);
             Assert.Equal(1, Device.Current.NumberOfSimCards());
+        }
+
+        [Fact]
+        public void TheAndroidDevicePlaysSoundsOnTheMediaPlayer()
+        {
+            // The app's audio player (SoundPlayer plays on Device.Current.AudioPlayer); the base player plays nothing here
+            AudioPlayer lPlayer = TestDevice.CreateAndroidDevice().AudioPlayer;
+
+            Assert.True(lPlayer.Play(Sounds.JobReceived, 60, false));
+            Assert.True(lPlayer.Play(Sounds.MessageReceived, 100, true));
+            Assert.True(lPlayer.Stop(Sounds.MessageReceived));
+        }
+
+        [Fact]
+        public void AShutDownRequestFinishesTheApp()
+        {
+            Android.App.Activity lMainActivity = Zaltelio.OperatingSystems.AndroidAppContext.MainActivity;
+            Android.App.Activity lApp = new Android.App.Activity();
+            Zaltelio.OperatingSystems.AndroidAppContext.MainActivity = lApp;
+            try
+            {
+                TestDevice.CreateAndroidDevice().Power.ShutDown();
+            }
+            finally
+            {
+                Zaltelio.OperatingSystems.AndroidAppContext.MainActivity = lMainActivity;
+            }
+            Assert.True(lApp.IsFinishing);
         }
 
         [Fact]
