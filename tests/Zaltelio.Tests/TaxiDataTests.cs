@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Zaltelio.Core.Gps;
 using Zaltelio.Locales;
@@ -211,8 +213,21 @@ namespace Zaltelio.Tests
             {
                 Configuration.Current.SetParameter(lId, lValue);
             }
+            if (aParameters.Length > 0)
+            {
+                // As the programmer and the parameter screens store them (with their security data).
+                lTaxi.SaveParameters(Configuration.Current);
+            }
             lTaxi.CreateData(new Zaltelio.UI.WindowManagement.WindowManager(lMain));
             return (lTaxi, (TaxiUi)(object)lUi);
+        }
+
+        // Forgets the parameters a test stored, so the next start has the defaults again.
+        private static void ForgetStoredParameters()
+        {
+            PersistentStorage.DeleteAll("PPP");
+            PersistentStorage.DeleteAll("DDD");
+            Configuration.Current = new Configuration();
         }
 
         // What the data layer has handed the comm handler to send.
@@ -343,8 +358,85 @@ namespace Zaltelio.Tests
             finally
             {
                 lTaxi.StopAutoPlotting();
-                Configuration.Current.SetParameter((ushort)ParameterIds.Autoplot_AutoPlotMode, "6");
-                Configuration.Current.SetParameter((ushort)ParameterIds.Autoplot_CheckTime, "5");
+                ForgetStoredParameters();
+            }
+        }
+    
+        // The dispatch base's side of the GPRS link: answers pings, hands over the terminal's packets.
+        private static byte[] FromTerminal(UdpClient aBase, ref IPEndPoint aTerminal)
+        {
+            while (true)
+            {
+                byte[] lDatagram = aBase.Receive(ref aTerminal);
+                if (lDatagram[4] == 0x40)
+                {
+                    aBase.Send(new byte[] { 0x40 }, 1, aTerminal);
+                    continue;
+                }
+                return global::Comms.PacketCoder.Decode(lDatagram[4..], global::Comms.CommsSecurity.Create(0));
+            }
+        }
+
+        private static void ToTerminal(UdpClient aBase, IPEndPoint aTerminal, byte aControl, params byte[] aData)
+        {
+            byte[] lPacket = new byte[8 + aData.Length];
+            new byte[] { 0, 1, 0x27, 0x0F }.CopyTo(lPacket, 0);
+            lPacket[5] = aControl;
+            lPacket[7] = (byte)aData.Length;
+            aData.CopyTo(lPacket, 8);
+            byte[] lFrame = global::Comms.PacketCoder.Encode(lPacket, global::Comms.CommsSecurity.Create(0));
+            aBase.Send(lFrame, lFrame.Length, aTerminal);
+        }
+
+        private static object[] WaitFor(TaxiUi aUi, string aName)
+        {
+            for (int i = 0; i < 200 && aUi.Last(aName) == null; i++)
+            {
+                Thread.Sleep(25);
+            }
+            return aUi.Last(aName);
+        }
+
+        [Fact]
+        public void CommHandlerActivatesThenSendsAndReceivesThroughTheBaseLink()
+        {
+            using UdpClient lBase = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            lBase.Client.ReceiveTimeout = 5000;
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi(((ushort)ParameterIds.Comm_CommsMode, "1"), ((ushort)ParameterIds.Comm_RemoteHostAddress, "127.0.0.1"),
+                ((ushort)ParameterIds.Comm_TxSocketNumber, ((IPEndPoint)lBase.Client.LocalEndPoint).Port.ToString()));
+            object lHandler = typeof(TaxiDataSource).GetField("iCommHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lTaxi);
+            lTaxi.PlotInZone(12);
+            lHandler.GetType().GetMethod("Start").Invoke(lHandler, null);
+            try
+            {
+                // The activation handshake comes first: acked, then authorised.
+                IPEndPoint lTerminal = null;
+                byte[] lPacket = FromTerminal(lBase, ref lTerminal);
+                Assert.Equal((byte)Globals.MobileToBaseMessage.Activate, lPacket[8]);
+                ToTerminal(lBase, lTerminal, 0);
+                ToTerminal(lBase, lTerminal, 0x01, (byte)Globals.BaseToMobileMessage.ActivationHello, 0x00);
+                Assert.Equal(0, FromTerminal(lBase, ref lTerminal)[7]);     // its ack
+
+                // Then the plot waiting in the queue; the base's ack is reported.
+                lPacket = FromTerminal(lBase, ref lTerminal);
+                Assert.Equal((byte)Globals.MobileToBaseMessage.CommandPlot, lPacket[8]);
+                Assert.Equal(new byte[] { 0, 12, 0xff }, lPacket[9..12]);
+                ToTerminal(lBase, lTerminal, 0);
+                Assert.Equal(MessageSource.Command, WaitFor(lUi, "OnSystemAck")[1]);
+
+                // A job: acked as offered, shown; once accepted, the next ack says so.
+                byte[] lJob = JobPacket(5, "Fr: 12 High Street\n").data;
+                ToTerminal(lBase, lTerminal, 0x01, lJob);
+                Assert.Equal((int)TaxiDataSource.MdtJobStatus.Offered, FromTerminal(lBase, ref lTerminal)[5] & 0xE0);
+                Assert.NotNull(WaitFor(lUi, "OnJobReceived"));
+                lTaxi.AcceptJob();
+                ToTerminal(lBase, lTerminal, 0x01, (byte)Globals.BaseToMobileMessage.UserMessageNoHashCode, (byte)'O', (byte)'K');
+                Assert.Equal((int)TaxiDataSource.MdtJobStatus.Accepted, FromTerminal(lBase, ref lTerminal)[5] & 0xE0);
+            }
+            finally
+            {
+                lHandler.GetType().GetMethod("Stop").Invoke(lHandler, new object[] { (byte)0 });
+                ForgetStoredParameters();
             }
         }
     }
