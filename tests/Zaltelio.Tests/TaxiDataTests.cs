@@ -439,5 +439,25 @@ namespace Zaltelio.Tests
                 ForgetStoredParameters();
             }
         }
+    
+        [Fact]
+        public void CardPaymentTakenOnTheReaderIsSentToBaseAndPendingUntilAcked()
+        {
+            TestAndroid.Start();
+            PersistentStorage.CreateDirectory();
+            PersistentStorage.DeleteAll("TTT");
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+
+            lTaxi.OnPassiveExternalCardTransaction(new Zaltelio.Devices.PassiveCardTransaction(1250, 50, 100, "A1B2", "4111111111111111", false));
+
+            global::Comms.TransmitMessage lPayment = Sent(lTaxi).Last();
+            Assert.Equal((Globals.MobileToBaseMessage.Payment, MessageSource.ChipAndPin), (lPayment.MessageId, lPayment.Source));
+            Assert.Equal(1, lTaxi.ExternalCardTransactions.Count);
+            Assert.True(lTaxi.ExternalCardOfflineTransactionsPending);
+
+            // Base's chip and pin message, sub id 2: the payment is received.
+            lTaxi.OnRxMessage(new global::Comms.Packet(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, (byte)Globals.BaseToMobileMessage.ChipAndPinMessage, 2 }));
+            Assert.False(lTaxi.ExternalCardOfflineTransactionsPending);
+        }
     }
 }
