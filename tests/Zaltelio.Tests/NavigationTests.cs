@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using Zaltelio.Core.Gps;
 using Zaltelio.Geographic;
@@ -11,6 +12,9 @@ using Zaltelio.OperatingSystems;
 using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Map;
+using Zaltelio.Taxi.Application;
+using Zaltelio.UI.Application;
+using Zaltelio.UI.Settings;
 using Zaltelio.VirtualFileSystem;
 using Xunit;
 
@@ -51,6 +55,12 @@ namespace Zaltelio.Tests
         public NavigationTests()
         {
             TestAndroid.Start();
+            DeviceSecurity.Current ??= new DeviceSecurity();
+            if (Locale.Current == null)
+            {
+                Locale.Current = Locale.FromCountryCode(CountryCode.UK);
+                Locale.Current.LoadTranslations(CountryCode.UK);
+            }
         }
 
         // Runs aAction with the activity that keeps the intents it starts as the app's main activity.
@@ -68,18 +78,32 @@ namespace Zaltelio.Tests
             }
         }
 
+        // MainWindow picks the navigation app by the map parameter as it creates the map control; navigation goes to it.
         [Theory]
-        [InlineData(typeof(GoogleNavigationController), "com.google.android.apps.maps", "google.navigation:///?q=51.5,-0.125")]
-        [InlineData(typeof(GoogleMapsAppController), "com.google.android.apps.maps", "geo:51.5,-0.125?z=18")]
-        [InlineData(typeof(OsmandAppController), "net.osmand.plus", "geo:51.5,-0.125?z=18")]
-        [InlineData(typeof(NDriveAppController), "com.ndrive.android", "geo:51.5,-0.125")]
-        public void EachNavigationAppIsStartedWithTheDestination(System.Type aController, string aPackage, string aData)
+        [InlineData(NavSoftware.GoogleNavigation, "com.google.android.apps.maps", "google.navigation:///?q=51.5,-0.125")]
+        [InlineData(NavSoftware.GoogleMaps, "com.google.android.apps.maps", "geo:51.5,-0.125?z=18")]
+        [InlineData(NavSoftware.Osmand, "net.osmand.plus", "geo:51.5,-0.125?z=18")]
+        [InlineData(NavSoftware.NDrive, "com.ndrive.android", "geo:51.5,-0.125")]
+        public void EachNavigationChoiceStartsItsAppWithTheDestination(NavSoftware aChoice, string aPackage, string aData)
         {
-            WithNavigationActivity(() =>
+            Configuration.Current = new Configuration();
+            Configuration.Current.SetParameter((ushort)ParameterIds.Map_NavigationSoftware, ((byte)aChoice).ToString());
+            UiTestDevice.Start();
+            MainForm lPreviousMain = MainForm.Instance;
+            MainWindow lMain = new MainWindow();
+            try
             {
-                NavigationAppController lController = (NavigationAppController)System.Activator.CreateInstance(aController);
-                lController.ShowAndNavigateTo(MapPoint.FromDegrees(51.5, -0.125));
-            });
+                WithNavigationActivity(() =>
+                {
+                    typeof(MainWindow).GetMethod("CreateMapControl", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lMain, null);
+                    Assert.True(lMain.Navigate(MapPoint.FromDegrees(51.5, -0.125), false));
+                });
+            }
+            finally
+            {
+                NavigationAppController.Instance = null;
+                MainForm.Instance = lPreviousMain;
+            }
 
             Intent lIntent = iActivity.Started.Last();
             Assert.Equal(Intent.ActionView, lIntent.Action);
@@ -98,8 +122,6 @@ namespace Zaltelio.Tests
             AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
             Configuration.Current = new Configuration();
             Configuration.Current.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
-            DeviceSecurity.Current ??= new DeviceSecurity();
-            Locale.Current ??= Locale.FromCountryCode(CountryCode.UK);
 
             return new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
                 FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);

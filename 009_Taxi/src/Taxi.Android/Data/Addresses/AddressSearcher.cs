@@ -28,8 +28,7 @@ namespace Zaltelio.Taxi.Data.Addresses
         public enum AddressSelectionAction
         {
             Navigate,
-            SelectDestination,
-            Destination = SelectDestination
+            SelectDestination
         }
         #endregion
 

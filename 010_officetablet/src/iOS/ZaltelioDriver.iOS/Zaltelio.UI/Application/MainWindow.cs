@@ -605,7 +605,7 @@ namespace Zaltelio.UI.Application
 						break;
 					}
 
-				case AddressSearcher.AddressSelectionAction.Destination:
+				case AddressSearcher.AddressSelectionAction.SelectDestination:
 					{
 						string _addressName = string.Empty;
 
