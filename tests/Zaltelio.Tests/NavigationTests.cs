@@ -13,6 +13,9 @@ using Zaltelio.Parameters;
 using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Map;
 using Zaltelio.Taxi.Application;
+using Zaltelio.Taxi.Data;
+using Zaltelio.Taxi.UI.CommonScreens;
+using Zaltelio.UI.Controls;
 using Zaltelio.UI.Application;
 using Zaltelio.UI.Settings;
 using Zaltelio.VirtualFileSystem;
@@ -111,26 +114,28 @@ namespace Zaltelio.Tests
             Assert.Equal(aData, lIntent.Data.ToString());
         }
 
-        // The built-in map on the map "Town" in the maps folder (its projection and address file), which the
-        // configuration names.
-        private static ZaltelioNavigationControl CreateMap()
+        // The built-in map chosen in the configuration: the map "Town" in the maps folder (its projection and address file).
+        private static void ChooseTheBuiltInMap(Configuration aConfiguration)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             string lMapDirectory = Path.Combine(FileSystem.Current.MapsDirectory, "Town");
-            Directory.CreateDirectory(lMapDirectory);
-            new MapInfo(185000000, 186000000, -400000, -300000).Save(Path.Combine(lMapDirectory, "MapInfo.dat"));
-            AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
-            Configuration.Current = new Configuration();
-            Configuration.Current.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
-
-            return new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
-                FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);
+            if (!Directory.Exists(lMapDirectory))     // once: the address lookup keeps its file open
+            {
+                Directory.CreateDirectory(lMapDirectory);
+                new MapInfo(185000000, 186000000, -400000, -300000).Save(Path.Combine(lMapDirectory, "MapInfo.dat"));
+                AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
+            }
+            aConfiguration.SetParameter((ushort)ParameterIds.Map_NavigationSoftware, ((byte)NavSoftware.Zaltelio).ToString());
+            aConfiguration.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
         }
 
         [Fact]
         public void TheMapEnginesMessagesDriveTheRoute()
         {
-            ZaltelioNavigationControl lMap = CreateMap();
+            Configuration.Current = new Configuration();
+            ChooseTheBuiltInMap(Configuration.Current);
+            ZaltelioNavigationControl lMap = new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
+                FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);
             Assert.True(lMap.CreatedSuccessfully);
             List<string> lEvents = new List<string>();
             lMap.NavigateDestinationSet += s => lEvents.Add("set " + s);
@@ -148,25 +153,36 @@ namespace Zaltelio.Tests
         }
 
         [Fact]
-        public void AnAddressChosenInTheMapsAddressFileIsNavigatedTo()
+        public void AnAddressChosenOnTheLookupScreenIsNavigatedToOnTheMap()
         {
-            // As MainWindow does for the built-in map: the map, its address searcher, and navigation to the address.
-            ZaltelioNavigationControl lMap = CreateMap();
-            AddressSearcher lSearcher = (AddressSearcher)System.Activator.CreateInstance(
-                typeof(AddressSearcher).Assembly.GetType("Zaltelio.UI.Addresses.ZaltelioAddressSearcher"), lMap);
-            lSearcher.AddressSelected += (lat, lon) => new GoogleMapsAppController().ShowAndNavigateTo(
-                new MapPoint(GlobalPositioning.DegreesToMilliArcSeconds(lat), GlobalPositioning.DegreesToMilliArcSeconds(lon)));
+            // The started main window (ScreensTests) creates its map control with the built-in map chosen.
+            ScreensTests lScreens = new ScreensTests();
+            MainWindow lMain = ScreensTests.sMainWindow;
+            ChooseTheBuiltInMap(Configuration.Current);
+            lMain.Invoke(new System.Action(() => typeof(MainWindow).GetMethod("CreateMapControl", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lMain, null)));
+            try
+            {
+                // NavigateScreen's postcode search: the postcode chosen on the address lookup screen
+                lMain.StartAddressLookup(AddressSearcher.SelectionOrder.PostcodeOnly, AddressSearcher.AddressSelectionAction.Navigate);
+                // AB1 2CD and AB3 4EF listed, the first selected: the driver moves down to AB3 4EF and sends it.
+                TaxiDataSource.Current.LookupAddresses.MoveSelectedDown();
+                lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetPopUp("AddressLookupScreen"), "SendButton"));
 
-            lSearcher.Order = AddressSearcher.SelectionOrder.PostcodeOnly;
-            lSearcher.PageSize = 10;
-            lSearcher.Reset();
-            AddressLookupDataRow lPostcode = lSearcher.Search("ab3").Single();
-            WithNavigationActivity(() => lSearcher.Confirm(lPostcode.Id, "ab3", 0).ToList());
+                // The map screen asks to confirm the destination, at AB3 4EF (185410000, -350000 milliarcseconds).
+                Assert.Equal("ConfirmNavigationScreen", ScreensTests.Windows.FrontScreenName);
+                ManagedScreen lMapScreen = ScreensTests.Windows.GetScreen("MapScreen");
+                MapPoint lDestination = (MapPoint)lMapScreen.GetType().GetField("iDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lMapScreen);
+                Assert.Equal((185410000, -350000), (lDestination.LatitudeMilliArcSeconds, lDestination.LongitudeMilliArcSeconds));
 
-            // AB3 4EF is at 185410000, -350000 milliarcseconds
-            string[] lLatLon = iActivity.Started.Single().Data.ToString().Substring(4).Split('?')[0].Split(',');
-            Assert.Equal(185410000, GlobalPositioning.DegreesToMilliArcSeconds(double.Parse(lLatLon[0], CultureInfo.InvariantCulture)));
-            Assert.Equal(-350000, GlobalPositioning.DegreesToMilliArcSeconds(double.Parse(lLatLon[1], CultureInfo.InvariantCulture)));
+                lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("ConfirmNavigationScreen"), "OkButton"));
+                object lEngine = typeof(ZaltelioNavigationControl).GetField("iMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MapControl.Instance);
+                Assert.NotNull(lEngine.GetType().GetProperty("Destination").GetValue(lEngine));
+            }
+            finally
+            {
+                lMain.Controls.Remove(MapControl.Instance);
+                MapControl.Instance = BaseMainForm.Map = null;
+            }
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Zaltelio.Tests
     public class ScreensTests
     {
         private static readonly object sLock = new object();
-        private static MainWindow sMainWindow;
+        internal static MainWindow sMainWindow;
         private static TaxiDataSource sDataSource;
 
         private readonly Android.Graphics.Bitmap iScreen = Android.Graphics.Bitmap.CreateBitmap(800, 480, Android.Graphics.Bitmap.Config.Argb8888);
@@ -59,7 +59,7 @@ namespace Zaltelio.Tests
             }
         }
 
-        private static WindowManager Windows
+        internal static WindowManager Windows
         {
             get { return TaxiDataSource.Current.WindowManager; }
         }
@@ -86,13 +86,13 @@ namespace Zaltelio.Tests
             return null;
         }
 
-        private static GraphicButton Button(Control aScreen, string aTheme)
+        internal static GraphicButton Button(Control aScreen, string aTheme)
         {
             return Find<GraphicButton>(aScreen, b => b.Theme == aTheme + ".Normal");
         }
 
         // A finger down and up in the middle of the control, on the window.
-        private void Tap(Control aControl)
+        internal void Tap(Control aControl)
         {
             Draw();
             int lX = aControl.Width / 2;
