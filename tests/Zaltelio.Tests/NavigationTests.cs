@@ -25,7 +25,7 @@ namespace Zaltelio.Tests
 {
     // The built-in map reads Locale.Current and DeviceSecurity.Current.
     [Collection("Locale.Current")]
-    public class NavigationTests
+    public class NavigationTests : System.IDisposable
     {
         // An activity on a device with NDrive installed that keeps the intents it starts.
         private class NavigationActivity : Activity
@@ -152,37 +152,61 @@ namespace Zaltelio.Tests
             Assert.Equal(new[] { "set True", "route True False", "off route", "route False True" }, lEvents);
         }
 
-        [Fact]
-        public void AnAddressChosenOnTheLookupScreenIsNavigatedToOnTheMap()
+        // The started main window (ScreensTests) creates its map control with the built-in map chosen.
+        private static ScreensTests StartWithTheBuiltInMap()
         {
-            // The started main window (ScreensTests) creates its map control with the built-in map chosen.
             ScreensTests lScreens = new ScreensTests();
             MainWindow lMain = ScreensTests.sMainWindow;
             ChooseTheBuiltInMap(Configuration.Current);
             lMain.Invoke(new System.Action(() => typeof(MainWindow).GetMethod("CreateMapControl", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lMain, null)));
-            try
-            {
-                // NavigateScreen's postcode search: the postcode chosen on the address lookup screen
-                lMain.StartAddressLookup(AddressSearcher.SelectionOrder.PostcodeOnly, AddressSearcher.AddressSelectionAction.Navigate);
-                // AB1 2CD and AB3 4EF listed, the first selected: the driver moves down to AB3 4EF and sends it.
-                TaxiDataSource.Current.LookupAddresses.MoveSelectedDown();
-                lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetPopUp("AddressLookupScreen"), "SendButton"));
+            return lScreens;
+        }
 
-                // The map screen asks to confirm the destination, at AB3 4EF (185410000, -350000 milliarcseconds).
-                Assert.Equal("ConfirmNavigationScreen", ScreensTests.Windows.FrontScreenName);
-                ManagedScreen lMapScreen = ScreensTests.Windows.GetScreen("MapScreen");
-                MapPoint lDestination = (MapPoint)lMapScreen.GetType().GetField("iDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lMapScreen);
-                Assert.Equal((185410000, -350000), (lDestination.LatitudeMilliArcSeconds, lDestination.LongitudeMilliArcSeconds));
-
-                lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("ConfirmNavigationScreen"), "OkButton"));
-                object lEngine = typeof(ZaltelioNavigationControl).GetField("iMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MapControl.Instance);
-                Assert.NotNull(lEngine.GetType().GetProperty("Destination").GetValue(lEngine));
-            }
-            finally
+        public void Dispose()
+        {
+            if (BaseMainForm.Map != null)
             {
-                lMain.Controls.Remove(MapControl.Instance);
+                ScreensTests.sMainWindow.Controls.Remove(BaseMainForm.Map);
                 MapControl.Instance = BaseMainForm.Map = null;
             }
+        }
+
+        // A postcode chosen on the address lookup screen: AB1 2CD and AB3 4EF are listed, the first selected; the driver
+        // moves down to AB3 4EF (185410000, -350000 milliarcseconds, in Mill Lane) and sends it.
+        private static void ChooseAB34EF(ScreensTests aScreens, AddressSearcher.AddressSelectionAction aAction)
+        {
+            ScreensTests.sMainWindow.StartAddressLookup(AddressSearcher.SelectionOrder.PostcodeOnly, aAction);
+            TaxiDataSource.Current.LookupAddresses.MoveSelectedDown();
+            aScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetPopUp("AddressLookupScreen"), "SendButton"));
+        }
+
+        [Fact]
+        public void AnAddressChosenOnTheLookupScreenIsNavigatedToOnTheMap()
+        {
+            ScreensTests lScreens = StartWithTheBuiltInMap();
+
+            // NavigateScreen's postcode search: the map screen asks to confirm the destination.
+            ChooseAB34EF(lScreens, AddressSearcher.AddressSelectionAction.Navigate);
+            Assert.Equal("ConfirmNavigationScreen", ScreensTests.Windows.FrontScreenName);
+            ManagedScreen lMapScreen = ScreensTests.Windows.GetScreen("MapScreen");
+            MapPoint lDestination = (MapPoint)lMapScreen.GetType().GetField("iDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lMapScreen);
+            Assert.Equal((185410000, -350000), (lDestination.LatitudeMilliArcSeconds, lDestination.LongitudeMilliArcSeconds));
+
+            lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("ConfirmNavigationScreen"), "OkButton"));
+            object lEngine = typeof(ZaltelioNavigationControl).GetField("iMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MapControl.Instance);
+            Assert.NotNull(lEngine.GetType().GetProperty("Destination").GetValue(lEngine));
+        }
+
+        [Fact]
+        public void APostcodeChosenAsTheDestinationIsSelectedWithItsStreet()
+        {
+            ScreensTests lScreens = StartWithTheBuiltInMap();
+
+            // SelectDestinationScreen's postcode search: the data layer's chosen destination, named by its street.
+            ChooseAB34EF(lScreens, AddressSearcher.AddressSelectionAction.SelectDestination);
+            FavouriteAddressDataRow lChosen = (FavouriteAddressDataRow)typeof(TaxiDataSource).GetField("iChosenDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TaxiDataSource.Current);
+            Assert.Equal(("MILL LANE", 185410000, -350000), (lChosen.Street, lChosen.Coordinate.LatitudeMilliArcSeconds, lChosen.Coordinate.LongitudeMilliArcSeconds));
+            Assert.False(ScreensTests.Windows.GetPopUp("AddressLookupScreen").Visible);
         }
     }
 }

@@ -444,7 +444,7 @@ namespace Zaltelio.UI.Application.Input
       {
         int lSelectedPos = GetSelectedItemPos();
         if ((Taxi.Data.Addresses.AddressSearcher.Instance.Order == Taxi.Data.Addresses.AddressSearcher.SelectionOrder.PostcodeThenStreet) &&
-          (Taxi.Data.Addresses.AddressSearcher.Instance.CurrentState == Taxi.Data.Addresses.AddressSearcher.State.Postcode))
+          (Taxi.Data.Addresses.AddressSearcher.Instance.CurrentState == Taxi.Data.Addresses.AddressSearcher.State.PostcodeOnly))
         {
           // In this form the street is set in the search result
           lAddressLookupRow.GetStreetFromPostcode(ref iSelectedStreet);
