@@ -1,0 +1,76 @@
+using System.Diagnostics;
+using System.Text;
+using Xunit;
+
+namespace Zaltelio.Tests;
+
+public class StartTests
+{
+    // The stand-in host, built beside the tests (bin/<configuration>/<framework> in both projects).
+    private static string HostAssembly()
+    {
+        DirectoryInfo lOutput = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+        DirectoryInfo lRepository = lOutput.Parent.Parent.Parent.Parent.Parent;
+        return Path.Combine(lRepository.FullName, "stubs", "AndroidHost", "bin", lOutput.Parent.Name, lOutput.Name, "AndroidHost.dll");
+    }
+
+    [Fact]
+    public void TaxiActivityStartedByTheHostStandsOnTheActivationWelcomeScreen()
+    {
+        string lData = Path.Combine(Path.GetTempPath(), "zaltelio-start-" + Guid.NewGuid().ToString("N"));
+        ProcessStartInfo lStart = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        lStart.ArgumentList.Add(HostAssembly());
+        lStart.ArgumentList.Add("--data");
+        lStart.ArgumentList.Add(lData);
+
+        StringBuilder lScreen = new StringBuilder();
+        using (Process lHost = Process.Start(lStart))
+        {
+            lHost.OutputDataReceived += (s, e) => { lock (lScreen) { lScreen.AppendLine(e.Data); } };
+            lHost.ErrorDataReceived += (s, e) => { };
+            lHost.BeginOutputReadLine();
+            lHost.BeginErrorReadLine();
+            try
+            {
+                Stopwatch lTime = Stopwatch.StartNew();
+                while (!ScreenShows(lScreen, " Welcome2") && lTime.Elapsed < TimeSpan.FromSeconds(60) && !lHost.HasExited)
+                {
+                    lHost.StandardInput.WriteLine("wait 500");
+                    lHost.StandardInput.WriteLine("screen");
+                    Thread.Sleep(600);
+                }
+                lHost.StandardInput.WriteLine("quit");
+                Assert.True(lHost.WaitForExit(10000));
+            }
+            finally
+            {
+                if (!lHost.HasExited)
+                {
+                    lHost.Kill(true);
+                }
+            }
+        }
+
+        // The welcome screen in the main window, under its title bar (the splash screen has gone).
+        // (No translations are shipped, so the texts are their keys, wrapped at the dot.)
+        Assert.True(ScreenShows(lScreen, " ActivationWelcomeScreen."));
+        Assert.True(ScreenShows(lScreen, " Welcome2"));
+        Assert.True(ScreenShows(lScreen, "TitleBar"));
+        Assert.True(File.Exists(Path.Combine(lData, "files", "Themes", "Default_Day.txt")));
+        Directory.Delete(lData, true);
+    }
+
+    private static bool ScreenShows(StringBuilder aScreen, string aText)
+    {
+        lock (aScreen)
+        {
+            return aScreen.ToString().Contains(aText);
+        }
+    }
+}
