@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Android.App;
+using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
 using Android.Views;
@@ -152,12 +153,17 @@ namespace AndroidHost
             if (lView != sShownView || sScreen == null)
             {
                 sShownView = lView;
-                sScreen = Bitmap.CreateBitmap(sWidth, sHeight, Bitmap.Config.Argb8888);
+                // The display turns to the orientation the activity asks for (--size gives the display's sides).
+                int lLong = Math.Max(sWidth, sHeight);
+                int lShort = Math.Min(sWidth, sHeight);
+                bool lPortrait = sActivity.RequestedOrientation == ScreenOrientation.Portrait ||
+                    sActivity.RequestedOrientation == ScreenOrientation.SensorPortrait;
+                sScreen = lPortrait ? Bitmap.CreateBitmap(lShort, lLong, Bitmap.Config.Argb8888) : Bitmap.CreateBitmap(lLong, lShort, Bitmap.Config.Argb8888);
                 if (lView != null)
                 {
                     const int KExactly = 1 << 30;   // MeasureSpec.EXACTLY
-                    lView.Measure(KExactly | sWidth, KExactly | sHeight);
-                    lView.Layout(0, 0, sWidth, sHeight);
+                    lView.Measure(KExactly | sScreen.Width, KExactly | sScreen.Height);
+                    lView.Layout(0, 0, sScreen.Width, sScreen.Height);
                 }
             }
 
@@ -284,8 +290,10 @@ namespace AndroidHost
 
         private static void SavePng(string aFile)
         {
-            int[] lPixels = new int[sWidth * sHeight];
-            sScreen.GetPixels(lPixels, 0, sWidth, 0, 0, sWidth, sHeight);
+            int lWidth = sScreen.Width;
+            int lHeight = sScreen.Height;
+            int[] lPixels = new int[lWidth * lHeight];
+            sScreen.GetPixels(lPixels, 0, lWidth, 0, 0, lWidth, lHeight);
             byte[] lRgb = new byte[lPixels.Length * 3];
             for (int i = 0; i < lPixels.Length; i++)
             {
@@ -296,7 +304,7 @@ namespace AndroidHost
 
             using (FileStream lStream = File.Create(aFile))
             {
-                new ImageWriter().WritePng(lRgb, sWidth, sHeight, ColorComponents.RedGreenBlue, lStream);
+                new ImageWriter().WritePng(lRgb, lWidth, lHeight, ColorComponents.RedGreenBlue, lStream);
             }
         }
     }
