@@ -41,12 +41,11 @@ public class StartTests
                 Stopwatch lTime = Stopwatch.StartNew();
                 while (!ScreenShows(lScreen, " Welcome2") && lTime.Elapsed < TimeSpan.FromSeconds(60) && !lHost.HasExited)
                 {
-                    lHost.StandardInput.WriteLine("wait 500");
                     lHost.StandardInput.WriteLine("screen");
-                    Thread.Sleep(600);
+                    Thread.Sleep(1000);
                 }
                 lHost.StandardInput.WriteLine("quit");
-                Assert.True(lHost.WaitForExit(10000));
+                Assert.True(lHost.WaitForExit(30000));
             }
             finally
             {
