@@ -322,6 +322,7 @@ namespace Zaltelio.UI.Application.Input
             iPrompt = Zaltelio.Locales.Locale.Current.Translations["AddressScreen.EnterHouseNumber"];
             break;
           }
+        case Taxi.Data.Addresses.AddressSearcher.State.PostcodeOnly:
         case Taxi.Data.Addresses.AddressSearcher.State.Postcode:
           {
             iPrompt = Zaltelio.Locales.Locale.Current.Translations["AddressScreen.EnterPostcode"];
