@@ -8,11 +8,7 @@ namespace Zaltelio.OperatingSystems
     /// </summary>
     internal class UiThreadTimer : ZaltelioTimer
     {
-        private object iLock = new object();
-        private Timer iTimer;
         private EventHandler iHandler;
-        private int iInterval;
-        private bool iEnabled;
         private int iTickQueued;
 
         public UiThreadTimer(EventHandler aHandler, int aInterval)
@@ -22,42 +18,7 @@ namespace Zaltelio.OperatingSystems
             iTimer = new Timer(OnElapsed);
         }
 
-        public override bool Enabled
-        {
-            get { return iEnabled; }
-            set
-            {
-                lock (iLock)
-                {
-                    iEnabled = value;
-                    Arm();
-                }
-            }
-        }
-
-        public override void SetInterval(int aMilliseconds)
-        {
-            lock (iLock)
-            {
-                iInterval = aMilliseconds;
-                Arm();
-            }
-        }
-
-        public override void Dispose()
-        {
-            lock (iLock)
-            {
-                iEnabled = false;
-                if (iTimer != null)
-                {
-                    iTimer.Dispose();
-                    iTimer = null;
-                }
-            }
-        }
-
-        private void Arm()
+        protected override void Arm()
         {
             if (iTimer != null)
             {

@@ -8,11 +8,7 @@ namespace Zaltelio.OperatingSystems
     /// </summary>
     internal class ThreadPoolTimer : ZaltelioTimer
     {
-        private object iLock = new object();
-        private Timer iTimer;
         private TimerCallback iCallback;
-        private int iInterval;
-        private bool iEnabled;
 
         public ThreadPoolTimer(TimerCallback aCallback, int aInterval)
         {
@@ -21,42 +17,7 @@ namespace Zaltelio.OperatingSystems
             iTimer = new Timer(OnElapsed);
         }
 
-        public override bool Enabled
-        {
-            get { return iEnabled; }
-            set
-            {
-                lock (iLock)
-                {
-                    iEnabled = value;
-                    Arm();
-                }
-            }
-        }
-
-        public override void SetInterval(int aMilliseconds)
-        {
-            lock (iLock)
-            {
-                iInterval = aMilliseconds;
-                Arm();
-            }
-        }
-
-        public override void Dispose()
-        {
-            lock (iLock)
-            {
-                iEnabled = false;
-                if (iTimer != null)
-                {
-                    iTimer.Dispose();
-                    iTimer = null;
-                }
-            }
-        }
-
-        private void Arm()
+        protected override void Arm()
         {
             if (iTimer != null)
             {

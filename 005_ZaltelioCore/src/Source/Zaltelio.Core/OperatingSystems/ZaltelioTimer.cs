@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace Zaltelio.OperatingSystems
 {
@@ -7,10 +8,49 @@ namespace Zaltelio.OperatingSystems
     /// </summary>
     public abstract class ZaltelioTimer : IDisposable
     {
-        public abstract bool Enabled { get; set; }
+        protected object iLock = new object();
+        protected Timer iTimer;
+        protected int iInterval;
+        protected bool iEnabled;
 
-        public abstract void SetInterval(int aMilliseconds);
+        public virtual bool Enabled
+        {
+            get { return iEnabled; }
+            set
+            {
+                lock (iLock)
+                {
+                    iEnabled = value;
+                    Arm();
+                }
+            }
+        }
 
-        public abstract void Dispose();
+        public virtual void SetInterval(int aMilliseconds)
+        {
+            lock (iLock)
+            {
+                iInterval = aMilliseconds;
+                Arm();
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            lock (iLock)
+            {
+                iEnabled = false;
+                if (iTimer != null)
+                {
+                    iTimer.Dispose();
+                    iTimer = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the underlying timer from iEnabled and iInterval (called under iLock).
+        /// </summary>
+        protected abstract void Arm();
     }
 }
