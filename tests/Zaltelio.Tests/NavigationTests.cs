@@ -14,6 +14,7 @@ using Zaltelio.Taxi.Data.Addresses;
 using Zaltelio.Taxi.Map;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.Data;
+using Zaltelio.Taxi.Data.CustomDestinations;
 using Zaltelio.Taxi.UI.CommonScreens;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.Application;
@@ -207,6 +208,33 @@ namespace Zaltelio.Tests
             FavouriteAddressDataRow lChosen = (FavouriteAddressDataRow)typeof(TaxiDataSource).GetField("iChosenDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TaxiDataSource.Current);
             Assert.Equal(("MILL LANE", 185410000, -350000), (lChosen.Street, lChosen.Coordinate.LatitudeMilliArcSeconds, lChosen.Coordinate.LongitudeMilliArcSeconds));
             Assert.False(ScreensTests.Windows.GetPopUp("AddressLookupScreen").Visible);
+        }
+
+        [Fact]
+        public void ACustomDestinationPlacedOnTheMapIsNavigatedTo()
+        {
+            ScreensTests lScreens = StartWithTheBuiltInMap();
+            MapControl.Instance.LockMapTo(-350000, 185410000);     // the driver has moved the map to AB3 4EF
+
+            // Added on the custom destinations screen: named, then placed where the map stands.
+            ScreensTests.Windows.BringToFront("CustomDestinationsScreen");
+            lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("CustomDestinationsScreen"), "CustomDestinationsScreen.AddButton"));
+            PopUp lName = ScreensTests.Windows.GetPopUpIfPoppedUp("CustomDestinationNameScreen");
+            lName.GetType().GetProperty("Value").SetValue(lName, "Depot");
+            lScreens.Tap(ScreensTests.Button(lName, "LargeOkButton"));
+            Assert.Equal("CustomDestinationLocationScreen", ScreensTests.Windows.FrontScreenName);
+            lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("CustomDestinationLocationScreen"), "OkButton"));
+
+            // Chosen in the list and navigated to: the map screen asks to confirm it.
+            CustomDestinationDataSource lDestinations = TaxiDataSource.Current.CustomDestinations;
+            lDestinations.SelectItem(Enumerable.Range(0, lDestinations.Count).Single(i => lDestinations[i].Name == "Depot"), true);
+            lScreens.Tap(ScreensTests.Button(ScreensTests.Windows.GetScreen("CustomDestinationsScreen"), "CustomDestinationsScreen.NavigateButton"));
+            Assert.Equal("ConfirmNavigationScreen", ScreensTests.Windows.FrontScreenName);
+            ManagedScreen lMapScreen = ScreensTests.Windows.GetScreen("MapScreen");
+            MapPoint lDestination = (MapPoint)lMapScreen.GetType().GetField("iDestination", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lMapScreen);
+            // (back from the map's grid: within 100 milliarcseconds, 3 m)
+            Assert.InRange(lDestination.LatitudeMilliArcSeconds, 185409900, 185410100);
+            Assert.InRange(lDestination.LongitudeMilliArcSeconds, -350100, -349900);
         }
     }
 }
