@@ -11,6 +11,7 @@ namespace Zaltelio.UI.Application.Input
 {
   /// <summary>
   /// Yes/No question pop-up: the answer goes back to MainForm.OnYesSelected / OnNoSelected with the question's action
+  /// (a pop-up that asks one fixed question derives from it and answers itself)
   /// </summary>
   internal class GenericYesNoScreen : PopUp
   {
@@ -19,11 +20,11 @@ namespace Zaltelio.UI.Application.Input
     /// <summary>meter control</summary>
     private Zaltelio.Taxi.UI.Controls.Meter iMeter;
     /// <summary>the question</summary>
-    private Label iQuestionLabel;
+    protected Label iQuestionLabel;
     /// <summary>yes button</summary>
-    private GraphicButton iYesButton;
+    protected GraphicButton iYesButton;
     /// <summary>no button</summary>
-    private GraphicButton iNoButton;
+    protected GraphicButton iNoButton;
 
     /// <summary>
     /// Initialises a new instance of the <see cref="GenericYesNoScreen"/> class
@@ -112,7 +113,7 @@ namespace Zaltelio.UI.Application.Input
     /// <summary>
     /// Hides the pop-up and answers yes
     /// </summary>
-    private void OnYesButtonClicked()
+    protected virtual void OnYesButtonClicked()
     {
       Visible = false;
       MainForm.Instance.OnYesSelected(iAction);
@@ -121,7 +122,7 @@ namespace Zaltelio.UI.Application.Input
     /// <summary>
     /// Hides the pop-up and answers no
     /// </summary>
-    private void OnNoButtonClicked()
+    protected virtual void OnNoButtonClicked()
     {
       Visible = false;
       MainForm.Instance.OnNoSelected(iAction);
