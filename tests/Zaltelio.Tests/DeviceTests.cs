@@ -76,31 +76,12 @@ namespace Zaltelio.Tests
             TestDevice.Start();
         }
 
-        // A 24-bit BMP, bottom row first; aBlack(x, y) for each pixel.
+        // A black and white 24-bit BMP file; aBlack(x, y) for each pixel.
         private static string WriteBmp(int aWidth, int aHeight, System.Func<int, int, bool> aBlack)
         {
-            int lRowSize = (aWidth * 3 + 3) / 4 * 4;
-            using (MemoryStream lStream = new MemoryStream())
-            using (BinaryWriter lWriter = new BinaryWriter(lStream))
-            {
-                lWriter.Write((byte)'B'); lWriter.Write((byte)'M');
-                lWriter.Write(54 + lRowSize * aHeight); lWriter.Write(0); lWriter.Write(54);
-                lWriter.Write(40); lWriter.Write(aWidth); lWriter.Write(aHeight);
-                lWriter.Write((short)1); lWriter.Write((short)24);
-                lWriter.Write(0); lWriter.Write(lRowSize * aHeight); lWriter.Write(2835); lWriter.Write(2835); lWriter.Write(0); lWriter.Write(0);
-                for (int y = aHeight - 1; y >= 0; y--)
-                {
-                    for (int x = 0; x < aWidth; x++)
-                    {
-                        byte lValue = aBlack(x, y) ? (byte)0 : (byte)255;
-                        lWriter.Write(lValue); lWriter.Write(lValue); lWriter.Write(lValue);
-                    }
-                    lWriter.Write(new byte[lRowSize - aWidth * 3]);
-                }
-                string lPath = Path.Combine(Path.GetTempPath(), "zaltelio-logo-" + System.Environment.ProcessId + ".bmp");
-                File.WriteAllBytes(lPath, lStream.ToArray());
-                return lPath;
-            }
+            string lPath = Path.Combine(Path.GetTempPath(), "zaltelio-logo-" + System.Environment.ProcessId + ".bmp");
+            File.WriteAllBytes(lPath, UiTests.Bmp24(aWidth, aHeight, (x, y) => aBlack(x, y) ? 0 : 0xFFFFFF));
+            return lPath;
         }
 
         [Fact]

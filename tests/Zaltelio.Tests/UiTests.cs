@@ -358,7 +358,7 @@ namespace Zaltelio.Tests
             // No Large image: the Medium one is taken.
             string lMedium = Path.Combine(FileSystem.Current.ImagesDirectory, "Medium");
             Directory.CreateDirectory(lMedium);
-            File.WriteAllBytes(Path.Combine(lMedium, "night.bmp"), Bmp24(4, 2, 0x102030));
+            File.WriteAllBytes(Path.Combine(lMedium, "night.bmp"), Bmp24(4, 2, (x, y) => 0x102030));
 
             Theme lTheme = Theme.FromThemeId(Theme.ThemeIdentifier.DefaultNight);
             Assert.Equal(Color.FromArgb(1, 2, 3), lTheme.GetColour("NightButton.Text"));
@@ -379,7 +379,8 @@ namespace Zaltelio.Tests
             }
         }
 
-        private static byte[] Bmp24(int aWidth, int aHeight, int aRgb)
+        // A 24-bit BMP, bottom row first; aRgb(x, y) for each pixel, y from the top.
+        internal static byte[] Bmp24(int aWidth, int aHeight, System.Func<int, int, int> aRgb)
         {
             int lRowSize = (aWidth * 3 + 3) / 4 * 4;
             using (MemoryStream lStream = new MemoryStream())
@@ -390,11 +391,12 @@ namespace Zaltelio.Tests
                 lWriter.Write(40); lWriter.Write(aWidth); lWriter.Write(aHeight);
                 lWriter.Write((short)1); lWriter.Write((short)24);
                 lWriter.Write(0); lWriter.Write(lRowSize * aHeight); lWriter.Write(2835); lWriter.Write(2835); lWriter.Write(0); lWriter.Write(0);
-                for (int y = 0; y < aHeight; y++)
+                for (int y = aHeight - 1; y >= 0; y--)
                 {
                     for (int x = 0; x < aWidth; x++)
                     {
-                        lWriter.Write((byte)aRgb); lWriter.Write((byte)(aRgb >> 8)); lWriter.Write((byte)(aRgb >> 16));
+                        int lRgb = aRgb(x, y);
+                        lWriter.Write((byte)lRgb); lWriter.Write((byte)(lRgb >> 8)); lWriter.Write((byte)(lRgb >> 16));
                     }
                     lWriter.Write(new byte[lRowSize - aWidth * 3]);
                 }
