@@ -3,5 +3,12 @@ namespace Android.Content
 {
     public class ContentResolver : Java.Lang.Object
     {
+        /// <summary>
+        /// The stand-in has no content providers, so every query finds nothing (null), as Android does for an unknown provider.
+        /// </summary>
+        public Android.Database.ICursor Query(Android.Net.Uri aUri, string[] aProjection, string aSelection, string[] aSelectionArgs, string aSortOrder)
+        {
+            return null;
+        }
     }
 }
