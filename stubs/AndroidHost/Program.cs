@@ -10,6 +10,9 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using StbImageWriteSharp;
+using Zaltelio.Parameters;
+using Zaltelio.Storage;
+using Zaltelio.Taxi.Data.Database;
 
 namespace AndroidHost
 {
@@ -52,7 +55,7 @@ namespace AndroidHost
 
             lData = System.IO.Path.GetFullPath(lData);
             System.Environment.SetEnvironmentVariable("ANDROID_DATA", lData);
-            Provision(lData);
+            bool lFirstStart = Provision(lData);
             Display.SetHostSize(sWidth, sHeight);
 
             Type lLauncher = FindLauncherActivity();
@@ -67,6 +70,10 @@ namespace AndroidHost
             View.DrawRequested += aView => RequestDraw();
             sActivity = (Activity)Activator.CreateInstance(lLauncher);
             LifeCycle("OnCreate", (Bundle)null);
+            if (lFirstStart)
+            {
+                ProgramParameters();
+            }
             LifeCycle("OnStart");
             LifeCycle("OnResume");
             RequestDraw();
@@ -88,14 +95,31 @@ namespace AndroidHost
         }
 
         // First start: the app's files are filled from the data files shipped with the program (its assets).
-        private static void Provision(string aData)
+        private static bool Provision(string aData)
         {
             string lFiles = System.IO.Path.Combine(aData, "files");
-            if (!Directory.Exists(lFiles))
+            if (Directory.Exists(lFiles))
             {
-                CopyFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets"), lFiles);
-                Directory.CreateDirectory(lFiles);
+                return false;
             }
+
+            CopyFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets"), lFiles);
+            Directory.CreateDirectory(lFiles);
+            return true;
+        }
+
+        // First start, once the activity is created (its context and locale are set) and before its start-up thread
+        // reads the parameter store (a second later): the store points the terminal at this machine, GPRS to
+        // 127.0.0.1, where the dispatch base stand-in listens (the web API host falls back to it). The device-bound
+        // security data is not written: that is the program's own programming.
+        private static void ProgramParameters()
+        {
+            Configuration lParameters = new Configuration();
+            lParameters.SetParameter((ushort)ParameterIds.Comm_CommsMode, "1");
+            lParameters.SetParameter((ushort)ParameterIds.Comm_RemoteHostAddress, "127.0.0.1");
+            PersistentStorage.CreateDirectory();
+            ushort lCrc;
+            new ParameterStorage().Save(lParameters, false, out lCrc);
         }
 
         private static void CopyFolder(string aSource, string aDestination)

@@ -62,6 +62,7 @@ public class StartTests
         Assert.True(ScreenShows(lScreen, " Welcome2"));
         Assert.True(ScreenShows(lScreen, "TitleBar"));
         Assert.True(File.Exists(Path.Combine(lData, "files", "Themes", "Default_Day.txt")));
+        Assert.True(File.Exists(Path.Combine(lData, "files", "Storage", "PPP")));   // the parameters point at 127.0.0.1
         Directory.Delete(lData, true);
     }
 
