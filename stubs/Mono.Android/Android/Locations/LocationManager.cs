@@ -12,7 +12,6 @@ namespace Android.Locations
 
         private readonly object iLock = new object();
         private readonly Dictionary<ILocationListener, List<string>> iListeners = new Dictionary<ILocationListener, List<string>>();
-        private readonly List<GpsStatus.INmeaListener> iNmeaListeners = new List<GpsStatus.INmeaListener>();
         private readonly Dictionary<string, Location> iLastKnown = new Dictionary<string, Location>();
 
         public Location GetLastKnownLocation(string aProvider)
@@ -49,21 +48,14 @@ namespace Android.Locations
             }
         }
 
+        // No NMEA sentences come: nothing feeds them.
         public bool AddNmeaListener(GpsStatus.INmeaListener aListener)
         {
-            lock (iLock)
-            {
-                iNmeaListeners.Add(aListener);
-            }
             return true;
         }
 
         public void RemoveNmeaListener(GpsStatus.INmeaListener aListener)
         {
-            lock (iLock)
-            {
-                iNmeaListeners.Remove(aListener);
-            }
         }
 
         /// <summary>The host's feed: a fix from a provider, passed to the listeners that asked for it.</summary>
@@ -84,20 +76,6 @@ namespace Android.Locations
             foreach (ILocationListener listener in listeners)
             {
                 listener.OnLocationChanged(aLocation);
-            }
-        }
-
-        /// <summary>The host's feed: one NMEA sentence.</summary>
-        public void FeedNmea(long aTimestamp, string aNmea)
-        {
-            List<GpsStatus.INmeaListener> listeners;
-            lock (iLock)
-            {
-                listeners = new List<GpsStatus.INmeaListener>(iNmeaListeners);
-            }
-            foreach (GpsStatus.INmeaListener listener in listeners)
-            {
-                listener.OnNmeaReceived(aTimestamp, aNmea);
             }
         }
     }

@@ -79,11 +79,6 @@ namespace Zaltelio.Core.Gps
             get { return iTimeValid; }
         }
 
-        public double Dop
-        {
-            get { return iDop; }
-        }
-
         /// <summary>
         /// A fix whose dilution of precision (in tenths) is within the limit.
         /// </summary>

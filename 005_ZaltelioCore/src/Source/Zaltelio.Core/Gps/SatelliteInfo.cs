@@ -15,16 +15,6 @@ namespace Zaltelio.Core.Gps
             get { return iPrnNumber; }
         }
 
-        public short ElevationDegrees
-        {
-            get { return iElevationDegrees; }
-        }
-
-        public short AzimuthDegrees
-        {
-            get { return iAzimuthDegrees; }
-        }
-
         public short SignalToNoiseRatio
         {
             get { return iSignalToNoiseRatio; }
