@@ -171,10 +171,10 @@ namespace Zaltelio.OperatingSystems
             }
         }
 
-        // The stand-in Android has no clipboard content.
         public override string GetClipboardText()
         {
-            return string.Empty;
+            Android.Content.ClipboardManager lClipboard = (Android.Content.ClipboardManager)AndroidAppContext.GetSystemService(Android.Content.Context.ClipboardService);
+            return (lClipboard != null && lClipboard.HasPrimaryClip) ? lClipboard.PrimaryClip.GetItemAt(0).Text : string.Empty;
         }
 
         private static string LocalPath(string aPath)

@@ -11,6 +11,7 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string AudioService = "audio";
+        public const string ClipboardService = "clipboard";
         public const string ConnectivityService = "connectivity";
         public const string TelephonyService = "phone";
         public const string WifiService = "wifi";
