@@ -104,6 +104,13 @@ namespace Zaltelio.Tests
             aWindow.Frame.OnTouchEvent(MotionEvent.Obtain(0, 0, aAction, aX, aY, 0));
         }
 
+        // A touch down and up at one place.
+        private static void Tap(Window aWindow, int aX, int aY)
+        {
+            Touch(aWindow, MotionEventActions.Down, aX, aY);
+            Touch(aWindow, MotionEventActions.Up, aX, aY);
+        }
+
         private string[] ScreenTexts()
         {
             return iScreen.Texts.Select(t => t.Text).ToArray();
@@ -148,8 +155,7 @@ namespace Zaltelio.Tests
             Assert.Equal(1, lClicks);
 
             lButton.Visible = false;
-            Touch(lWindow, MotionEventActions.Down, 130, 180);
-            Touch(lWindow, MotionEventActions.Up, 130, 180);
+            Tap(lWindow, 130, 180);
             Assert.Equal(1, lClicks);
         }
 
@@ -253,14 +259,12 @@ namespace Zaltelio.Tests
 
             Draw(lWindow);
             TextRecordAt("Second", out int lX, out int lY);
-            Touch(lWindow, MotionEventActions.Down, lX + 2, lY - 2);
-            Touch(lWindow, MotionEventActions.Up, lX + 2, lY - 2);
+            Tap(lWindow, lX + 2, lY - 2);
 
             Control lOk = lPopUp.Buttons.Controls[0];
             int lOkX = lPopUp.Left + lPopUp.Buttons.Left + lOk.Left + lOk.Width / 2;
             int lOkY = lPopUp.Top + lPopUp.Buttons.Top + lOk.Top + lOk.Height / 2;
-            Touch(lWindow, MotionEventActions.Down, lOkX, lOkY);
-            Touch(lWindow, MotionEventActions.Up, lOkX, lOkY);
+            Tap(lWindow, lOkX, lOkY);
 
             Assert.Equal("Second", ((TextRow)lPopUp.Chosen).GetTableData()[0].Value);
             Assert.False(lPopUp.Visible);
@@ -289,8 +293,7 @@ namespace Zaltelio.Tests
             // Three slots, 60 wide with 30 around them: the first page is A, B, Next; the next Previous, C, Next.
             foreach (int lSlot in new[] { 0, 2, 1, 0, 1 })
             {
-                Touch(lWindow, MotionEventActions.Down, 60 + lSlot * 90, 120);
-                Touch(lWindow, MotionEventActions.Up, 60 + lSlot * 90, 120);
+                Tap(lWindow, 60 + lSlot * 90, 120);
             }
             Assert.Equal("ACB", lClicked);
         }
@@ -306,8 +309,7 @@ namespace Zaltelio.Tests
 
             Draw(lWindow);
             Android.Graphics.Bitmap.TextRecord lKey = iScreen.Texts.First(t => t.Text.Equals("w", StringComparison.OrdinalIgnoreCase));
-            Touch(lWindow, MotionEventActions.Down, lKey.X, lKey.Y - 2);
-            Touch(lWindow, MotionEventActions.Up, lKey.X, lKey.Y - 2);
+            Tap(lWindow, lKey.X, lKey.Y - 2);
 
             Assert.Equal(lKey.Text, lTyped);
         }
@@ -328,20 +330,16 @@ namespace Zaltelio.Tests
             int lPopUpButtonY = lPopUp.Top + 20;
 
             lWindow.GlobalUiDisable = true;
-            Touch(lWindow, MotionEventActions.Down, 20, 20);
-            Touch(lWindow, MotionEventActions.Up, 20, 20);
-            Touch(lWindow, MotionEventActions.Down, 20, lPopUpButtonY);
-            Touch(lWindow, MotionEventActions.Up, 20, lPopUpButtonY);
+            Tap(lWindow, 20, 20);
+            Tap(lWindow, 20, lPopUpButtonY);
             Assert.Equal(0, lScreenClicks + lPopUpClicks);
 
             lPopUp.OverrideGlobalUiDisable = true;
-            Touch(lWindow, MotionEventActions.Down, 20, lPopUpButtonY);
-            Touch(lWindow, MotionEventActions.Up, 20, lPopUpButtonY);
+            Tap(lWindow, 20, lPopUpButtonY);
             Assert.Equal(1, lPopUpClicks);
 
             lWindow.GlobalUiDisable = false;
-            Touch(lWindow, MotionEventActions.Down, 20, 20);
-            Touch(lWindow, MotionEventActions.Up, 20, 20);
+            Tap(lWindow, 20, 20);
             Assert.Equal(1, lScreenClicks);
         }
 
