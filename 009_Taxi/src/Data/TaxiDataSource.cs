@@ -596,27 +596,16 @@ namespace Zaltelio.Taxi.Data
         }
 
         /// <summary>
-        /// Data read by a Bluetooth device's thread: pass it to the handler of that device type.
+        /// Data read by a Bluetooth device's thread. The GPS receiver's and the meter's reach their handlers through
+        /// the threads' ReceivedData events; the card reader's thread has none, so its data is passed on here.
         /// </summary>
         public override void OnBluetoothDataReceived(BluetoothPort.BluetoothDeviceType aType, byte[] aData, int aDataLength)
         {
-            byte[] lData = new byte[aDataLength];
-            Array.Copy(aData, lData, aDataLength);
-
-            switch (aType)
+            if (aType == BluetoothPort.BluetoothDeviceType.CardReader && iExternalCardHandler != null)
             {
-                case BluetoothPort.BluetoothDeviceType.GpsReceiver:
-                    BluetoothGpsReceiver_ReceivedData(System.Text.Encoding.ASCII.GetString(lData, 0, aDataLength));
-                    break;
-                case BluetoothPort.BluetoothDeviceType.Meter:
-                    BluetoothMeter_ReceivedData(lData, (uint)aDataLength);
-                    break;
-                case BluetoothPort.BluetoothDeviceType.CardReader:
-                    if (iExternalCardHandler != null)
-                    {
-                        iExternalCardHandler.OnBluetoothRead(lData, aDataLength);
-                    }
-                    break;
+                byte[] lData = new byte[aDataLength];
+                Array.Copy(aData, lData, aDataLength);
+                iExternalCardHandler.OnBluetoothRead(lData, aDataLength);
             }
         }
 
