@@ -77,7 +77,6 @@ namespace Comms
         private UInt16 iAckResponseTimeout;
         private FreezableTimer iRetryTimer = new FreezableTimer();
         private bool iChannelBusy;
-        private bool iTransmitted;
         private int iLastTransmissionTime;
         private TransmitMessage iLastMessage;
         private byte iAttempt;
@@ -151,7 +150,6 @@ namespace Comms
             byte[] packet = aMessage.Packet;
             packet[4] = (byte)((packet[4] & ~Globals.AttemptsMask) | (iAttempt & Globals.AttemptsMask));
 
-            iTransmitted = true;
             iLastTransmissionTime = Environment.TickCount;
             return SendMessage(packet);
         }
@@ -161,17 +159,12 @@ namespace Comms
         /// </summary>
         public void SendAck(byte aControl)
         {
-            UInt16 sysId = Configuration.Current.Identity.SystemId;
-            UInt16 mdtId = Configuration.Current.Identity.MdtId;
-            byte[] ack = new byte[Configuration.Current.Comm.MessageSystemHeaderSize];
+            CommsPacket ack = new CommsPacket();
+            ack.header.sysId = Configuration.Current.Identity.SystemId;
+            ack.header.mdtId = Configuration.Current.Identity.MdtId;
+            ack.header.control = aControl;
 
-            ack[0] = (byte)(sysId >> 8);
-            ack[1] = (byte)sysId;
-            ack[2] = (byte)(mdtId >> 8);
-            ack[3] = (byte)mdtId;
-            ack[5] = aControl;
-
-            SendMessage(ack);
+            SendMessage(ack.ToByteArray());
         }
 
         public bool IsChannelBusy()
@@ -214,7 +207,7 @@ namespace Comms
         /// </summary>
         protected void ChannelChangeDelay()
         {
-            if (iTransmitted)
+            if (iLastMessage != null)
             {
                 int wait = iChannelChangeDelayTime - (Environment.TickCount - iLastTransmissionTime);
                 if (wait > 0)
