@@ -14,7 +14,7 @@ namespace Zaltelio.Taxi.Application
 	/// </summary>
 	public static class SideBars
 	{
-		public const int Left1 = 1;
-		public const int Left2 = 2;
+		public const int Left1 = SideBarName.SideBar1;
+		public const int Left2 = SideBarName.SideBar2;
 	}
 }

@@ -29,8 +29,7 @@ namespace Zaltelio.UI.Application.Input
     public override void OnEnterScreen()
     {
       base.OnEnterScreen();
-      iSearchString = string.Empty;
-      Search();
+      Clear();
     }
 
     protected override void InitialiseScreen(ScreenLogistics aScreen, ref Rectangle aMainRect)
