@@ -11,8 +11,8 @@ using System.Threading;
 namespace Zaltelio.OperatingSystems
 {
     /// <summary>
-    /// The Android implementation of the operating system's services. The WinCE services (serial and
-    /// Bluetooth port handles, WSA Bluetooth scan, IOCtrl backlight, ECR, TomTom/Navitel) do nothing here:
+    /// The Android implementation of the operating system's services. The WinCE services (Bluetooth PIN and
+    /// audio, ECR, TomTom/Navitel) do nothing here:
     /// Android's own handlers (AndroidBluetoothHandler, AndroidAudioPlayer, ...) do that work.
     /// </summary>
     public partial class AndroidOS : OpSystem
@@ -184,55 +184,7 @@ namespace Zaltelio.OperatingSystems
 
         #endregion
 
-        #region Ports and Bluetooth (WinCE)
-
-        public override string[] GetSerialPortNames()
-        {
-            return new string[0];
-        }
-
-        public override IntPtr BluetoothPortCreate(int aDeviceType, string aAddress, int aMaxMillisecondsBetweenReceives)
-        {
-            return IntPtr.Zero;
-        }
-
-        public override HResult BluetoothPortOpen(IntPtr aPort)
-        {
-            return HResult.ErrorPortClosed;
-        }
-
-        public override HResult PortRead(IntPtr aPort, byte[] aBuffer, out uint aBytesRead)
-        {
-            aBytesRead = 0;
-            return HResult.ErrorPortClosed;
-        }
-
-        public override HResult PortWrite(IntPtr aPort, byte[] aBuffer, out uint aBytesWritten)
-        {
-            aBytesWritten = 0;
-            return HResult.ErrorPortClosed;
-        }
-
-        public override void PortClose(IntPtr aPort)
-        {
-        }
-
-        public override bool InitBluetoothScan()
-        {
-            return false;
-        }
-
-        public override bool BluetoothScan(out string aName, out string aAddress)
-        {
-            aName = null;
-            aAddress = null;
-            return false;
-        }
-
-        public override bool UnInitBluetoothScan()
-        {
-            return true;
-        }
+        #region Bluetooth (WinCE)
 
         // Android pairs devices itself.
         public override void BluetoothSetPin(string aAddress, string aPin)
@@ -304,16 +256,6 @@ namespace Zaltelio.OperatingSystems
         public override uint GetVolume()
         {
             return 0;
-        }
-
-        public override bool SetIOCtrlBacklightBrightness(int aValue, uint aIoCtrlSetAc, uint aIoCtrlSetDc)
-        {
-            return false;
-        }
-
-        public override bool SetIOCtrlStructBacklightBrightness(int aValue, uint aStructValue, uint aIoCtrlSetAc, uint aIoCtrlSetDc, bool aReverseStructure)
-        {
-            return false;
         }
 
         #endregion
@@ -450,11 +392,6 @@ namespace Zaltelio.OperatingSystems
         #endregion
 
         #region ECR, navigation software and WinCE
-
-        public override int InitialiseEcr(string aPort, string aConnection)
-        {
-            return -1;
-        }
 
         public override void RemoveEcr()
         {

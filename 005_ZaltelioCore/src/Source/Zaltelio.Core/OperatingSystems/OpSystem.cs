@@ -67,18 +67,7 @@ namespace Zaltelio.OperatingSystems
         public abstract void DrawStringToFit(Graphics aGraphics, Font aFont, Color aColour, string aText, RectangleF aRect, Alignment aAlignment, bool aSingleLine);
         public abstract Size MeasureString(Graphics aGraphics, Font aFont, string aText, int aLineWidth, bool aSingleLine);
 
-        // Ports
-        public abstract string[] GetSerialPortNames();
-        public abstract IntPtr BluetoothPortCreate(int aDeviceType, string aAddress, int aMaxMillisecondsBetweenReceives);
-        public abstract HResult BluetoothPortOpen(IntPtr aPort);
-        public abstract HResult PortRead(IntPtr aPort, byte[] aBuffer, out uint aBytesRead);
-        public abstract HResult PortWrite(IntPtr aPort, byte[] aBuffer, out uint aBytesWritten);
-        public abstract void PortClose(IntPtr aPort);
-
         // Bluetooth
-        public abstract bool InitBluetoothScan();
-        public abstract bool BluetoothScan(out string aName, out string aAddress);
-        public abstract bool UnInitBluetoothScan();
         public abstract void BluetoothSetPin(string aAddress, string aPin);
         public abstract bool BluetoothPinRequired { get; }
         public abstract HResult BtStartAudio();
@@ -96,10 +85,6 @@ namespace Zaltelio.OperatingSystems
         public abstract bool SetVolume(uint aVolume);
         public abstract uint GetVolume();
 
-        // Backlight
-        public abstract bool SetIOCtrlBacklightBrightness(int aValue, uint aIoCtrlSetAc, uint aIoCtrlSetDc);
-        public abstract bool SetIOCtrlStructBacklightBrightness(int aValue, uint aStructValue, uint aIoCtrlSetAc, uint aIoCtrlSetDc, bool aReverseStructure);
-
         // Security data of the parameters and of the pulse calibration
         public abstract void CreateConfigSecurityData(byte[] aDeviceId, ushort aCrc, byte[] aSecurityData);
         public abstract ConfigSecurityError ValidateConfigSecurityData(byte[] aSecurityData, byte[] aDeviceId, ushort aCrc);
@@ -114,7 +99,6 @@ namespace Zaltelio.OperatingSystems
         public abstract void EnableWifiAp();
 
         // ECR, navigation software and WinCE
-        public abstract int InitialiseEcr(string aPort, string aConnection);
         public abstract void RemoveEcr();
         public abstract void SendMessage(IntPtr aWindow, int aMessage, int aWParam, int aLParam);
         public abstract AddressLookup.WinMessageHandler CreateMessageHandler();

@@ -79,7 +79,6 @@ namespace Zaltelio.Devices
         protected AudioPlayer iAudioPlayer = new AudioPlayer();
         protected AudioRouting iAudioRouting = new AudioRouting();
         protected SwipeHandler iSwipeHandler = new NoSwipeHandler();
-        protected OneWire iOneWire;
         protected ScreenLogistics iScreenLogistics;
         protected bool iIsCloudApp;
 
@@ -506,14 +505,6 @@ namespace Zaltelio.Devices
         public SwipeHandler Swipe
         {
             get { return iSwipeHandler; }
-        }
-
-        /// <summary>
-        /// Gets the cradle's one-wire interface, null if there is none
-        /// </summary>
-        public OneWire OneWireInterface
-        {
-            get { return iOneWire; }
         }
 
         /// <summary>
