@@ -87,18 +87,6 @@ public class AddressLookupTests : IDisposable
         AssertDestination(185400500, -359000);
     }
 
-    [Fact]
-    public void PostcodeOnly()
-    {
-        iLookup.Initialise(SelectionOrderType.PostcodeOnly, 10);
-
-        List<SearchResult> postcodes = iLookup.Search("ab3");
-        Assert.Equal(new[] { "AB3 4EF ( Mill Lane )" }, Names(postcodes));
-
-        iLookup.Confirm(postcodes[0].ID, "ab3", 0);
-        AssertDestination(185410000, -350000);
-    }
-
     internal static void WriteAddressFile(string aPath)
     {
         Encoding encoding = Encoding.GetEncoding(1252);

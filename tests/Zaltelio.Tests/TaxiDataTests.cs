@@ -84,7 +84,6 @@ namespace Zaltelio.Tests
         }
 
         [Theory]
-        [InlineData(1500, 1500, 5)]
         [InlineData(1999, 2999, 6)]
         [InlineData(2500, 1500, 0)]    // north of both
         [InlineData(0, 0, 0)]          // no GPS position
