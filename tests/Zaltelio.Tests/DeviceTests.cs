@@ -46,11 +46,7 @@ namespace Zaltelio.Tests
                 sPrinterLink.Start();
                 BluetoothAdapter.AddPairedDevice("Printer", KPrinterAddress, ((IPEndPoint)sPrinterLink.LocalEndpoint).Port);
 
-                if (Device.Current == null)
-                {
-                    Device.Current = new AndroidCoreDevice(true);
-                    Device.Current.FixScreenOrientation(false);
-                }
+                UiTestDevice.Start();
                 if (Window.Synchroniser == null)
                 {
                     Window.Synchroniser = new Window();

@@ -45,12 +45,9 @@ namespace Zaltelio.Tests
                     sMainWindow = lMainWindow;
                     sDataSource = TaxiDataSource.Current;
 
-                    // Behind the splash screen and the activation check: a cloud device's splash closes by itself and
-                    // the program stops on the activation welcome screen; otherwise the splash waits for the disclaimer.
-                    if (Zaltelio.Devices.Device.Current.IsCloudApp)
-                    {
-                        Assert.True(SpinWait.SpinUntil(() => Windows.FrontScreenName == "ActivationWelcomeScreen", 10000));
-                    }
+                    // Behind the splash screen and the activation check: the cloud device's splash closes by itself and
+                    // the program stops on the activation welcome screen.
+                    Assert.True(SpinWait.SpinUntil(() => Windows.FrontScreenName == "ActivationWelcomeScreen", 10000));
                     Windows.SplashScreenActive = false;
                 }
 

@@ -426,13 +426,14 @@ namespace Zaltelio.Tests
     /// <summary>
     /// The Android device with the stand-in display, laid out in landscape, for the UI tests.
     /// </summary>
+    // The device as TaxiActivity makes it: a cloud app's.
     internal static class UiTestDevice
     {
         public static void Start()
         {
             if (Device.Current == null)
             {
-                Device.Current = new AndroidCoreDevice(false);
+                Device.Current = new AndroidCoreDevice(true);
                 Device.Current.FixScreenOrientation(false);
             }
         }
