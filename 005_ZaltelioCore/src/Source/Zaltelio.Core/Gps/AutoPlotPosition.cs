@@ -16,7 +16,7 @@ namespace Zaltelio.Core.Gps
             Estimated = 4
         }
 
-        private const double KKnotsPerMetrePerSecond = 1.9438444924406;
+        internal const double KKnotsPerMetrePerSecond = 1.9438444924406;
 
         private FixType iFix;
         private DateTime iUtcTime;

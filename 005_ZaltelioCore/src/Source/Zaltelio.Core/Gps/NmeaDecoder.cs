@@ -10,8 +10,6 @@ namespace Zaltelio.Core.Gps.NmeaParser
     /// </summary>
     public class NmeaDecoder
     {
-        private const double KMetresPerSecondPerKnot = 0.514444444;
-
         private GpsData iGpsData;
         private bool iDecodePositions;
         private int iFixMode = 3;
@@ -131,7 +129,7 @@ namespace Zaltelio.Core.Gps.NmeaParser
             double knots = aFields[7].Length > 0 ? ParseDouble(aFields[7]) : 0.0;
             double course = aFields[8].Length > 0 ? ParseDouble(aFields[8]) : 0.0;
 
-            iGpsData.SetLocation(utc, latitude, longitude, knots * KMetresPerSecondPerKnot, course);
+            iGpsData.SetLocation(utc, latitude, longitude, knots / AutoPlotPosition.KKnotsPerMetrePerSecond, course);
             iGpsData.SetState(iFixMode == 2 ? GpsReader.GpsState.SatFix2DGood : GpsReader.GpsState.SatFix3DGood);
             return true;
         }
