@@ -315,17 +315,7 @@ namespace Zaltelio.Data
     private TableDataRow MoveSelectedAndShow (int currentSelected, int newSelected)
     {
       TableDataRow lRow = MoveSelected (currentSelected, newSelected);
-      int lPos = SelectedItemPos;
-
-      // Scroll each display to the selected row; one that did not scroll is repainted
-      foreach (IDataSourceDisplay display in iInterfaces)
-      {
-        if (!display.ScrollToItem (lPos))
-        {
-          display.UpdateDisplay (-1, null);
-        }
-      }
-
+      ScrollToSelected (true);
       return lRow;
     }
 

@@ -17,12 +17,12 @@ namespace Zaltelio.Core.Gps
 
         public static double MilliArcSecondsToDegrees(int aMilliArcSeconds)
         {
-            return aMilliArcSeconds / KMilliArcSecondsPerDegree;
+            return Zaltelio.Geographic.Angle.MilliarcSecondsToDegrees(aMilliArcSeconds);
         }
 
         public static double DegreesToRadians(double aDegrees)
         {
-            return aDegrees * Math.PI / 180.0;
+            return Zaltelio.Geographic.Angle.DegreesToRadians(aDegrees);
         }
 
         /// <summary>

@@ -9,8 +9,6 @@ namespace Zaltelio.Core.Text
     /// </summary>
     public class NumericFormatting
     {
-        private const char KPasswordCharacter = '*';
-
         private FormatType iType;
 
         private NumericFormatting(FormatType aType, int aMaximumLength)
@@ -65,9 +63,10 @@ namespace Zaltelio.Core.Text
                     return aValue;
                 }
 
+                char lPasswordCharacter = Locale.Current.PasswordCharacter[0];
                 return aShowLastCharacter
-                    ? new string(KPasswordCharacter, aValue.Length - 1) + aValue[aValue.Length - 1]
-                    : new string(KPasswordCharacter, aValue.Length);
+                    ? new string(lPasswordCharacter, aValue.Length - 1) + aValue[aValue.Length - 1]
+                    : new string(lPasswordCharacter, aValue.Length);
             }
 
             switch (iType)
