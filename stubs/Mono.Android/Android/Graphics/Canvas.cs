@@ -236,9 +236,9 @@ namespace Android.Graphics
             bool atop = mode is PorterDuffXfermode pd && pd.Mode == PorterDuff.Mode.SrcAtop;
             int width = iBitmap.Width;
             int[] pixels = iBitmap.Pixels;
-            foreach (Box clip in iClip)
+            for (int c = 0; c < iClip.Count; c++)
             {
-                Box box = area.Intersect(clip);
+                Box box = area.Intersect(iClip[c]);
                 if (box.IsEmpty)
                 {
                     continue;
@@ -247,7 +247,7 @@ namespace Android.Graphics
                 {
                     for (int x = box.L; x < box.R; x++)
                     {
-                        if (!InEarlierClip(clip, x, y))
+                        if (!InEarlierClip(c, x, y))
                         {
                             int i = y * width + x;
                             pixels[i] = Blend(pixels[i], sourceAt(x, y), atop);
@@ -261,16 +261,12 @@ namespace Android.Graphics
             }
         }
 
-        // Overlapping clip boxes (a union) write each pixel once.
-        private bool InEarlierClip(Box clip, int x, int y)
+        // Overlapping clip boxes (a union) write each pixel once: in the first box that holds it.
+        private bool InEarlierClip(int aClip, int x, int y)
         {
-            foreach (Box b in iClip)
+            for (int c = 0; c < aClip; c++)
             {
-                if (b.Equals(clip))
-                {
-                    return false;
-                }
-                if (b.Contains(x, y))
+                if (iClip[c].Contains(x, y))
                 {
                     return true;
                 }
