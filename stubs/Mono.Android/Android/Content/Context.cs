@@ -139,13 +139,15 @@ namespace Android.Content
         {
             Android.App.Service instance = (Android.App.Service)Activator.CreateInstance(service.ComponentType);
             IBinder binder = instance.OnBind(service);
-            return Looper.MainLooper.Post(() => conn.OnServiceConnected(new ComponentName(), binder));
+            Looper.MainLooper.Post(() => conn.OnServiceConnected(new ComponentName(), binder));
+            return true;
         }
 
         private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> sReceivers =
             new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
 
-        private static Java.IO.File Folder(string relative)
+        // A folder of the app's data folder (ANDROID_DATA, else one in the temporary folder), made if missing.
+        internal static Java.IO.File Folder(string relative)
         {
             string data = global::System.Environment.GetEnvironmentVariable("ANDROID_DATA");
             if (string.IsNullOrEmpty(data))

@@ -37,7 +37,7 @@ namespace Android.OS
             return sMainLooper.IsCurrentThread ? sMainLooper : null;
         }
 
-        // Runs the queued work on the calling (UI) thread until Quit.
+        // Runs the queued work on the calling (UI) thread.
         public static void Loop()
         {
             Looper looper = MyLooper();
@@ -52,22 +52,9 @@ namespace Android.OS
             }
         }
 
-        public void Quit()
+        internal void Post(Action action)
         {
-            iQueue.CompleteAdding();
-        }
-
-        internal bool Post(Action action)
-        {
-            try
-            {
-                iQueue.Add(action);
-                return true;
-            }
-            catch (InvalidOperationException)
-            {
-                return false;   // quit
-            }
+            iQueue.Add(action);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Android.Provider
 
                 lock (sLock)
                 {
-                    string path = Path.Combine(Path.GetDirectoryName(new ContextWrapper().FilesDir.AbsolutePath), "android_id");
+                    string path = Path.Combine(Context.Folder("").AbsolutePath, "android_id");
                     if (!File.Exists(path))
                     {
                         File.WriteAllText(path, global::System.Guid.NewGuid().ToString("N").Substring(0, 16));
