@@ -312,10 +312,7 @@ namespace Zaltelio.Taxi.Data
         /// </summary>
         public bool SendCommand(CommandNumber aCommand, byte aJobStage)
         {
-            iCurrentCommand = (int)aCommand;
-            iCurrentCommandJobStage = aJobStage;
-            iCurrentCommandMessage = MobileToBaseMessage.CommandPlot;
-
+            SetCurrentCommand(MobileToBaseMessage.CommandPlot, (int)aCommand, aJobStage);
             return DoSendCurrentCommand();
         }
 
@@ -324,10 +321,7 @@ namespace Zaltelio.Taxi.Data
         /// </summary>
         public bool SendCommand(bool aBid, int aZoneNumber)
         {
-            iCurrentCommand = aZoneNumber;
-            iCurrentCommandJobStage = 0xff;
-            iCurrentCommandMessage = aBid ? MobileToBaseMessage.Bid : MobileToBaseMessage.CommandPlot;
-
+            SetCurrentCommand(aBid ? MobileToBaseMessage.Bid : MobileToBaseMessage.CommandPlot, aZoneNumber, 0xff);
             return DoSendCurrentCommand();
         }
 
@@ -336,10 +330,7 @@ namespace Zaltelio.Taxi.Data
         /// </summary>
         public bool SendVehicleQuery(int aZoneNumber)
         {
-            iCurrentCommand = aZoneNumber;
-            iCurrentCommandJobStage = 0xff;
-            iCurrentCommandMessage = MobileToBaseMessage.VehicleQuery;
-
+            SetCurrentCommand(MobileToBaseMessage.VehicleQuery, aZoneNumber, 0xff);
             return DoSendCurrentCommand();
         }
 
@@ -446,10 +437,15 @@ namespace Zaltelio.Taxi.Data
         private void SetCurrentCommand(CommandNumber aCommand, bool aJobAction)
         {
             JobDataRow lJob = iJobsHistory.CurrentJob;
+            SetCurrentCommand(MobileToBaseMessage.CommandPlot, (int)aCommand,
+                (aJobAction && lJob != null && lJob.IsMultiPickup) ? (byte)lJob.CurrentStage : (byte)0xff);
+        }
 
-            iCurrentCommand = (int)aCommand;
-            iCurrentCommandJobStage = (aJobAction && lJob != null && lJob.IsMultiPickup) ? (byte)lJob.CurrentStage : (byte)0xff;
-            iCurrentCommandMessage = MobileToBaseMessage.CommandPlot;
+        private void SetCurrentCommand(MobileToBaseMessage aMessage, int aCommand, byte aJobStage)
+        {
+            iCurrentCommandMessage = aMessage;
+            iCurrentCommand = aCommand;
+            iCurrentCommandJobStage = aJobStage;
         }
 
         /// <summary>
