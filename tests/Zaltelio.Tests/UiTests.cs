@@ -182,13 +182,15 @@ namespace Zaltelio.Tests
             ManagedScreen lHome = new ManagedScreen("Home", "HomeTitle");
             ManagedScreen lJobs = new ManagedScreen("Jobs", "JobsTitle");
             PopUp lPopUp = new PopUp("Message", "MessageTitle");
-            foreach (ManagedScreen lScreen in new[] { lHome, lJobs, lPopUp })
+            PopUp lAwait = new PopUp("Await", "AwaitTitle");
+            foreach (ManagedScreen lScreen in new[] { lHome, lJobs, lPopUp, lAwait })
             {
                 lWindow.Controls.Add(lScreen);
             }
             lManager.Add(lHome);
             lManager.Add(lJobs);
             lManager.Add(lPopUp);
+            lManager.Add(lAwait);
 
             Assert.False(lManager.BringToFront("Jobs"));    // not while the splash screen shows
             lManager.SplashScreenActive = false;
@@ -207,6 +209,15 @@ namespace Zaltelio.Tests
             Assert.True(lJobs.Visible);
             Assert.Equal("Jobs", lManager.FrontScreenName);
             Assert.Equal("JobsTitle", lWindow.Text);
+
+            // A popup that pops up another (sends, awaiting the answer) and then hides itself does not come back.
+            lManager.PopUp("Message");
+            lManager.PopUp("Await");
+            lPopUp.Visible = false;
+            Assert.True(lAwait.Visible);
+            lAwait.Visible = false;
+            Assert.False(lPopUp.Visible);
+            Assert.True(lJobs.Visible);
         }
 
         [Fact]

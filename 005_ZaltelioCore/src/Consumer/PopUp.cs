@@ -4,6 +4,7 @@ namespace Zaltelio.UI.Controls
 {
     /// <summary>
     /// A screen shown over the others by the WindowManager; hiding it raises Hidden, so the screen or popup under it comes back.
+    /// A popup that a newer popup covered and that is then hidden raises Hidden too, so it leaves the pop-up order.
     /// </summary>
     public class PopUp : ManagedScreen
     {
@@ -13,6 +14,7 @@ namespace Zaltelio.UI.Controls
 
         private bool iKeyPreview;
         private bool iOverrideGlobalUiDisable;
+        private bool iCovered;
 
         public bool KeyPreview
         {
@@ -31,9 +33,10 @@ namespace Zaltelio.UI.Controls
             get { return base.Visible; }
             set
             {
-                bool wasVisible = base.Visible;
+                bool wasShown = base.Visible || iCovered;
+                iCovered = false;
                 base.Visible = value;
-                if (wasVisible && !value && Hidden != null)
+                if (wasShown && !value && Hidden != null)
                 {
                     Hidden(this);
                 }
@@ -50,6 +53,7 @@ namespace Zaltelio.UI.Controls
         /// </summary>
         public void RemoveVisibility()
         {
+            iCovered = base.Visible;
             base.Visible = false;
         }
 
