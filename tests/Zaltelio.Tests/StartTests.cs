@@ -60,7 +60,7 @@ public class StartTests
         // (No translations are shipped, so the texts are their keys, wrapped at the dot.)
         Assert.True(ScreenShows(lScreen, " ActivationWelcomeScreen."));
         Assert.True(ScreenShows(lScreen, " Welcome2"));
-        Assert.True(ScreenShows(lScreen, "TitleBar"));
+        Assert.Matches(@"(?m)^\d+ \d{1,2} Activati", lScreen.ToString());   // the screen's title in the title bar (above y 100)
         Assert.True(File.Exists(Path.Combine(lData, "files", "Themes", "Default_Day.txt")));
         Assert.True(File.Exists(Path.Combine(lData, "files", "Storage", "PPP")));   // the parameters point at 127.0.0.1
         Directory.Delete(lData, true);
