@@ -133,7 +133,7 @@ static class DispatchBase
                 // type, text, 0, sequence number (LE), pickup and destination (none)
                 iJobNumber++;
                 SendMessage(mdt, (byte)Globals.BaseToMobileMessage.JobMessage,
-                    Concat(new byte[] { (byte)Globals.JobMessageTypes.Job }, Text(rest.Replace("\\n", "\n")),
+                    Concat(new byte[] { (byte)Globals.JobMessageTypes.OldFormatShowDetails }, Text(rest.Replace("\\n", "\n")),
                         new byte[] { 0, (byte)iJobNumber, (byte)(iJobNumber >> 8) }, new byte[16]));
                 break;
             case "text":

@@ -11,7 +11,8 @@ using Xunit;
 namespace Zaltelio.Tests
 {
     /// <summary>
-    /// The stand-in Android under the tests: a data folder, a main activity, AndroidOS and a running UI thread.
+    /// The stand-in Android under the tests: a data folder filled from the shipped data files (as the host provisions a
+    /// device), a main activity, AndroidOS and a running UI thread.
     /// </summary>
     internal static class TestAndroid
     {
@@ -29,6 +30,13 @@ namespace Zaltelio.Tests
 
                 System.Environment.SetEnvironmentVariable("ANDROID_DATA", Path.Combine(Path.GetTempPath(), "zaltelio-tests-" + System.Environment.ProcessId));
                 AndroidAppContext.MainActivity = new Activity();
+                string lAssets = Path.Combine(System.AppContext.BaseDirectory, "Assets");
+                foreach (string lFile in Directory.GetFiles(lAssets, "*", SearchOption.AllDirectories))
+                {
+                    string lTo = Path.Combine(AndroidAppContext.MainActivity.FilesDir.AbsolutePath, Path.GetRelativePath(lAssets, lFile));
+                    Directory.CreateDirectory(Path.GetDirectoryName(lTo));
+                    File.Copy(lFile, lTo, true);
+                }
                 OpSystem.Current = new AndroidOS();
 
                 Thread lUiThread = new Thread(() => { Looper.PrepareMainLooper(); Looper.Loop(); });

@@ -7,6 +7,8 @@ using Zaltelio.Parameters;
 using Zaltelio.OperatingSystems;
 using Zaltelio.Taxi.Application;
 using Zaltelio.Taxi.Data;
+using Zaltelio.Taxi.Data.ZoneLocating;
+using Zaltelio.Taxi.Data.Zones;
 using Zaltelio.UI.Application;
 using Zaltelio.UI.Controls;
 using Zaltelio.UI.WindowManagement;
@@ -152,16 +154,32 @@ namespace Zaltelio.Tests
         public void AJobOfferPopsUpAndTappingItAcceptsTheJob()
         {
             Windows.BringToFront("MainMenuScreen");
-            FromBase(Globals.BaseToMobileMessage.JobMessage, new[] { (byte)Globals.JobMessageTypes.Job },
+            FromBase(Globals.BaseToMobileMessage.JobMessage, new[] { (byte)Globals.JobMessageTypes.OldFormatShowDetails },
                 System.Text.Encoding.ASCII.GetBytes("12 High Street"), new byte[] { 0, 7, 0 }, new byte[16]);
 
             PopUp lOffer = Windows.GetPopUpIfPoppedUp("ReceivedJobScreen");
             Assert.NotNull(lOffer);
+            Assert.Contains("12 High Street", ScreenTexts());   // a job type that shows its details before it is accepted
             Thread.Sleep(Zaltelio.Parameters.Configuration.Current.Job.AcceptDelayTime + 100);
             Tap(lOffer);
 
             Assert.Equal(TaxiDataSource.MdtJobStatus.Accepted, TaxiDataSource.Current.JobStatus);
             Assert.Equal("CurrentJobScreen", Windows.FrontScreenName);
+            Assert.NotNull(Button(Windows.GetScreen("CurrentJobScreen"), "Shortcut.NoJob.Button"));   // the shipped CommandsMap's job actions
+        }
+
+        [Fact]
+        public void TheTitleBarShowsTheZoneAndQueuePositionOfABaseStatus()
+        {
+            Windows.BringToFront("MainMenuScreen");
+            TaxiDataSource.Current.ReplaceZones(new[] { new ZoneDataRow(7, "Station", 0) }, new ZonePolygons(), 0);
+
+            // Clear in zone 7, third in the queue at 10:30, vehicle V1 driven by D42.
+            FromBase(Globals.BaseToMobileMessage.DefinedNewStatus, new byte[] { 10, 30 << 1, 7, 3, (2 << 3) | 3 },
+                System.Text.Encoding.ASCII.GetBytes("V1D42"));
+
+            Assert.Contains("Station", ScreenTexts());
+            Assert.Contains("3", ScreenTexts());
         }
 
         // The user password through the numeric entry popup: the right one opens the user menu, an empty one does not.

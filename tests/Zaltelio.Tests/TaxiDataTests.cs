@@ -162,7 +162,7 @@ namespace Zaltelio.Tests
             }
             finally
             {
-                File.Delete(lMap);
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Assets", "Settings", "CommandsMap.txt"), lMap, true);   // the shipped one
             }
         }
 
