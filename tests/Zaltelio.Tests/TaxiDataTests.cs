@@ -9,6 +9,7 @@ using Zaltelio.Parameters;
 using Zaltelio.Storage;
 using Zaltelio.Taxi.AutoPlotting;
 using Zaltelio.Taxi.Data;
+using Zaltelio.Taxi.Data.AirportInformation;
 using Zaltelio.Taxi.Data.Jobs;
 using Zaltelio.Taxi.Data.Commands;
 using Zaltelio.Taxi.Data.Database;
@@ -164,6 +165,14 @@ namespace Zaltelio.Tests
             {
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "Assets", "Settings", "CommandsMap.txt"), lMap, true);   // the shipped one
             }
+        }
+
+        [Fact]
+        public void TheAirportsScreenListsTheShippedAirports()
+        {
+            AirportDataSource lSource = new AirportDataSource();
+            lSource.HideUnwanted(true);     // as the Airports screen shows them
+            Assert.Equal(new[] { "Gatwick", "Heathrow" }, Enumerable.Range(0, lSource.Count).Select(i => lSource[i].Name));
         }
 
         private static AutoPlotPosition At(double aLatitude)
