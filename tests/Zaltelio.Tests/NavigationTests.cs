@@ -115,19 +115,15 @@ namespace Zaltelio.Tests
             Assert.Equal(aData, lIntent.Data.ToString());
         }
 
-        // The built-in map chosen in the configuration: the map "Town" in the maps folder (its projection and address file).
+        // The sample map shipped with the program (its projection and address file), as README points the terminal at it.
+        private static readonly string sSampleMap = Path.Combine(AppContext.BaseDirectory, "Assets", "Maps", "Sample");
+
+        // The built-in map chosen in the configuration: the shipped sample map.
         private static void ChooseTheBuiltInMap(Configuration aConfiguration)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            string lMapDirectory = Path.Combine(FileSystem.Current.MapsDirectory, "Town");
-            if (!Directory.Exists(lMapDirectory))     // once: the address lookup keeps its file open
-            {
-                Directory.CreateDirectory(lMapDirectory);
-                new MapInfo(185000000, 186000000, -400000, -300000).Save(Path.Combine(lMapDirectory, "MapInfo.dat"));
-                AddressLookupTests.WriteAddressFile(Path.Combine(lMapDirectory, "AddressData_v2.35.bin"));
-            }
             aConfiguration.SetParameter((ushort)ParameterIds.Map_NavigationSoftware, ((byte)NavSoftware.Zaltelio).ToString());
-            aConfiguration.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, "Town");
+            aConfiguration.SetParameter((ushort)ParameterIds.Map_MapWorkingDirectory, sSampleMap);
         }
 
         [Fact]
@@ -135,7 +131,7 @@ namespace Zaltelio.Tests
         {
             Configuration.Current = new Configuration();
             ChooseTheBuiltInMap(Configuration.Current);
-            ZaltelioNavigationControl lMap = new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, "Town",
+            ZaltelioNavigationControl lMap = new ZaltelioNavigationControl(FileSystem.Current.MapsDirectory, sSampleMap,
                 FileSystem.Current.NavigationVoicesDirectory, FileSystem.Current.LogsDirectory);
             Assert.True(lMap.CreatedSuccessfully);
             List<string> lEvents = new List<string>();
