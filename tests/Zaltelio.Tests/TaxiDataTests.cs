@@ -440,6 +440,10 @@ namespace Zaltelio.Tests
                 lTaxi.AcceptJob();
                 ToTerminal(lBase, lTerminal, 0x01, (byte)Globals.BaseToMobileMessage.UserMessageNoHashCode, (byte)'O', (byte)'K');
                 Assert.Equal((int)TaxiDataSource.MdtJobStatus.Accepted, FromTerminal(lBase, ref lTerminal)[5] & 0xE0);
+
+                // The base answered the first ping (ACK_1): the terminal is connected to it and its GPRS diagnostics say so.
+                Zaltelio.Data.TableDataSource lGprs = (Zaltelio.Data.TableDataSource)typeof(TaxiDataSource).GetProperty("GprsDiagnostics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lTaxi);
+                Assert.True(SpinWait.SpinUntil(() => lTaxi.ConnectedOnGprs && lGprs[0].GetTableData()[1].Value == "GprsStatus.ConnectedToBase", 2000));
             }
             finally
             {

@@ -449,8 +449,9 @@ namespace Zaltelio.Taxi.Data
 
             GprsConnectionState lState = iGprsDiagnostics.ConnectionState;
 
-            iConnectedOnGprs = lState == GprsConnectionState.Connected ||
-                (iExternalGprsDiagnostics != null && iExternalGprsDiagnostics.ConnectionState == GprsConnectionState.Connected);
+            iConnectedOnGprs = lState == GprsConnectionState.Connected || lState == GprsConnectionState.ACK_1 ||
+                (iExternalGprsDiagnostics != null && (iExternalGprsDiagnostics.ConnectionState == GprsConnectionState.Connected ||
+                iExternalGprsDiagnostics.ConnectionState == GprsConnectionState.ACK_1));
             iUserInterface.UpdateGprsStatus(lState);
         }
 

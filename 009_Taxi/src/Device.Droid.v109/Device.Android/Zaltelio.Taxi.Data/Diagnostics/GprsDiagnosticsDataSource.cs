@@ -84,6 +84,7 @@ namespace Zaltelio.Taxi.Data.Diagnostics
 
                     #region GprsStatus.ConnectedToBase
                     case GprsConnectionState.Connected:
+                    case GprsConnectionState.ACK_1:
                         return 20;
                     #endregion // GprsConnectionStatus.ConnectedToBase
 
@@ -211,6 +212,7 @@ namespace Zaltelio.Taxi.Data.Diagnostics
 
                 #region GprsStatus.ConnectedToBase
                 case GprsConnectionState.Connected:
+                case GprsConnectionState.ACK_1:
                     return "GprsStatus.ConnectedToBase";
                 #endregion // GprsStatus.ConnectedToBase
 
