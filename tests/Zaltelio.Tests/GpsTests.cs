@@ -24,12 +24,18 @@ namespace Zaltelio.Tests
         [Fact]
         public void LocationsFedToTheInternalReaderBecomeAValidPosition()
         {
-            GpsData lData = new GpsData(null, LocationMode.GpsOnly);
+            // The program's GPS diagnostics (internal to it): its status row shows the reader's state.
+            UiTestDevice.Start();
+            Zaltelio.Data.TableDataSource lDiagnostics = (Zaltelio.Data.TableDataSource)Activator.CreateInstance(
+                typeof(Zaltelio.Taxi.Data.TaxiDataSource).Assembly.GetType("Zaltelio.Taxi.Data.Diagnostics.GpsDiagnosticsDataSource"), true);
+            Func<object> lStatus = () => lDiagnostics[1].GetType().GetProperty("Value").GetValue(lDiagnostics[1]);
+            GpsData lData = new GpsData((IGpsDiagnostics)lDiagnostics, LocationMode.GpsOnly);
             InternalGpsReader lReader = new InternalGpsReader(lData, string.Empty, 0);
             lReader.Start();
             WaitForUiThread();
 
-            Assert.Equal(GpsReader.GpsState.NoDataReceived, lData.GpsState);
+            Assert.Equal(GpsReader.GpsState.Scanning, lData.GpsState);
+            Assert.Equal("GpsStatus.Scanning", lStatus());
             Assert.False(lData.GetPosition(0).HaveFix);
 
             DateTime lTime = new DateTime(2026, 3, 1, 10, 20, 30, DateTimeKind.Utc);
@@ -42,6 +48,7 @@ namespace Zaltelio.Tests
             AutoPlotPosition lPosition = lData.GetPosition(12);
             Assert.True(lData.GpsState > GpsReader.GpsState.FixPersist);
             Assert.Equal(GpsReader.GpsState.Valid, lData.GpsState);
+            Assert.Equal("GpsStatus.3DSatelliteFix", lStatus());
             Assert.True(lPosition.HaveFix && lPosition.HaveGpsFix && lPosition.TimeValid);
             Assert.Equal(51.5, lPosition.LatitudeDegrees, 5);
             Assert.Equal(-0.125, lPosition.LongitudeDegrees, 5);

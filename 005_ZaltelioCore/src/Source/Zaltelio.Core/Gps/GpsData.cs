@@ -136,7 +136,6 @@ namespace Zaltelio.Core.Gps
                     break;
 
                 case GpsReader.GpsState.SatFix3DGood:
-                case GpsReader.GpsState.Valid:
                 case GpsReader.GpsState.Full3D:
                     fix = iFixMode == 2 ? AutoPlotPosition.FixType.Fix2D : AutoPlotPosition.FixType.Fix3D;
                     break;

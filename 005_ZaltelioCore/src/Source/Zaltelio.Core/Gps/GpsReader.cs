@@ -25,7 +25,7 @@ namespace Zaltelio.Core.Gps
             StartupInvalidFix,
             Scanning,
             DataExpired,
-            Expired,
+            Expired = DataExpired,
             NoSatFix,
             NoSatelliteFix,
             FixPersist,
@@ -34,7 +34,7 @@ namespace Zaltelio.Core.Gps
             EstimatedPos,
             SatFix2DGood,
             SatFix3DGood,
-            Valid,
+            Valid = SatFix3DGood,
             Full3D
         }
 

@@ -29,6 +29,8 @@ namespace Zaltelio.Core.Gps
             {
                 iListener.Enable(true);
             }
+
+            iGpsData.SetState(GpsState.Scanning);
         }
 
         public override void Stop()
