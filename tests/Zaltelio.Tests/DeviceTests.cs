@@ -126,6 +126,9 @@ namespace Zaltelio.Tests
                 }
                 Assert.Equal("Fare 12.50\n", Encoding.ASCII.GetString(lReceived));
                 Assert.True(lComplete.Wait(5000));
+                // The current devices list shows it as BluetoothCurrentScreen lists it: type icon, name, address.
+                Assert.Equal(new[] { "BluetoothType.Printer.Icon", "Printer", TestDevice.KPrinterAddress },
+                    Enumerable.Range(0, 3).Select(i => new Zaltelio.Core.Bluetooth.BluetoothDevice(lPrinter).GetTableData()[i].Value));
                 lPrinter.Stop();
             }
         }

@@ -466,6 +466,10 @@ namespace Zaltelio.Tests
             Assert.Equal((Globals.MobileToBaseMessage.Payment, MessageSource.ChipAndPin), (lPayment.MessageId, lPayment.Source));
             Assert.Equal(1, lTaxi.ExternalCardTransactions.Count);
             Assert.True(lTaxi.ExternalCardOfflineTransactionsPending);
+            // The card transactions list shows it: date and amount.
+            var lColumns = lTaxi.ExternalCardTransactions[0].GetTableData();
+            Assert.Equal(Locale.Current.ToDateTimeString(lTaxi.ExternalCardTransactions[0].Time.ToLocalTime()), lColumns[0].Value);
+            Assert.EndsWith("12.50", lColumns[1].Value);
 
             // Base's chip and pin message, sub id 2: the payment is received.
             lTaxi.OnRxMessage(new global::Comms.Packet(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, (byte)Globals.BaseToMobileMessage.ChipAndPinMessage, 2 }));

@@ -71,6 +71,17 @@ namespace Zaltelio.Core.Bluetooth
         {
             return !String.IsNullOrEmpty(iAddress);
         }
+        /// <summary>
+        /// The current devices list's columns: the type's icon, name and address.
+        /// </summary>
+        public override TableDataRowColumnCollection GetTableData()
+        {
+            TableDataRowColumnCollection lColumns = new TableDataRowColumnCollection();
+            lColumns.Add(new TableDataRowColumn(BluetoothPort.GetTypeName(iType) + ".Icon", TableDataRowColumn.TableDataType.Image));
+            lColumns.Add(new TableDataRowColumn(iName, TableDataRowColumn.TableDataType.Text));
+            lColumns.Add(new TableDataRowColumn(iAddress, TableDataRowColumn.TableDataType.Text));
+            return lColumns;
+        }
 
         #region Private items
         private string iName;

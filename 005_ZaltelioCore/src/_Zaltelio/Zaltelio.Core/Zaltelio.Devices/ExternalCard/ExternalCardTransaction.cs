@@ -362,6 +362,18 @@ namespace Zaltelio.Devices
          return lInfo.ToString();
       }
 
+      /// <summary>
+      /// The transactions list's columns: date and amount.
+      /// </summary>
+      public override TableDataRowColumnCollection GetTableData()
+      {
+         Zaltelio.Locales.Locale lLocale = Zaltelio.Locales.Locale.Current;
+         TableDataRowColumnCollection lColumns = new TableDataRowColumnCollection();
+         lColumns.Add(new TableDataRowColumn(lLocale.ToDateTimeString(iTime.ToLocalTime()), TableDataRowColumn.TableDataType.String));
+         lColumns.Add(new TableDataRowColumn(lLocale.ToMoneyString(Total.ToString()), TableDataRowColumn.TableDataType.String));
+         return lColumns;
+      }
+
       public bool ShouldSend()
       {
          switch (iStatus)
