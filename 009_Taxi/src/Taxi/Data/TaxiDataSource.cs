@@ -806,6 +806,17 @@ namespace Zaltelio.Taxi.Data
             iBluetoothMeter.Start();
         }
 
+        /// <summary>
+        /// Sends data to the Bluetooth meter, if there is one.
+        /// </summary>
+        public void BluetoothMeterWrite(byte[] aData, int aCount)
+        {
+            if (iBluetoothMeter != null)
+            {
+                iBluetoothMeter.Write(aData, aCount);
+            }
+        }
+
         private void ConnectToBluetoothPrinter(BluetoothDevice aDevice, bool aTesting)
         {
             iBluetoothPrinter = new BluetoothPrinter(aDevice);

@@ -27,7 +27,7 @@ namespace Zaltelio.Taxi.Data.Meter.F1
         private byte[] iProcessData = new byte[KMaxMessageLength];
         private int iReceiveCount;
         private byte[] iBuffer = new byte[100];
-        private bool iPortOpen;
+        private bool iBluetooth;
         private byte[] iLastFrame;
         private int iRetries;
 
@@ -35,20 +35,20 @@ namespace Zaltelio.Taxi.Data.Meter.F1
         {
         }
 
-        protected override bool Init()
-        {
-            iPortOpen = InitPort();
-            return iPortOpen;
-        }
-
         public override void BluetoothDataReceived(byte[] aData, uint aDataLength)
         {
+            iBluetooth = true;
             ReceiveBytes(aData, (int)aDataLength);
         }
 
         protected override void HandleMeter()
         {
-            ReceiveBytes(iBuffer, MeterPortRead(iBuffer));
+            int count = MeterPortRead(iBuffer);
+            if (count > 0)
+            {
+                iBluetooth = false;
+            }
+            ReceiveBytes(iBuffer, count);
 
             if (iFareRequested)
             {
@@ -214,9 +214,14 @@ namespace Zaltelio.Taxi.Data.Meter.F1
             }
         }
 
+        // To the meter the last data came from: the Bluetooth meter, or the serial port
         protected void Write(byte[] aData)
         {
-            if (iPortOpen)
+            if (iBluetooth)
+            {
+                TaxiDataSource.Current.BluetoothMeterWrite(aData, aData.Length);
+            }
+            else
             {
                 MeterPortWrite(aData);
             }
