@@ -15,6 +15,7 @@ static class DispatchBase
     static readonly Dictionary<uint, IPEndPoint> iMdts = new Dictionary<uint, IPEndPoint>();
     static uint iLastMdt;
     static int iJobNumber;
+    static volatile byte iAutoPlot;     // ExpectAutoAck while autoplot is on: the terminal keeps autoplotting
 
     static int Main(string[] aArgs)
     {
@@ -116,6 +117,13 @@ static class DispatchBase
             return;
         }
         string rest = words.Length > 1 ? words[1] : string.Empty;
+        if (words[0] == "autoplot")
+        {
+            // on|off: ExpectAutoAck in the control byte of all the base sends
+            iAutoPlot = rest == "on" ? (byte)BaseToMobileControlFlags.ExpectAutoAck : (byte)0;
+            Console.WriteLine("autoplot {0}", iAutoPlot != 0 ? "on" : "off");
+            return;
+        }
         uint mdt;
         lock (iMdts)
         {
@@ -173,7 +181,7 @@ static class DispatchBase
                 break;
             }
             default:
-                Console.WriteLine("commands: job TEXT | text TEXT | urgent TEXT | status busy|clear ZONE | zone ZONE CARS JOBS | login COUNT | send ID [HEX] | quit");
+                Console.WriteLine("commands: job TEXT | text TEXT | urgent TEXT | status busy|clear ZONE | zone ZONE CARS JOBS | login COUNT | send ID [HEX] | autoplot on|off | quit");
                 break;
         }
     }
@@ -193,7 +201,7 @@ static class DispatchBase
         packet[1] = (byte)(aMdt >> 16);
         packet[2] = (byte)(aMdt >> 8);
         packet[3] = (byte)aMdt;
-        packet[5] = aControl;
+        packet[5] = (byte)(aControl | iAutoPlot);
         packet[6] = (byte)(length >> 8);
         packet[7] = (byte)length;
         aData?.CopyTo(packet, HeaderSize);
