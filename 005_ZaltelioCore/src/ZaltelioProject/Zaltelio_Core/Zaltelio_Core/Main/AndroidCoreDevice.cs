@@ -109,6 +109,19 @@ namespace Zaltelio.Devices
 		}
 
         /// <summary>
+        /// Brings the app forward through the app's bound service
+        /// </summary>
+        public override bool RestoreApp(IntPtr aHwnd)
+        {
+            IAndroidAppService service = AndroidAppContext.AndroidAppService;
+            if (service == null)
+                return false;
+
+            service.BringAppToFront();
+            return true;
+        }
+
+        /// <summary>
         /// Lays the screen out for the display's size in the given orientation
         /// </summary>
         public override void FixScreenOrientation(bool aPortrait)
