@@ -262,6 +262,10 @@ namespace Zaltelio.Tests
         public void JobReceivedIsOfferedThenAcceptedOrRejected()
         {
             (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+            // Jobs spoken: the speech engine started as the main form starts it.
+            Configuration.Current.SetParameter((ushort)ParameterIds.Job_EnableJobTTS, "1");
+            Assert.True(Zaltelio.Core.Speech.TextToSpeech.Initialise());
+            Assert.True(SpinWait.SpinUntil(() => Zaltelio.Core.Speech.TextToSpeech.Initialised, 5000));
 
             // As the comm handler does: the repeat check before its ack, then the message.
             global::Comms.Packet lJob = JobPacket(7, "Fr: 12 High Street\n");
@@ -273,8 +277,20 @@ namespace Zaltelio.Tests
             Assert.Equal(TaxiDataSource.MdtJobStatus.Offered, lTaxi.JobStatus);
             Assert.True(lTaxi.IsJobMessageRepeated(lJob));
 
-            // The answer goes to base in the status bits of the control byte of the ack and of every message.
-            lTaxi.AcceptJob();
+            // The answer goes to base in the status bits of the control byte of the ack and of every message; the job is spoken.
+            TextWriter lError = Console.Error;
+            StringWriter lLog = new StringWriter();
+            Console.SetError(lLog);
+            try
+            {
+                lTaxi.AcceptJob();
+            }
+            finally
+            {
+                Console.SetError(lError);
+                Configuration.Current.SetParameter((ushort)ParameterIds.Job_EnableJobTTS, "0");
+            }
+            Assert.Contains("I/TextToSpeech: speak \"", lLog.ToString());
             Assert.Equal(0x80, lTaxi.BuildControlByte(false, false) & 0xE0);
 
             lTaxi.OnRxMessage(JobPacket(8, "Fr: 1 Station Road\n"));

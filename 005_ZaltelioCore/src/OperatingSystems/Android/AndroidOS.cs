@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Android.Speech.Tts;
 
 namespace Zaltelio.OperatingSystems
 {
@@ -23,6 +24,11 @@ namespace Zaltelio.OperatingSystems
         private object iClockLock = new object();
         private TimeSpan iClockOffset = TimeSpan.Zero;
         private TimeZoneInfo iTimeZone;
+
+        private object iSpeechLock = new object();
+        private TextToSpeech iSpeech;
+        private Java.Util.Locale iSpeechLocale;
+        private bool iSpeechReady;
 
         public AndroidOS()
         {
@@ -211,7 +217,7 @@ namespace Zaltelio.OperatingSystems
 
         #endregion
 
-        #region Sound, speech and backlight (AndroidAudioPlayer and AndroidBacklightHandler do these)
+        #region Sound, speech and backlight (AndroidAudioPlayer and AndroidBacklightHandler do sound and backlight)
 
         public override void AudioMaxVolume(uint aVolumeMask)
         {
@@ -232,30 +238,58 @@ namespace Zaltelio.OperatingSystems
             return false;
         }
 
-        // No speech engine.
+        // Android's speech engine, in the locale's language, on the media stream.
         public override bool IsInitialised()
         {
-            return false;
+            return iSpeechReady;
         }
 
         public override bool InitialiseTextToSpeech(string aVoice, string aLanguage, uint aVolume)
         {
-            return false;
+            lock (iSpeechLock)
+            {
+                iSpeechLocale = Java.Util.Locale.ForLanguageTag(aVoice);
+                iSpeech = new TextToSpeech(AndroidAppContext.Wrapper, new SpeechInitListener(this));
+            }
+
+            return SetVolume(aVolume);
         }
 
         public override bool Speak(string aText)
         {
-            return false;
+            return iSpeechReady && iSpeech.Speak(aText, QueueMode.Flush, null, null) == OperationResult.Success;
         }
 
         public override bool SetVolume(uint aVolume)
         {
-            return false;
+            Android.Media.AudioManager lAudioManager = (Android.Media.AudioManager)AndroidAppContext.GetSystemService(Android.Content.Context.AudioService);
+            lAudioManager.SetStreamVolume(Android.Media.Stream.Music, (int)aVolume * lAudioManager.GetStreamMaxVolume(Android.Media.Stream.Music) / 100, 0);
+            return true;
         }
 
         public override uint GetVolume()
         {
-            return 0;
+            Android.Media.AudioManager lAudioManager = (Android.Media.AudioManager)AndroidAppContext.GetSystemService(Android.Content.Context.AudioService);
+            return (uint)(lAudioManager.GetStreamVolume(Android.Media.Stream.Music) * 100 / lAudioManager.GetStreamMaxVolume(Android.Media.Stream.Music));
+        }
+
+        // Sets the language once the engine is ready (on the UI thread); speech is ready if the engine has it.
+        private class SpeechInitListener : Java.Lang.Object, TextToSpeech.IOnInitListener
+        {
+            private AndroidOS iOs;
+
+            public SpeechInitListener(AndroidOS aOs)
+            {
+                iOs = aOs;
+            }
+
+            public void OnInit(OperationResult aStatus)
+            {
+                lock (iOs.iSpeechLock)
+                {
+                    iOs.iSpeechReady = aStatus == OperationResult.Success && iOs.iSpeech.SetLanguage(iOs.iSpeechLocale) >= LanguageAvailableResult.Available;
+                }
+            }
         }
 
         #endregion

@@ -1,4 +1,4 @@
-// Stand-in for Android.Media.AudioManager and Stream (Mono.Android): stream volumes from 0 to 15, kept here.
+// Stand-in for Android.Media.AudioManager and Stream (Mono.Android): stream volumes from 0 to 15 (15 until set), kept here.
 using System.Collections.Generic;
 
 namespace Android.Media
@@ -27,6 +27,15 @@ namespace Android.Media
         public int GetStreamMaxVolume(Stream aStream)
         {
             return KMaxVolume;
+        }
+
+        public int GetStreamVolume(Stream aStream)
+        {
+            lock (iVolumes)
+            {
+                int lIndex;
+                return iVolumes.TryGetValue(aStream, out lIndex) ? lIndex : KMaxVolume;
+            }
         }
 
         public void SetStreamVolume(Stream aStream, int aIndex, int aFlags)
