@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
+using Zaltelio.Taxi.Data.Themes;
 using Zaltelio.UI.Settings;
+using Zaltelio.UI.Theming;
 using Zaltelio.VirtualFileSystem;
 using Xunit;
 
@@ -43,7 +45,7 @@ namespace Zaltelio.Tests
         }
 
         [Fact]
-        public void LoadSetsTheSavedCountrysLocaleWithItsLanguagesTexts()
+        public void LoadSetsTheSavedCountrysLocaleWithItsLanguagesTextsAndTheSavedTheme()
         {
             UserInterfaceSettings.Save(CountryCode.Germany, CountryCode.France);
             File.WriteAllLines(Path.Combine(FileSystem.Current.SettingsDirectory, "Translations_33.txt"), new[] { "Yes=Oui", "Penalty={0} min" });
@@ -55,6 +57,17 @@ namespace Zaltelio.Tests
             Assert.Equal("Oui", Locale.Current.ToYesNo(true));
             Assert.Equal("5 min", Locale.Current.Translations.Format("Penalty", 5));
             Assert.Equal("Meter.FixedPrice", Locale.Current.Translations["Meter.FixedPrice"]);
+
+            // The theme chosen on the themes screen is saved with them, and set again when they are loaded at a restart.
+            Theme lTheme = Theme.Current;
+            Theme.Current = Theme.FromThemeId(Theme.ThemeIdentifier.DefaultDay);
+            ThemesDataSource lThemes = new ThemesDataSource();
+            lThemes.SelectItem(1, true);
+            lThemes.ChangeThemeToSelected();
+            Theme.Current = null;
+            UserInterfaceSettings.Load();
+            Assert.Equal(Theme.ThemeIdentifier.DefaultNight, Theme.Current.ThemeId);
+            Theme.Current = lTheme;
 
             UserInterfaceSettings.Save(CountryCode.UK, CountryCode.UK);
             UserInterfaceSettings.Load();

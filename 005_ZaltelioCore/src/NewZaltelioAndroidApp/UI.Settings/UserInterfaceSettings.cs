@@ -2,13 +2,14 @@ using System.IO;
 using Zaltelio.Core.Data;
 using Zaltelio.Locales;
 using Zaltelio.OperatingSystems;
+using Zaltelio.UI.Theming;
 using Zaltelio.VirtualFileSystem;
 
 namespace Zaltelio.UI.Settings;
 
 /// <summary>
 /// The user interface's settings: the country and language, the base's locale overrides, the navigation software,
-/// the list text size, the screen orientation and the home screen; kept in the settings folder.
+/// the list text size, the screen orientation, the home screen and the theme; kept in the settings folder.
 /// </summary>
 public static class UserInterfaceSettings
 {
@@ -21,7 +22,7 @@ public static class UserInterfaceSettings
     public static HomeScreenTheme HomeScreen;
 
     /// <summary>
-    /// Reads the settings and sets the current locale and its translations from them.
+    /// Reads the settings and sets the current locale and its translations, and the current theme, from them.
     /// </summary>
     public static void Load()
     {
@@ -39,6 +40,7 @@ public static class UserInterfaceSettings
                 ListTextSize = reader.ReadDouble();
                 Orientation = (ScreenOrientationMode)reader.ReadByte();
                 HomeScreen = (HomeScreenTheme)reader.ReadByte();
+                Theme.Current = Theme.FromThemeId((Theme.ThemeIdentifier)reader.ReadByte());
                 Core = new CoreSettings();
                 Core.Read(reader);
             }
@@ -67,6 +69,7 @@ public static class UserInterfaceSettings
             writer.Write(ListTextSize);
             writer.Write((byte)Orientation);
             writer.Write((byte)HomeScreen);
+            writer.Write((byte)(Theme.Current?.ThemeId ?? Theme.ThemeIdentifier.DefaultDay));
             Core.Write(writer);
         }
     }
