@@ -469,6 +469,16 @@ namespace Zaltelio.Tests
         }
     
         [Fact]
+        public void ShuttingDownBeforeCommsStartCompletes()
+        {
+            // Comms start only after the activation: the shutdown (a restart too) stops them and then waits for them.
+            (TaxiDataSource lTaxi, TaxiUi lUi) = StartTaxi();
+            object lHandler = typeof(TaxiDataSource).GetField("iCommHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lTaxi);
+            lHandler.GetType().GetMethod("Stop").Invoke(lHandler, new object[] { (byte)0 });
+            lHandler.GetType().GetMethod("WaitUntilStopped").Invoke(lHandler, null);
+        }
+
+        [Fact]
         public void CardPaymentTakenOnTheReaderIsSentToBaseAndPendingUntilAcked()
         {
             TestAndroid.Start();

@@ -46,9 +46,15 @@ namespace Zaltelio.Core.Threading
             iThread.Start();
         }
 
+        /// <summary>
+        /// Waits for the thread's work to end; a thread never started has none, so this returns at once.
+        /// </summary>
         public void Join()
         {
-            iThread.Join();
+            if ((iThread.ThreadState & ThreadState.Unstarted) == 0)
+            {
+                iThread.Join();
+            }
         }
 
         private void Run()
