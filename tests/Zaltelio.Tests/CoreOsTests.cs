@@ -45,6 +45,23 @@ namespace Zaltelio.Tests
                 sStarted = true;
             }
         }
+
+        // What the program writes to the log (standard error) while it does aAction.
+        public static string Logged(System.Action aAction)
+        {
+            TextWriter lError = System.Console.Error;
+            StringWriter lLog = new StringWriter();
+            System.Console.SetError(lLog);
+            try
+            {
+                aAction();
+            }
+            finally
+            {
+                System.Console.SetError(lError);
+            }
+            return lLog.ToString();
+        }
     }
 
     public class CoreOsTests

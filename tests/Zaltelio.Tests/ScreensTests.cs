@@ -158,19 +158,9 @@ namespace Zaltelio.Tests
             AndroidAppContext.MainActivity.BindService(new Android.Content.Intent(AndroidAppContext.MainActivity, typeof(Zaltelio.Droid.ZaltelioService)),
                 AndroidAppContext.ServiceConnection, Android.Content.Bind.AutoCreate);
             Assert.True(SpinWait.SpinUntil(() => AndroidAppContext.AndroidAppService != null, 5000));
-            TextWriter lError = Console.Error;
-            StringWriter lLog = new StringWriter();
-            Console.SetError(lLog);
-            try
-            {
-                FromBase(Globals.BaseToMobileMessage.JobMessage, new[] { (byte)Globals.JobMessageTypes.OldFormatShowDetails },
-                    System.Text.Encoding.ASCII.GetBytes("12 High Street"), new byte[] { 0, 7, 0 }, new byte[16]);
-            }
-            finally
-            {
-                Console.SetError(lError);
-            }
-            Assert.Contains("I/ActivityManager: START Intent { act=android.intent.action.MAIN", lLog.ToString());
+            string lLog = TestAndroid.Logged(() => FromBase(Globals.BaseToMobileMessage.JobMessage, new[] { (byte)Globals.JobMessageTypes.OldFormatShowDetails },
+                System.Text.Encoding.ASCII.GetBytes("12 High Street"), new byte[] { 0, 7, 0 }, new byte[16]));
+            Assert.Contains("I/ActivityManager: START Intent { act=android.intent.action.MAIN", lLog);
 
             PopUp lOffer = Windows.GetPopUpIfPoppedUp("ReceivedJobScreen");
             Assert.NotNull(lOffer);

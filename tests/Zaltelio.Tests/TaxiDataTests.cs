@@ -278,19 +278,16 @@ namespace Zaltelio.Tests
             Assert.True(lTaxi.IsJobMessageRepeated(lJob));
 
             // The answer goes to base in the status bits of the control byte of the ack and of every message; the job is spoken.
-            TextWriter lError = Console.Error;
-            StringWriter lLog = new StringWriter();
-            Console.SetError(lLog);
+            string lLog;
             try
             {
-                lTaxi.AcceptJob();
+                lLog = TestAndroid.Logged(lTaxi.AcceptJob);
             }
             finally
             {
-                Console.SetError(lError);
                 Configuration.Current.SetParameter((ushort)ParameterIds.Job_EnableJobTTS, "0");
             }
-            Assert.Contains("I/TextToSpeech: speak \"", lLog.ToString());
+            Assert.Contains("I/TextToSpeech: speak \"", lLog);
             Assert.Equal(0x80, lTaxi.BuildControlByte(false, false) & 0xE0);
 
             lTaxi.OnRxMessage(JobPacket(8, "Fr: 1 Station Road\n"));
