@@ -121,6 +121,9 @@ namespace AddressLookup
             if (aOne.iIsDataFile == false && aTwo.iIsDataFile == true)
                 return true;
 
+            if (aOne.iIsDataFile == true && aTwo.iIsDataFile == false)
+                return false;
+
             if (aOne.iMajor < aTwo.iMajor)
                 return true;
 
