@@ -592,6 +592,8 @@ namespace AddressQuery
                     found = true;
                     break;
                 }
+
+                count += 1;
             }
 
             if (found)
