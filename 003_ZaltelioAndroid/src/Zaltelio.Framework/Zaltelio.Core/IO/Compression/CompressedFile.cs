@@ -191,7 +191,7 @@ namespace Zaltelio.Core.IO.Compression
 
          CompresssionDictionary lGlobalDictionary = CompresssionDictionary.CreateBestDictionary(aLines, MaxItemsInGlobalDictionary);
 
-         using (FileStream lFileStream = new FileStream(lGlobalDictionaryFilename, FileMode.OpenOrCreate, FileAccess.Write))
+         using (FileStream lFileStream = new FileStream(lGlobalDictionaryFilename, FileMode.Create, FileAccess.Write))
          {
             using (ExtendedBinaryWriter lWriter = new ExtendedBinaryWriter(lFileStream, aEncoding))
             {
@@ -207,7 +207,7 @@ namespace Zaltelio.Core.IO.Compression
             lMetaData.DiskBlockSize = (ushort)aBlockCompressSize;
 
             int lLength = 0;
-            using (FileStream lFileStream = new FileStream(lCompressedTextFilename, FileMode.OpenOrCreate))
+            using (FileStream lFileStream = new FileStream(lCompressedTextFilename, FileMode.Create))
             {
                using (ExtendedBinaryWriter lWriter = new ExtendedBinaryWriter(lFileStream, aEncoding))
                {
