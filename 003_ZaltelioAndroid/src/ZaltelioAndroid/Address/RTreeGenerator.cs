@@ -92,8 +92,9 @@ namespace Zaltelio.Data.Spatial
 
                     // Clear out the (non-compressed) list
                     nonCompressedRectangleList.Clear();
+                    nonCompressedRectangleList.Add(iCompleteRectangleList[rectIndex]);
                     
-                    keyRectangle = Rectangle.Empty;
+                    keyRectangle = iCompleteRectangleList[rectIndex];
                 }
             }
         }
