@@ -50,14 +50,19 @@ namespace Zaltelio.Geographic
             switch (aAngleFormat)
             {
                 case AngleFormat.DegreeMinutesSeconds:                    
-                    return string.Format("{0}{1} {2}' {3:00.00000}''", DegreesWhole, '\u00BA', MinutesWhole, SecondsDecimal);
+                    return string.Format("{0}{1} {2}' {3:00.00000}''", DegreesText(), '\u00BA', MinutesWhole, SecondsDecimal);
                 case AngleFormat.DegreeMinutes:
-                    return string.Format("{0,4}{1} {2:0.00000}'", DegreesWhole, '\u00BA', MinutesDecimal);
+                    return string.Format("{0,4}{1} {2:0.00000}'", DegreesText(), '\u00BA', MinutesDecimal);
                 case AngleFormat.Degrees:
                     return string.Format("{0:0.00000}", DegreesDecimal);
                 default:
                     throw new ArgumentOutOfRangeException();
             }            
+        }
+
+        private string DegreesText()
+        {
+            return DegreesDecimal < 0 && DegreesWhole == 0 ? "-0" : DegreesWhole.ToString();
         }
      }
 }
