@@ -186,6 +186,12 @@ namespace Zaltelio.UI.Drawing
             {
                 using (Android.Graphics.Shader shader = new Android.Graphics.BitmapShader(aBitmap.Image, Android.Graphics.Shader.TileMode.Repeat, Android.Graphics.Shader.TileMode.Repeat))
                 {
+                    using (Android.Graphics.Matrix matrix = new Android.Graphics.Matrix())
+                    {
+                        matrix.SetScale((float)aDestRect.Width / aBitmap.Image.Width, (float)aDestRect.Height / aBitmap.Image.Height);
+                        matrix.PostTranslate(aDestRect.Left, aDestRect.Top);
+                        shader.SetLocalMatrix(matrix);
+                    }
                     using (Android.Graphics.Drawables.PaintDrawable paintDrawable = new Android.Graphics.Drawables.PaintDrawable())
                     {
                         paintDrawable.SetBounds(aDestRect.Left, aDestRect.Top, aDestRect.Right, aDestRect.Bottom);

@@ -1,4 +1,4 @@
-// Stand-in for Android.Graphics Xfermode, PorterDuffXfermode, PorterDuff, Shader and BitmapShader.
+// Stand-in for Android.Graphics Xfermode, PorterDuffXfermode, PorterDuff, Matrix, Shader and BitmapShader.
 using System;
 
 namespace Android.Graphics
@@ -28,11 +28,48 @@ namespace Android.Graphics
         }
     }
 
+    // A scale followed by a translation.
+    public class Matrix : IDisposable
+    {
+        public float ScaleX { get; private set; } = 1;
+        public float ScaleY { get; private set; } = 1;
+        public float TranslateX { get; private set; }
+        public float TranslateY { get; private set; }
+
+        public void SetScale(float sx, float sy)
+        {
+            ScaleX = sx;
+            ScaleY = sy;
+            TranslateX = 0;
+            TranslateY = 0;
+        }
+
+        public bool PostTranslate(float dx, float dy)
+        {
+            TranslateX += dx;
+            TranslateY += dy;
+            return true;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    // Draws from the canvas origin, moved and scaled by its local matrix.
     public class Shader : IDisposable
     {
         public enum TileMode
         {
             Repeat
+        }
+
+        public Matrix LocalMatrix { get; } = new Matrix();
+
+        public void SetLocalMatrix(Matrix localM)
+        {
+            LocalMatrix.SetScale(localM.ScaleX, localM.ScaleY);
+            LocalMatrix.PostTranslate(localM.TranslateX, localM.TranslateY);
         }
 
         public void Dispose()

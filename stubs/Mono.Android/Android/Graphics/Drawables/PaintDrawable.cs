@@ -1,4 +1,6 @@
-// Stand-in for Android.Graphics.Drawables.PaintDrawable: fills its bounds with its paint (a bitmap shader's bitmap is tiled from the bounds' corner).
+// Stand-in for Android.Graphics.Drawables.PaintDrawable: fills its bounds with its paint (a bitmap shader's bitmap is tiled as its local matrix places it, from the canvas origin).
+using System;
+
 namespace Android.Graphics.Drawables
 {
     public class PaintDrawable : Drawable
@@ -14,13 +16,18 @@ namespace Android.Graphics.Drawables
             if (Paint.PaintShader is BitmapShader shader)
             {
                 Bitmap bitmap = shader.Bitmap;
+                Matrix matrix = shader.LocalMatrix;
+                int width = Math.Max(1, (int)Math.Round(bitmap.Width * matrix.ScaleX));
+                int height = Math.Max(1, (int)Math.Round(bitmap.Height * matrix.ScaleY));
+                int left = Bounds.Left - Mod(Bounds.Left - (int)matrix.TranslateX, width);
+                int top = Bounds.Top - Mod(Bounds.Top - (int)matrix.TranslateY, height);
                 canvas.Save();
                 canvas.ClipRect(Bounds);
-                for (int y = Bounds.Top; y < Bounds.Bottom; y += bitmap.Height)
+                for (int y = top; y < Bounds.Bottom; y += height)
                 {
-                    for (int x = Bounds.Left; x < Bounds.Right; x += bitmap.Width)
+                    for (int x = left; x < Bounds.Right; x += width)
                     {
-                        using (Rect dst = new Rect(x, y, x + bitmap.Width, y + bitmap.Height))
+                        using (Rect dst = new Rect(x, y, x + width, y + height))
                         {
                             canvas.DrawBitmap(bitmap, null, dst, null);
                         }
@@ -32,6 +39,12 @@ namespace Android.Graphics.Drawables
             {
                 canvas.DrawRect(Bounds, Paint);
             }
+        }
+
+        // The remainder of a division, never negative.
+        private static int Mod(int value, int divisor)
+        {
+            return ((value % divisor) + divisor) % divisor;
         }
     }
 }
