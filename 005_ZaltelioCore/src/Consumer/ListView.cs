@@ -400,7 +400,8 @@ namespace Zaltelio.UI.Controls
         /// </summary>
         public void ScrollStart()
         {
-        	ScrollUp(iScrollOffset);       	
+        	if (iScrollOffset > 0)
+        		ScrollUp(iScrollOffset);       	
         }
         
         /// <summary>
@@ -408,7 +409,8 @@ namespace Zaltelio.UI.Controls
         /// </summary>
         public void ScrollEnd()
         {
-        	ScrollDown(ListRowCount * RowHeight);
+        	if (iScrollOffset < GetMaxScrollOffset())
+        		ScrollDown(ListRowCount * RowHeight);
         }
 		
         public int CalculateColumWidth(int aPixels)
