@@ -33,7 +33,11 @@ namespace Zaltelio.UI.Controls
         public int TextMargin
         {
             get { return iTextMargin; }
-            set { iTextMargin = value; }
+            set
+            {
+            	iTextMargin = value;
+            	iHeaderHeight = CalculateHeaderHeight();
+            }
         }
 		
 		public int HeaderHeight { get { return iHeaderHeight; } }
