@@ -127,9 +127,10 @@ namespace Zaltelio.Core.Bluetooth
     {
       try
       {
-        if (iOpen)
+        Android.Bluetooth.BluetoothSocket socket = iSocket;
+        if (iOpen && socket != null)
         {
-          int n = iSocket.InputStream.Read(iTempBuffer, 0, iTempBuffer.Length);
+          int n = socket.InputStream.Read(iTempBuffer, 0, iTempBuffer.Length);
 
           if (n < 0)
           {
