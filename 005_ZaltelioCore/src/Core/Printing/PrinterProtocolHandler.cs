@@ -125,7 +125,7 @@ namespace Zaltelio.Core.Printing
           // 5, 6        The temperature of the printing head is high
           // 7           Not defined
 
-          lStatus = ((lFlags & 0x28) != 0) ? PrinterStatus.Error : PrinterStatus.Ready;
+          lStatus = ((lFlags & 0x38) != 0) ? PrinterStatus.Error : PrinterStatus.Ready;
           break;
         }
           
