@@ -43,6 +43,7 @@ namespace Zaltelio.Core.Data
       if (OverrideLocale)
       {
         iLocale = aReader.ReadByte();
+        aReader.ReadBytes(iLength - KCoreSettingsLength);
       }
     }
 
