@@ -97,7 +97,7 @@ namespace Zaltelio.Devices
             YesPayResponse response = null;
             using (YesPayClient client = new YesPayClient(iLogger))
                 if (client.Init(RequestPort) && client.Send(MakeRequest()))
-                    while (response == null)
+                    while (response == null && client.Connected)
                     {
                         Thread.Sleep(1000);
                         response = client.Read();
@@ -260,6 +260,7 @@ namespace Zaltelio.Devices
         {
             string filePath = @"\Intel\YESEFT\properties\" + aFilename;
             string propVal = null;
+            StringBuilder contents = new StringBuilder();
 
             try
             {
@@ -272,16 +273,22 @@ namespace Zaltelio.Devices
                     {
                         int equalPos = line.IndexOf('=');
                         if (equalPos > 0 && line.Substring(0, equalPos).Trim() == aProperty)
+                        {
                             propVal = line.Substring(equalPos + 1).Trim();
+                            line = aProperty + "=" + aValue;
+                        }
+                        contents.Append(line).Append(Environment.NewLine);
                     }
                 }
 
                 if (propVal != aValue)
                 {
+                    if (propVal == null)
+                        contents.Append(aProperty + "=" + aValue).Append(Environment.NewLine);
                     using (FileStream file = File.Open(filePath, FileMode.Create))
                     using (TextWriter writer = new StreamWriter(file, Encoding.ASCII))
                     {
-                        writer.WriteLine(aProperty + "=" + aValue);
+                        writer.Write(contents.ToString());
                     }
                 }
                 return true;
@@ -542,6 +549,11 @@ namespace Zaltelio.Devices
             iLogger = aLogger;
         }
 
+        public bool Connected
+        {
+            get { return iStream != null; }
+        }
+
         public bool Init(int aPort)
         {
             try
@@ -585,6 +597,12 @@ namespace Zaltelio.Devices
                     int count = iStream.Read(iBuffer, 0, iBuffer.Length);
                     iLogger.Log("Read {0} bytes", count);
                     iLines += System.Text.Encoding.ASCII.GetString(iBuffer, 0, count);
+                }
+                else if (iStream != null && iClient.Client.Poll(0, SelectMode.SelectRead) && iClient.Available == 0)
+                {
+                    iLogger.Log("Connection closed");
+                    iStream.Close();
+                    iStream = null;
                 }
 
                 int endline = iLines.IndexOf('\n');
