@@ -58,6 +58,11 @@ namespace Zaltelio.Core.Gps
 					{
 						Log.Info("AndroidLocationListener", ex.Message);
 						DisposeUtils.DisposeIfNeeded(ex);
+						
+						if (aEnable)
+						{
+							iLocationManager.RemoveUpdates(this);
+						}
 					}
 				}
 			}));
