@@ -61,7 +61,7 @@ namespace Zaltelio.Devices.Modem
 				}
 				
 				Thread.Sleep(aGuardTime);
-				ok = SendAtCommand(serialPort, "+++", false);		// This will write 3 '+' chars
+				ok = serialPort.Write(Encoding.ASCII.GetBytes("+++")) == OpSystem.HResult.Success;		// This will write 3 '+' chars
 				Thread.Sleep(aGuardTime);
 				
 				serialPort.Close();
