@@ -76,7 +76,7 @@ namespace Zaltelio.OperatingSystems
         /// </summary>
         public static void DetachContentView()
         {
-            MainActivity.SetContentView(null);
+            (iContentView?.Parent as ViewGroup)?.RemoveView(iContentView);
         }
 
         public class AppBroadcastReceiver : Android.Content.BroadcastReceiver

@@ -15,12 +15,19 @@ namespace Android.App
 
         public Window Window { get; } = new Window();
 
+        // The window's content frame, which holds the view the activity shows.
+        private readonly ViewGroup iContent = new ViewGroup(null);
+
         // The view the activity shows, for the host to lay out and draw (null: none).
-        public View ContentView { get; private set; }
+        public View ContentView
+        {
+            get { return iContent.GetChildAt(0); }
+        }
 
         public void SetContentView(View view)
         {
-            ContentView = view;
+            iContent.RemoveAllViews();
+            iContent.AddView(view);
         }
 
         public virtual bool OnKeyLongPress(Keycode keyCode, KeyEvent e)

@@ -15,6 +15,7 @@ namespace Android.Views
         public int Height { get; private set; }
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
+        public IViewParent Parent { get; internal set; }
 
         public View(Context context)
         {
