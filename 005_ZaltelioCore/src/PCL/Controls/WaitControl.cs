@@ -206,6 +206,11 @@ namespace Zaltelio.UI.Controls
 					imageToDraw	            = iNormalImage;
 				}
                 
+                if (imageToDraw == null)
+                {
+                    continue;
+                }
+
                 //  Center the health/highlight in their designated area
                 int center = (iLargestImageSize.Width - imageToDraw.Width) / 2;
                 
