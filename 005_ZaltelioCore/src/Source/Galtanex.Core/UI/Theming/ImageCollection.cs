@@ -90,7 +90,7 @@ namespace Zaltelio.UI.Theming
                 // If the file ends with a valid image file extension.
                 if (this.HasValidExtension(imagePath) == true)
                 {
-                    iImagePaths.Add(imageInfo[0], imagePath);
+                    this.Add(imageInfo[0], imagePath);
 
                     return true;
                 }
