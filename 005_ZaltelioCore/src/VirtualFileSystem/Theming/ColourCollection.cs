@@ -96,7 +96,7 @@ namespace Zaltelio.UI.Theming
                         {
                             Color colour = Color.FromArgb(r, g, b);
 
-                            iColours.Add(item, colour);
+                            Add(item, colour);
 
                             return true;
                         }
