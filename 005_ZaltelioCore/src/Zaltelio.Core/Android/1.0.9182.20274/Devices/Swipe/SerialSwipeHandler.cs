@@ -139,6 +139,7 @@ namespace Zaltelio.Devices.Swipe
 			{
 				// Drop the track data we had into the bit bucket
 				iTracksReceived = 0;
+				iPartialData = string.Empty;
 			}
 
 			// Append this data to any data we have already received.
