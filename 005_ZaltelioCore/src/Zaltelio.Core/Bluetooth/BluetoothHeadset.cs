@@ -90,6 +90,7 @@ namespace Zaltelio.Core.Bluetooth
                     switch ( rxCommand )
                     {
                         case ButtonPressCommand:
+                            TransmitToPort( OkResponse );
                             if ( null != HeadsetAnswered )
                             {
                                 HeadsetAnswered();
@@ -139,6 +140,7 @@ namespace Zaltelio.Core.Bluetooth
 
                     iBluetoothPort.Close();
                     iRxData = String.Empty;
+                    iInCommandMode = false;
 
                     if ( iRing )
                     {
