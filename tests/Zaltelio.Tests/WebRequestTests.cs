@@ -34,8 +34,11 @@ namespace Zaltelio.Tests
             return lResponse;
         }
 
-        [Fact]
-        public void DownloadResumesFromThePartialFileAndReachesItsDelegate()
+        // A server that ignores the range sends the whole file, which replaces the partial one.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DownloadResumesFromThePartialFileAndReachesItsDelegate(bool aServerTakesTheRange)
         {
             byte[] lFile = StorageTests.WithTrailer(Encoding.ASCII.GetBytes("Prefix:Zaltelio\n1:Mdt\n"));
             string lPath = Path.Combine(PersistentStorage.StorageDir(), "Download", "Manifest.txt.gvc");
@@ -50,8 +53,8 @@ namespace Zaltelio.Tests
                 Thread lServer = new Thread(() =>
                 {
                     HttpListenerContext lContext = lListener.GetContext();
-                    int lFrom = int.Parse(lContext.Request.Headers["Range"].Substring("bytes=".Length).TrimEnd('-'));
-                    lContext.Response.StatusCode = (int)HttpStatusCode.PartialContent;
+                    int lFrom = aServerTakesTheRange ? int.Parse(lContext.Request.Headers["Range"].Substring("bytes=".Length).TrimEnd('-')) : 0;
+                    lContext.Response.StatusCode = (int)(aServerTakesTheRange ? HttpStatusCode.PartialContent : HttpStatusCode.OK);
                     lContext.Response.ContentLength64 = lFile.Length - lFrom;
                     lContext.Response.OutputStream.Write(lFile, lFrom, lFile.Length - lFrom);
                     lContext.Response.Close();
@@ -59,7 +62,7 @@ namespace Zaltelio.Tests
                 lServer.Start();
 
                 ZaltelioWebResponse lResponse = Download(lUrl + "Manifest.txt", lPath);
-                Assert.Equal(HttpStatusCode.PartialContent, lResponse.StatusCode);
+                Assert.Equal(aServerTakesTheRange ? HttpStatusCode.PartialContent : HttpStatusCode.OK, lResponse.StatusCode);
                 Assert.False(lResponse.TemporaryFailure);
             }
 

@@ -36,6 +36,14 @@ namespace Zaltelio.Data.Web
             {
                 int contentLength = (int)aResponse.ContentLength;
                 aLogger.Log("ContentLength = {0}", contentLength);
+
+                if (aResponse.StatusCode == HttpStatusCode.OK && iPartialFileStream.Position > 0)
+                {
+                    // Server sent the full body; restart the partial file from the beginning
+                    iPartialFileStream.Close();
+                    File.Delete(PartialFilePath);
+                    iPartialFileStream = new VerifiedFileStream(PartialFilePath, true);
+                }
                 byte[] data = new byte[16000];
                 int totalBytesRead = 0;
                 int bytesRead = 0;
@@ -46,6 +54,12 @@ namespace Zaltelio.Data.Web
 
                     if (bytesRead == 0)
                     {
+                        if (contentLength < 0)
+                        {
+                            // Length unknown; end of stream marks completion
+                            break;
+                        }
+
                         // The other end has closed the stream; throw exception
                         throw new WebException("Read response timeout", WebExceptionStatus.Timeout);
                     }
@@ -60,7 +74,7 @@ namespace Zaltelio.Data.Web
                         return;
                     }
                 }
-                while (totalBytesRead < contentLength);
+                while (contentLength < 0 || totalBytesRead < contentLength);
 
                 iPartialFileStream.Close();
                 iPartialFileStream = null;
