@@ -52,6 +52,10 @@ namespace Zaltelio.Data.Web
             try
             {
                 CreateHttpRequest();
+                if (IsStopped())
+                {
+                    return;
+                }
                 aLogger.Log("{0} {1}", iRequest.Method, iRequest.RequestUri);
 
                 if (iRequestBody != null)
@@ -81,6 +85,10 @@ namespace Zaltelio.Data.Web
                     {
                         OnResponse(new ZaltelioWebResponse((HttpStatusCode)0, null, true));
                     }
+                }
+                if (e.Response != null)
+                {
+                    e.Response.Close();
                 }
             }
             catch (IOException e)
