@@ -416,6 +416,7 @@ namespace Zaltelio.Devices
 		public void Parse(System.IO.BinaryReader aReader, byte aSubId)
         {
             iChargingBands.Clear();
+            iDriverPaymentChargingBands.Clear();
 			if (aSubId < 4)
 			{
 				// Historic confirm with single optional charging band
