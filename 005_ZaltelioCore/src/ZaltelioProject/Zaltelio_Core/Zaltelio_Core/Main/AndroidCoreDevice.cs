@@ -100,6 +100,8 @@ namespace Zaltelio.Devices
 
             using (Intent i = packageManager.GetLaunchIntentForPackage("uy.gsoft.cpatu2"))
 			{
+                if (i == null)
+                    return;
                 if (!String.IsNullOrEmpty(aVehicle))
 				    i.PutExtra("nroMovil", aVehicle);
 			    if (aJobNumber != 0)
