@@ -312,6 +312,8 @@ namespace Zaltelio.Devices
          iIsValid = aTransaction.iIsValid;
          iTraining = aTransaction.iTraining;
          iSentToBase = aTransaction.iSentToBase;
+         iBookingID = aTransaction.iBookingID;
+         iCardIssuer = aTransaction.iCardIssuer;
       }
 
       public void SetCardNumber(string aCardNumber)
