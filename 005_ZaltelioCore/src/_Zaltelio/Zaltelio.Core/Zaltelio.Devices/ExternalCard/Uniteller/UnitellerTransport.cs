@@ -99,6 +99,7 @@ namespace Zaltelio.Devices
                iTxFails = 0;
                iRequestSent = false;
                iSending = true;
+               return true;
             }
          }
          return false;
