@@ -135,7 +135,7 @@ namespace Zaltelio.Metrology.Totals
         {
             iTotals.AddHiring();
             iShiftTotals.AddHiring();
-            iMetrologyClient.OnTotalsChanged(TotalsItem.NumberOfHirings, iShiftTotals, iTotals);
+            if (iMetrologyClient != null) iMetrologyClient.OnTotalsChanged(TotalsItem.NumberOfHirings, iShiftTotals, iTotals);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Zaltelio.Metrology.Totals
         {
             iShiftTotals.AddFare(aFare);
             iTotals.AddFare(aFare);
-            iMetrologyClient.OnTotalsChanged(TotalsItem.Fares, iShiftTotals, iTotals);
+            if (iMetrologyClient != null) iMetrologyClient.OnTotalsChanged(TotalsItem.Fares, iShiftTotals, iTotals);
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace Zaltelio.Metrology.Totals
         {
             iShiftTotals.AddExtras(aExtras);
             iTotals.AddExtras(aExtras);
-            iMetrologyClient.OnTotalsChanged(TotalsItem.Extras, iShiftTotals, iTotals);
+            if (iMetrologyClient != null) iMetrologyClient.OnTotalsChanged(TotalsItem.Extras, iShiftTotals, iTotals);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Zaltelio.Metrology.Totals
         {
             iTotals.AddHiredDistance(aDistance);
             iShiftTotals.AddHiredDistance(aDistance);
-            iMetrologyClient.OnTotalsChanged(TotalsItem.HiredDistance, iShiftTotals, iTotals);
+            if (iMetrologyClient != null) iMetrologyClient.OnTotalsChanged(TotalsItem.HiredDistance, iShiftTotals, iTotals);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace Zaltelio.Metrology.Totals
         {
             iTotals.AddNotHiredDistance(aDistance);
             iShiftTotals.AddNotHiredDistance(aDistance);
-            iMetrologyClient.OnTotalsChanged(TotalsItem.NotHiredDistance, iShiftTotals, iTotals);
+            if (iMetrologyClient != null) iMetrologyClient.OnTotalsChanged(TotalsItem.NotHiredDistance, iShiftTotals, iTotals);
         }
 
         /// <summary>
