@@ -149,7 +149,7 @@ namespace Zaltelio.Parameters
 		}
 		public bool RebootModemAfterConnectTimeout
 		{
-			get { return (iModemMode.Value & (byte)Globals.ModemMode.RebootAfterConnectTimeout) == 0; }
+			get { return (iModemMode.Value & (byte)Globals.ModemMode.RebootAfterConnectTimeout) != 0; }
 		}
 		public bool UseExternalModem
 		{
