@@ -21,7 +21,8 @@ namespace Zaltelio.Taxi.Data.Fare
             iExtras = aExtras;
             iGratuity = (uint)(aGratuity > 0 ? aGratuity : 0);
             iReceiptNumber = aReceiptNumber;
-            iStartTime = DateTimeOffset.FromUnixTimeMilliseconds(MdtStatus.Instance.JourneyStartTimeEpocMillis).DateTime;
+            var startMillis = MdtStatus.Instance.JourneyStartTimeEpocMillis;
+            iStartTime = (startMillis <= 0) ? DateTime.MinValue : DateTimeOffset.FromUnixTimeMilliseconds(startMillis).LocalDateTime;
             iEndTime = OpSystem.Current.GetLocalTime();
             iName = string.Empty;
             iPickup = string.Empty;
