@@ -118,9 +118,21 @@ namespace Zaltelio.Taxi.Data.Parameters
                         {
                             Socket socket = this.GetSocket();
 
+                            bool closed = socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0;
+
                             int count = socket.Available;
 
-                            if (count > 0)
+                            if (closed)
+                            {
+                                //the client has gone, listen for a new connection
+                                lock (this.iLock)
+                                {
+                                    socket.Close();
+                                    this.iSocket = null;
+                                    connected = false;
+                                }
+                            }
+                            else if (count > 0)
                             {
                                 if (count > buf.Length)
                                 {
