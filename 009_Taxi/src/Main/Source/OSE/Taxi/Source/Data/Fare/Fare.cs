@@ -97,7 +97,7 @@ namespace Zaltelio.Taxi.Data.Fare
             Add(new GenericDataRow("FareTitle.EditFare", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Currency)));
             Add(new GenericDataRow("FareTitle.EditMileage", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Mileage, MileageLength)));
             Add(new GenericDataRow("FareTitle.EditWaitingTime", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Time, WaitingTimeLength)));
-            Add(new GenericDataRow("FareTitle.EditDocketNumber", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Time, LongDocketLength)));
+            Add(new GenericDataRow("FareTitle.EditDocketNumber", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Default, LongDocketLength)));
             Add(new GenericDataRow("FareTitle.EditExtras", string.Empty, string.Empty, NumericFormatting.Create(FormatType.Currency)));
 
             if (Configuration.Current.Command.FareScreenShowsGratuity == true)
