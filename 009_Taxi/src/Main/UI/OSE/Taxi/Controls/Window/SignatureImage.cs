@@ -67,10 +67,10 @@ namespace Zaltelio.Taxi.Data.Fare
                     int normalisedX = vertex.X - iMinX;
                     int normalisedY = vertex.Y - iMinY;
 
-                    if (scale > 256)
+                    if (scale > 255)
                     {
-                        normalisedX = normalisedX * 256 / scale;
-                        normalisedY = normalisedY * 256 / scale;
+                        normalisedX = normalisedX * 255 / scale;
+                        normalisedY = normalisedY * 255 / scale;
                     }
 
                     if (vertex.Draw == true)
