@@ -1462,7 +1462,7 @@ namespace Zaltelio.Taxi.Data.Meter
         private ulong GetResultingFare(ulong aFare, ulong aExtras)
         {
             ulong shifted = this.ShiftFare(aFare);
-            return this.AddSurge(shifted) + aExtras;
+            return this.AddSurge(shifted) + this.ShiftFare(aExtras);
         }
 
         private ulong AddSurge(ulong aFare)
