@@ -80,6 +80,7 @@ namespace Zaltelio.Taxi.Data.Meter
         if (iTxAttempts < 3)
         {
           iTxAttempts++;
+          iTxTime = Environment.TickCount;
           Send(iRequestFare);
         }
         else
