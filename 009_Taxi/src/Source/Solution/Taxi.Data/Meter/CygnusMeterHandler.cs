@@ -84,7 +84,7 @@ namespace Zaltelio.Taxi.Data.Meter
           break;
 
         case 0xC7:
-          if (iMessageLength >= 8)
+          if (iMessageLength >= 9)
           {
             iFare.SetFare((iMessage[4] * 100u) + iMessage[5]);
             iFare.SetDistance((iMessage[9] * 10u) + iMessage[10]);
