@@ -106,18 +106,19 @@ namespace Zaltelio.Taxi.Data.ZoneLocating
         {
             // Get number of points in Points 
             int aCornerCount = GetValidPointCount();
+            List<ZonePoint> aCorners = iPoints.FindAll(delegate(ZonePoint aPoint) { return aPoint.Active; });
             int aIntersectingEdgeCount = 0;
             for (int i = 0; i < aCornerCount; i++)
             {
                 // If we're straddling the latitude line
-                if ((iPoints[i].Y <= aLatitudeMilliArcSecs && iPoints[(i + 1) % aCornerCount].Y > aLatitudeMilliArcSecs) ||
-                    (iPoints[i].Y > aLatitudeMilliArcSecs && iPoints[(i + 1) % aCornerCount].Y <= aLatitudeMilliArcSecs))
+                if ((aCorners[i].Y <= aLatitudeMilliArcSecs && aCorners[(i + 1) % aCornerCount].Y > aLatitudeMilliArcSecs) ||
+                    (aCorners[i].Y > aLatitudeMilliArcSecs && aCorners[(i + 1) % aCornerCount].Y <= aLatitudeMilliArcSecs))
                 {
                     // Work out % along line of latitude
-                    double aStraddleRatio = (double)(aLatitudeMilliArcSecs - iPoints[i].Y) / (double)(iPoints[(i + 1) % aCornerCount].Y - iPoints[i].Y);
+                    double aStraddleRatio = (double)(aLatitudeMilliArcSecs - aCorners[i].Y) / (double)(aCorners[(i + 1) % aCornerCount].Y - aCorners[i].Y);
 
                     // Work out if point is to the left of intersect point
-                    if (aLongitudeMilliArcSecs < iPoints[i].X + aStraddleRatio * (iPoints[(i + 1) % aCornerCount].X - iPoints[i].X))
+                    if (aLongitudeMilliArcSecs < aCorners[i].X + aStraddleRatio * (aCorners[(i + 1) % aCornerCount].X - aCorners[i].X))
                     {
                         // Accumulate this no. of edges to the left of us
                         aIntersectingEdgeCount++;
