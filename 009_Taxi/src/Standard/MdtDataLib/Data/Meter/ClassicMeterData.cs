@@ -93,7 +93,7 @@ namespace Zaltelio.Taxi.Data.Meter
 		{
 			get
 			{
-				return GetTariff(iMeterTimetable.CurrentTariffId);
+				return (iMeterTimetable != null) ? GetTariff(iMeterTimetable.CurrentTariffId) : null;
 			}
 		}
 
@@ -1258,7 +1258,7 @@ namespace Zaltelio.Taxi.Data.Meter
 		{
 			UInt64 total = ShiftFare(aFare);
 			total = AddSurge(total);
-			total += aExtras;
+			total += ShiftFare(aExtras);
 
 			return total;
 		}
