@@ -171,6 +171,7 @@ namespace Zaltelio.Taxi.Application
 			else if (iJobDetailsView.Visible)
 			{
 				iDataSource.MoveSelectedTop();
+				iJobDetailsView.Close();
 				OnViewButtonClicked();
 			}
 		}
@@ -186,6 +187,7 @@ namespace Zaltelio.Taxi.Application
 			else if (iJobDetailsView.Visible)
 			{
 				iDataSource.MoveSelectedUp();
+				iJobDetailsView.Close();
 				OnViewButtonClicked();
 			}
 		}
@@ -201,6 +203,7 @@ namespace Zaltelio.Taxi.Application
 			else if (iJobDetailsView.Visible)
 			{
 				iDataSource.MoveSelectedDown();
+				iJobDetailsView.Close();
 				OnViewButtonClicked();
 			}
 		}
@@ -216,6 +219,7 @@ namespace Zaltelio.Taxi.Application
 			else if (iJobDetailsView.Visible)
 			{
 				iDataSource.MoveSelectedBottom();
+				iJobDetailsView.Close();
 				OnViewButtonClicked();
 			}
 		}
