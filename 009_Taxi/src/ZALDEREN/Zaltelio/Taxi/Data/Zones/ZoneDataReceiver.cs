@@ -7,7 +7,7 @@ namespace Zaltelio.Taxi.Data.Zones
     class ZoneDataReceiver
     {
         private List<byte[]> iPackets = new List<byte[]>();
-        private int iLast = 0;
+        private int iLast = -1;
         private byte iSequence = 0;
 
         /// <summary>Constructor</summary>
