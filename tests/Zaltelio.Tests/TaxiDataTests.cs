@@ -296,6 +296,11 @@ namespace Zaltelio.Tests
             Assert.Equal(Globals.MobileToBaseMessage.RejectJobAck, lReject.MessageId);
             Assert.Equal(MessageSource.RejectJob, lReject.Source);
             Assert.Equal((int)TaxiDataSource.MdtJobStatus.MdtRejectNoPenalty, lReject.Packet[5] & 0xE0);
+
+            // A multi-pickup job (stage count, field count, fields) whose first field is the customer's reference.
+            List<byte> lMultiPickup = new List<byte>(new byte[8]) { (byte)Globals.BaseToMobileMessage.JobMessage, (byte)Globals.JobMessageTypes.MultiPickupJob, 1, 1, (byte)JobInfoField.YourReference, 3, (byte)'R', (byte)'1', (byte)'2' };
+            lTaxi.OnRxMessage(new global::Comms.Packet(lMultiPickup.ToArray()));
+            Assert.IsType<JobMultiPickupDataRow>(lUi.Last("OnJobReceived")[0]);
         }
 
         [Fact]

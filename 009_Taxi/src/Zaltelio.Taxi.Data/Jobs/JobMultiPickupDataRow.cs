@@ -339,7 +339,7 @@ namespace Zaltelio.Taxi.Data.Jobs
 
 		private void AddPassengerDetail(JobInfoItem aItem, int aItemCount)
 		{
-			if (iPassengerDetails.Count < aItemCount)
+			if (iPassengerDetails.Count < aItemCount || iPassengerDetails.Count == 0)
 			{
 				iPassengerDetails.Add(new PassengerDetails());
 			}
