@@ -249,10 +249,10 @@ namespace Zaltelio.Taxi.Data.Meter.Novax
         private void ExtractValues(out uint aFare, out uint aExtras)
         {
             string fareText = iProcessData.Substring(12, 3);
-            byte[] fareBytes = Encoding.ASCII.GetBytes(fareText);
+            byte[] fareBytes = Encoding.GetEncoding(28591).GetBytes(fareText);
             ulong fare = BcdToUnsignedLong(fareBytes);
             string extrasText = iProcessData.Substring(15, 2);
-            byte[] extrasBytes = Encoding.ASCII.GetBytes(extrasText);
+            byte[] extrasBytes = Encoding.GetEncoding(28591).GetBytes(extrasText);
             ulong extras = BcdToUnsignedLong(extrasBytes);
             aFare = (uint)(fare + extras);
             aExtras = (uint)extras;
