@@ -130,7 +130,7 @@ namespace Zaltelio.Taxi.Data.Parameters
             iParameters.SetParameter(aId, aValue);
             if (145 == aId)
             {
-                iEncoding = Locale.GetEncoding(Configuration.Current.Identity.CountryCode);
+                iEncoding = Locale.GetEncoding(iParameters.Identity.CountryCode);
             }
         }
 
