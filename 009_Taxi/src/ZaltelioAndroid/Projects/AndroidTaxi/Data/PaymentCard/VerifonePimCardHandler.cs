@@ -122,6 +122,11 @@ namespace Zaltelio.Taxi.PaymentCard
       {
         System.Threading.Thread.Sleep(100);
       }
+
+      if (iMeterHandler == null)
+      {
+        iFareData = null;
+      }
     }
 
     protected override void OnShutdown()
@@ -691,7 +696,7 @@ namespace Zaltelio.Taxi.PaymentCard
     {
       if (aPosition.HaveGpsFix)
       {
-        return 6;
+        return 1;
       }
 
       if (!aPosition.HaveFix)
@@ -699,7 +704,7 @@ namespace Zaltelio.Taxi.PaymentCard
         return 0;
       }
 
-      return 1;
+      return 6;
     }
 
     private class FareData
