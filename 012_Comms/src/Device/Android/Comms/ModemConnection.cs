@@ -350,7 +350,7 @@ namespace Comms
 				
 			CloseExistingConnections();
 				
-			while ( !iStarted )
+			while ( !iStarted && !iStopThread )
 			{
 				Thread.Sleep( 100 );
 			}
