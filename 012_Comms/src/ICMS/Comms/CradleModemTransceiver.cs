@@ -154,6 +154,8 @@ namespace Comms
 
         protected override void Dispose(bool aDisposing)
         {
+            CradleController.Instance.RemoveClient(this);
+
             DisposeUtils.DisposeIfNotNull<ChannelBusyMonitor>(ref iChannelBusyMonitor);
 
             DisposeUtils.DisposeIfNotNull<CradleModemChannelChanger>(ref iChannelChanger);

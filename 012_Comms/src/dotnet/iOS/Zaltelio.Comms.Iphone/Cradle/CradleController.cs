@@ -197,6 +197,14 @@ namespace Zaltelio.Comms.Cradle
         }
 
         /// <summary>
+        /// RemoveClient
+        /// </summary>
+        public void RemoveClient(ICradleClient aClient)
+        {
+            iClients.Remove(aClient);
+        }
+
+        /// <summary>
         /// Send
         /// </summary>
         public bool Send(byte[] aMsg)
