@@ -252,6 +252,10 @@ namespace Comms
                             iRxSyncDetected = true;
                         }
                     }
+                    else
+                    {
+                        iRxHeaderIndex = (iRxHeader[0] == iRxBuffer[i]) ? 1 : 0;
+                    }
                 }
             }
         }
