@@ -171,10 +171,14 @@ namespace Comms
                         {
                             success = true;
                         }
-                        else
+                        else if (attempt < 3)
                         {
                             iCommandMode = false;
                         }
+                    }
+                    if (!success)
+                    {
+                        iCurrentChannel = 0xFF;
                     }
                     if (voice)
                     {
@@ -310,18 +314,26 @@ namespace Comms
                 if (AvailableForDataComms())
                 {
                     uint bytesRead = 0;
-                    OpSystem.HResult result = iSerialPort.Read(iRxBuffer, out bytesRead);
-                    if (bytesRead > 0)
+                    OpSystem.HResult result;
+                    lock (iSystemModeLock)
                     {
-                        SetRxData(true);
-                        string txt = string.Format("RX {0} bytes", bytesRead);
-                        iLogger.Log(txt);
-                        HandleRxData(bytesRead);
-                        SetRxData(iMessageBuilder.ExpectingMoreData);
-                    }
-                    else
-                    {
-                        SetRxData(false);
+                        if (!AvailableForDataComms())
+                        {
+                            continue;
+                        }
+                        result = iSerialPort.Read(iRxBuffer, out bytesRead);
+                        if (bytesRead > 0)
+                        {
+                            SetRxData(true);
+                            string txt = string.Format("RX {0} bytes", bytesRead);
+                            iLogger.Log(txt);
+                            HandleRxData(bytesRead);
+                            SetRxData(iMessageBuilder.ExpectingMoreData);
+                        }
+                        else
+                        {
+                            SetRxData(false);
+                        }
                     }
                     if (result != OpSystem.HResult.S_OK && OpSystem.HResult.E_ERROR_SERIAL_NO_DATA != result)
                     {
@@ -504,6 +516,7 @@ namespace Comms
                 if (!WaitForPrompt(1000))
                 {
                     SwitchToCommandMode();
+                    break;
                 }
             }
         }
@@ -593,7 +606,7 @@ namespace Comms
                 }
                 else
                 {                                        
-                    if (receivedText.Length > 0)
+                    if (receivedText.Length >= 8)
                     {
                         receivedText = receivedText.Remove(0, 1);
                     }                    
