@@ -66,6 +66,7 @@ namespace Comms
 
           if (data == ETX)
           {
+            if (i + 2 >= aPacket.Length) return null;
             byte MSB = aPacket[++i]; 
             byte LSB = aPacket[++i];
 
@@ -77,6 +78,7 @@ namespace Comms
           }
           else if (data == DLE)
           {
+            if (i + 1 >= aPacket.Length) return null;
             data = aPacket[++i];
             expected_crc = CRC.CalculateCrc16(expected_crc, data);
           }
