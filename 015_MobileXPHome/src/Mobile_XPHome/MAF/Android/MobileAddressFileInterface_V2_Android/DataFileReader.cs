@@ -105,7 +105,9 @@ namespace MobileAddressFileInterface
 			if ( System.IO.File.Exists( aDataFilePath ) ) {
 				iStream = new FileStream( aDataFilePath, FileMode.Open, FileAccess.Read );
 				if ( !LoadFileHeader() ) {
+					iStream.Close();
 					iStream = null;
+					return;
 				}
 				PostcodeRecord.InitialiseMetaData( iFileHeader.PostcodeNormalisedLength, 
 												   iFileHeader.PostcodeDisplayLength );
