@@ -61,7 +61,7 @@ namespace MobileAddressFileInterface
 				return iMatchedSubstring;
 			}
 			int iOtherAreaToCheck = iMatchedSubstring + 1;
-			if ( iOtherAreaToCheck < iNumberOfAreas - 1) {
+			if ( iOtherAreaToCheck < iNumberOfAreas ) {
 				lAreaText = GetAreaText( iOtherAreaToCheck );
 				if ( lAreaText.NormalisedName.StartsWith( aSearch ) ) {
 					return iOtherAreaToCheck;
