@@ -38,7 +38,7 @@ namespace MobileAddressFileInterface
 
     public int GetStreetNumberMatchingNameId(int aStreetNameId)
     {
-      int first = -1, last = iNumberOfStreetsInArea;
+      int first = 0, last = iNumberOfStreetsInArea - 1;
 
       while (first <= last)
       {
@@ -143,6 +143,11 @@ namespace MobileAddressFileInterface
           StreetNameRecord streetNameRecordMinus1;
           TextRecord streetTextRecordMinus1;
 
+          if (middle == 0)
+          {
+            return middle;
+          }
+
           middleMinus1 = middle - 1;
           streetIdMinus1 = GetStreetId(middleMinus1);
           streetRecordMinus1 = iReader.GetStreet(streetIdMinus1);
@@ -169,6 +174,11 @@ namespace MobileAddressFileInterface
           while (middle > 0 && (streetTextRecordMinus1.NormalisedName == aSearch))
           {
             middle = middleMinus1;
+
+            if (middle == 0)
+            {
+              break;
+            }
 
             middleMinus1 = middle - 1;
             streetIdMinus1 = GetStreetId(middleMinus1);
@@ -279,7 +289,7 @@ namespace MobileAddressFileInterface
 
     internal int GetStreetWithName(int aStreetNameId)
     {
-      int first = -1, last = iNumberOfStreetsInArea;
+      int first = 0, last = iNumberOfStreetsInArea - 1;
 
       while (first <= last)
       {
@@ -309,6 +319,11 @@ namespace MobileAddressFileInterface
           while (middle > 0 && (streetRecordMinus1.StreetNameId == aStreetNameId))
           {
             middle = middleMinus1;
+
+            if (middle == 0)
+            {
+              break;
+            }
 
             middleMinus1 = middle - 1;
             streetIdMinus1 = GetStreetId(middleMinus1);
