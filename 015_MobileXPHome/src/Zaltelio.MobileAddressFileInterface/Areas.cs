@@ -68,7 +68,7 @@ namespace MobileAddressFileInterface
         }
 
         // see if area name matches next entry
-        if ((newIndex + 1) < (iNumberOfAreas - 1))
+        if ((newIndex + 1) < iNumberOfAreas)
         {
           areaTextRecord = GetAreaText(newIndex + 1);
 
