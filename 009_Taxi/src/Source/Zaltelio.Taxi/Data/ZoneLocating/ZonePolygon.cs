@@ -105,8 +105,8 @@ namespace Zaltelio.Taxi.Data.ZoneLocating
         public bool ContainsPoint(int aLatitudeMilliArcSecs, int aLongitudeMilliArcSecs)
         {
             // Get number of points in Points 
-            int aCornerCount = GetValidPointCount();
             List<ZonePoint> aCorners = iPoints.FindAll(delegate(ZonePoint aPoint) { return aPoint.Active; });
+            int aCornerCount = aCorners.Count;
             int aIntersectingEdgeCount = 0;
             for (int i = 0; i < aCornerCount; i++)
             {
@@ -149,17 +149,6 @@ namespace Zaltelio.Taxi.Data.ZoneLocating
         #endregion
 
         #region Private Methods
-
-        private int GetValidPointCount()
-        {
-            int aResult = 0;
-            foreach(ZonePoint aPoint in iPoints)
-            {
-                if(aPoint.Active) { aResult++; }
-            }
-
-            return aResult;
-        }
 
         private int ZonePointIdCompare(ZonePoint aPoint1, ZonePoint aPoint2)
         {
