@@ -50,6 +50,19 @@ namespace Zaltelio.Tests
         {
         }
 
+        private class RefusingPopUp : PopUp
+        {
+            public RefusingPopUp()
+                : base("Refusing", "RefusingTitle")
+            {
+            }
+
+            public override bool IsValidToShow()
+            {
+                return false;
+            }
+        }
+
         private class ChoicePopUp : BaseListPopup
         {
             public readonly TextSource Source = new TextSource();
@@ -217,6 +230,10 @@ namespace Zaltelio.Tests
             Assert.True(lAwait.Visible);
             lAwait.Visible = false;
             Assert.False(lPopUp.Visible);
+            Assert.True(lJobs.Visible);
+
+            // A popup that refuses to show is not shown
+            Assert.False(lManager.PopUp(new RefusingPopUp()));
             Assert.True(lJobs.Visible);
         }
 

@@ -338,9 +338,9 @@ namespace Zaltelio.UI.WindowManagement
                     }
                     this.SetWindowTitle(aPopUp.Title, aPopUp.TranslateTitle);
                     aPopUp.OnBroughtToFront();
-                }
 
-                return true;
+                    return true;
+                }
             }
 
             return false;
