@@ -82,6 +82,10 @@ public class CompressionTests
 
         Assert.Equal(new[] { lines[1], lines[firstStrings[last]], lines[^1] }, result);
         File.Delete(path);
+
+        // A block made empty keeps the data it is given, whether its size is set before or after
+        Assert.Equal(new byte[] { 1, 2, 0, 0 }, new CompressedStringBlock { Data = new byte[] { 1, 2 }, BlockSize = 4 }.Data);
+        Assert.Equal(new byte[] { 1, 2, 0, 0 }, new CompressedStringBlock { BlockSize = 4, Data = new byte[] { 1, 2 } }.Data);
     }
 
     public static TheoryData<uint[]> NumberSequences => new TheoryData<uint[]>

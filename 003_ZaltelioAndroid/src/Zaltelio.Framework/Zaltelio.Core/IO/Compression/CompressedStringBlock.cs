@@ -15,7 +15,7 @@ namespace Zaltelio.Core.IO.Compression
       public byte[] Data   
       { 
          get => iData;
-         set => iData = PadByteArray(value, iBlockSize);
+         set => iData = iBlockSize > 0 ? PadByteArray(value, iBlockSize) : value;
       }
       public int StringCount  
       { 
@@ -70,7 +70,7 @@ namespace Zaltelio.Core.IO.Compression
 
          for (int i = 0; i < aBlockSize; i++)
          {
-            if (i >= aData.Length)
+            if (aData == null || i >= aData.Length)
             {
                lPadded[i] = 0;
             }
