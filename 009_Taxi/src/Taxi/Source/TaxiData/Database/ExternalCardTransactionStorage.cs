@@ -52,9 +52,10 @@ namespace Zaltelio.Taxi.Data.Database
             {
                 records.AppendRecord(aTransaction.ToBytes(true));
                 records.Close();
+                return true;
             }   
         
-            return true;
+            return false;
         }
     }
 }
